@@ -1,0 +1,123 @@
+namespace MusicRacer.LevelModules
+{
+    using System;
+    using MathUtilsUnity;
+    using SoundUtils;
+    using LevelContents;
+    using ActionTimelines;
+    using UnityEngine;
+    using Random = System.Random;
+
+    /// <summary>
+    /// Places crystals, pillars and, on strong beats, tilted rings.
+    /// </summary>
+    public class LegacyContentCreator : LevelContentGeneratorBase
+    {
+        public LevelContentObj ring_prefab;
+
+        public override void PreGenerateContent()
+        {
+            base.PreGenerateContent();
+
+            // generate cube positions
+            Random rnd = new(PointsCreator.GetSeed());
+
+            float maxVal = Mathf.Max(BeatMap);
+            int lastIndex = 0;
+            float lastTime = 0;
+
+            for (int i = 0; i < BeatMap.Length; i++)
+            {
+                float t = i / (float)(BeatMap.Length - 1);
+                float t_sec = t * TrackLengthInSec;
+
+                // exclude deadzones
+                if (t_sec <= deadZone || t_sec >= TrackLengthInSec - deadZone) continue;
+
+                {
+                    if (BeatMap[i] > 0)
+                    {
+                        int currIndex = lastIndex;
+                        // Beats within 0.2 s of the previous crystal get no crystal and keep the
+                        // lane.
+                        if (t_sec - lastTime > 0.2f)
+                        {
+                            if (t_sec - lastTime > 0.2f)
+                            {
+                                // Redraws until the lane is at most one from the previous one.
+                                for (int j = 0; j < 10; j++) currIndex = rnd.Next(0, lines.Length);
+                                while (Math.Abs(currIndex - lastIndex) > 1) for (int j = 0; j < 10; j++) currIndex = rnd.Next(0, lines.Length);
+                            }
+
+                            CreateCrystal(t, t_sec, lines[currIndex]);
+
+                            // Pillars only where the normal's z is below 0.3, about one beat in
+                            // five, never on the crystal's lane.
+                            if (PointsCreator.GetNormal(t).z < 0.3 && rnd.Next(0, 5) == 0)
+                            {
+                                int index = rnd.Next(0, lines.Length);
+                                while (index == currIndex) index = rnd.Next(0, lines.Length);
+                                CreatePillar(t, t_sec, lines[index]);
+                            }
+                        }
+                        lastIndex = currIndex;
+                        lastTime = t_sec;
+                    }
+
+
+                    // Rings on beats above half the loudest value, checked even for beats without
+                    // a crystal.
+                    if (BeatMap[i] > maxVal * 0.5f)
+                    {
+                        CreateRing(t, t_sec);
+                    }
+                }
+            }
+
+            CreateEndWall();
+        }
+
+        /// <summary>
+        /// Ring shown from 5 s before its beat until 10 s after.
+        /// </summary>
+        void CreateRing(float t, float t_sec)
+        {
+            float delta = 5f;
+
+            ActionTimelineObj.Add(() =>
+            {
+                LevelContentObj go = Instantiate(ring_prefab);
+                ContentManager.AddObj(go);
+
+                // this weird condition is needed because of specific between previous and current time values
+                if (t_sec < TrackLengthInSec - deadZone * 16)
+                    ActionTimelineObj.Add(
+                        () =>
+                        {
+                            Destroy(go.gameObject);
+                        },
+                        t_sec + delta * 2);
+
+                go.CoordsGoComponent.Coords = Coords;
+                Vector3d bitangent = PointsCreator.GetBitangent(t);
+                // Rolls the ring by a random 0 to 100 degrees around the track direction,
+                // converted to radians for AngleAxis.
+                Vector3 normal = ((QuaternionD.AngleAxis(UnityEngine.Random.value * 100f * (Math.PI / 180), bitangent)) * PointsCreator.GetNormal(t));
+
+                go.CoordsGoComponent.PosInCoords = PointsCreator.GetPoint(t);
+                go.CoordsGoComponent.RotationInCoords =
+                    Quaternion.LookRotation(bitangent, normal);
+
+
+                var n = go.GetComponentsInChildren<ISpectrumObserver>();
+                foreach (var t0 in n)
+                {
+                    t0.SpectrumFlowMonoBeh = _spectrumFlow;
+                }
+
+
+            },
+            t_sec - delta);
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using MusicRacer;
+using System.IO;
+using UnityEngine;
+
+namespace MusicRacer.Logic
+{
+    /// <summary>
+    /// On start-up, copies the bundled tracks into the user's Music folder, skipping any file that
+    /// already exists there so user copies are never overwritten.
+    /// </summary>
+    public class EmbeddedSound : SingletonMonoBeh<EmbeddedSound>
+    {
+        public string[] Tracks;
+        public string MyMusicPath { get; private set; }
+        private string streamingAssetsPath;
+        private void Awake()
+        {
+            // This is the StreamingAssets location inside the editor's data folder, which differs
+            // in player builds.
+            streamingAssetsPath = Application.dataPath + "/StreamingAssets/Music";
+            MyMusicPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyMusic);
+            if (Tracks != null)
+                for (int i = 0; i < Tracks.Length; i++)
+                {
+                    var sourceFilePath = streamingAssetsPath + "/" + Tracks[i];
+                    var destFilePath = MyMusicPath + "/" + Tracks[i];
+                    if (File.Exists(sourceFilePath) && (!File.Exists(destFilePath)))
+                    {
+                        File.Copy(sourceFilePath, destFilePath);
+                    }
+                }
+        }
+    }
+}

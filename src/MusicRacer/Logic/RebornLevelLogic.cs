@@ -1,0 +1,109 @@
+using MusicRacer.LevelModules;
+using System;
+using UnityEngine;
+
+namespace MusicRacer.Logic
+{
+    /// <summary>
+    /// Level setup for the Reborn theme: a center lane plus four lines, all built from one shared
+    /// spline.
+    /// </summary>
+    public class RebornLevelLogic : MusicalLevelLogic
+    {
+        public TrackSegmentCreator segCenter;
+        public TrackSegmentCreator segL0;
+        public TrackSegmentCreator segL1;
+        public TrackSegmentCreator segL2;
+        public TrackSegmentCreator segL3;
+
+
+        /// <summary>
+        /// The order matters: curves, then points, then the hires arrays, then the segment
+        /// creators, then content, then the character.
+        /// </summary>
+        public override void Init()
+        {
+            base.Init();
+            CreateCurves();
+
+            // This must run before the hires arrays are read, because it writes the smoothed
+            // amplitudes into SplineBuilder.
+            GeneratePoints();
+
+            var trackLength = AudioPlayerObj.Length_sec;
+            var lr = SplineBuilder.Points_hires.ToArray();
+            var nr = SplineBuilder.Normals_hires.ToArray();
+            var tr = SplineBuilder.Tangents_hires.ToArray();
+            // These getters are read only for their side effects, and their results are discarded.
+            _ = SplineBuilder.Points;
+            _ = SplineBuilder.Normals;
+            _ = SplineBuilder.Tangents;
+
+            // Coords is assigned before PreGenerateSegments so every lane shares one coordinate
+            // space.
+            segCenter.Coords = this.Coords;
+            segL0.Coords = this.Coords;
+            segL1.Coords = this.Coords;
+            segL2.Coords = this.Coords;
+            segL3.Coords = this.Coords;
+
+            // All lanes get the same lr, nr and tr arrays. Each takes the mesh creator found in
+            // its own children.
+            segCenter.PreGenerateSegments(lr, nr, tr, segCenter.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segL0.PreGenerateSegments(lr, nr, tr, segL0.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segL1.PreGenerateSegments(lr, nr, tr, segL1.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segL2.PreGenerateSegments(lr, nr, tr, segL2.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segL3.PreGenerateSegments(lr, nr, tr, segL3.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            // The generator inputs must be set before PreGenerateContent reads them.
+            ContentManager.audioTrackInfo = State.trackInfo;
+            ContentGenerator.ContentManager = this.ContentManager;
+            ContentGenerator.Coords = this.Coords;
+            ContentGenerator.BeatMap = this.beatmap;
+            ContentGenerator.TrackLengthInSec = trackLength;
+
+            ContentGenerator.PreGenerateContent();
+
+            SpawnCharacter();
+
+            // Setup allocations are released once here, before play starts.
+            Resources.UnloadUnusedAssets();
+            GC.Collect(GC.MaxGeneration, GCCollectionMode.Optimized);
+        }
+
+        protected override void Update()
+        {
+            base.Update();
+            float time = AudioPlayerObj.Time_sec;
+            segCenter.TryCreateNext(time);
+            segL0.TryCreateNext(time);
+            segL1.TryCreateNext(time);
+            segL2.TryCreateNext(time);
+            segL3.TryCreateNext(time);
+            // ContentGenerator is polled four times per frame in this theme, giving it more
+            // chances per frame to create content.
+            for (int i = 0; i < 4; i++)
+            {
+                ContentGenerator.TryCreateNext(time);
+            }
+        }
+
+        private void GeneratePoints()
+        {
+            amplitudesSmooth = (float[])amplitudes.Clone();
+            var maxBeforeSmooth = Mathf.Max(amplitudes);
+
+            // A smoothing width of 300 gives this theme a tighter curve than the 400 or 500 used
+            // elsewhere.
+            ArrayUtils.GaussSmooth(amplitudesSmooth, 300);
+            var maxAfterSmooth = Mathf.Max(amplitudesSmooth);
+
+            // The gain is clamped to [0, 1/maxAfterSmooth], so the scaled peak is at most 1. With
+            // peaks 0.6 before and 0.5 after: 0.6/0.5*1.5 = 1.8, capped at 2, so 1.8 is used and
+            // the peak becomes 0.9.
+            var targetStep = maxBeforeSmooth / maxAfterSmooth * 1.5f;
+
+            ArrayUtils.Mul(amplitudesSmooth, Mathf.Clamp(targetStep, 0, 1f / maxAfterSmooth));
+            SplineBuilder.GeneratePoints(amplitudesSmooth);
+        }
+    }
+}

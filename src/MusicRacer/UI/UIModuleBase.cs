@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace MusicRacer.UI
+{
+    public abstract class UIModuleBase : MonoBehaviour
+    {
+    }
+}

@@ -1,7 +1,6 @@
 using UnityEngine;
 using MathUtilsUnity;
 using MusicRacer.Managers;
-using MusicRacer.Utility;
 
 namespace MusicRacer.Characters
 {

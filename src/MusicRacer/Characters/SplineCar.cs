@@ -1,5 +1,5 @@
 using MathUtilsUnity;
-using MusicRacer.StateMachines;
+using StateMachines;
 using UnityEngine;
 
 namespace MusicRacer.Characters

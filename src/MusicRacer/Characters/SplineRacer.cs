@@ -1,7 +1,6 @@
 using UnityEngine;
 using CoordinatesAnchor;
 using SoundUtils;
-using MusicRacer.Utils.MoveUtils;
 using MusicRacer.Logic;
 using MusicRacer.LevelModules;
 using MusicRacer.LevelModules.LevelContents;

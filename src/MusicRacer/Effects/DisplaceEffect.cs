@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace MusicRacer.Effects
 {
-    using Utils.PostprocessUtils;
     using MusicRacer.Characters;
     using System.Threading.Tasks;
     using System;

@@ -1,6 +1,5 @@
 using SoundUtils;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace MusicRacer.LevelModules
 {

@@ -3,7 +3,6 @@ using Vector3 = UnityEngine.Vector3;
 
 using MusicRacer.Characters;
 using MusicRacer.LevelModules;
-using MusicRacer.Transitions;
 using MusicRacer.UI;
 using StateMachines;
 using ActionTimelines;

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 
 using MusicRacer.Characters;
-using MusicRacer.Transitions;
 using SoundUtils;
 using UnityEngine.Events;
 

@@ -1,12 +1,9 @@
 using Cinemachine;
 using MusicRacer.Characters;
-using MusicRacer.Store;
-using MusicRacer.UI.Modules.SplineCarModules;
 using SoundUtils;
 using StateMachines;
 using System.Collections.Generic;
 using UnityEngine;
-using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
 
 namespace MusicRacer.Logic

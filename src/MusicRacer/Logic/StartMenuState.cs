@@ -1,8 +1,5 @@
-using MusicRacer.Actions;
 using MusicRacer.Characters;
 using MusicRacer.Managers;
-using MusicRacer.Store;
-using MusicRacer.UI.Modules.SplineCarModules;
 using SoundUtils;
 using StateMachines;
 using System;

@@ -2,10 +2,7 @@ using ActionTimelines;
 using System.Collections;
 using StateMachines;
 using UnityEngine;
-using MusicRacer.Store;
-using FMODUnity;
 using System.Collections.Generic;
-using MusicRacer.Levels;
 
 namespace MusicRacer.Managers
 {

@@ -3,9 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using MusicRacer.Characters;
 using MusicRacer.Effects;
-using MusicRacer.Car;
-using MusicRacer.Utils.MoveUtils;
-using MusicRacer.Menus;
 
 using MusicRacer;
 using MusicRacer.PlayerInfo;

@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using MusicRacer.UI.Utils;
 using UnityEngine;
 
 namespace MusicRacer.UI

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.EventSystems;
 
-using MusicRacer.Utils.Vectors;
 
 namespace MusicRacer.UI
 {

@@ -2,13 +2,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using MusicRacer.Characters;
 using MusicRacer.Effects;
-using MusicRacer.Car;
-using MusicRacer.Utils.MoveUtils;
-using MusicRacer.Menus;
 using MusicRacer;
 using MusicRacer.PlayerInfo;
 using MusicRacer.Managers;
-using Utils.UI;
 
 
 namespace MusicRacer.UI

@@ -1,7 +1,5 @@
 using MusicRacer.Characters;
-using MusicRacer.InAppPurchases;
 using MusicRacer.Managers;
-using MusicRacer.Store;
 using MusicRacer.UI.Modules.SplineCarModules;
 using SoundUtils;
 using StateMachines;

@@ -2,9 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using MusicRacer.Characters;
 using MusicRacer.Effects;
-using MusicRacer.Car;
-using MusicRacer.Utils.MoveUtils;
-using MusicRacer.Menus;
 
 using MusicRacer;
 using MusicRacer.PlayerInfo;

@@ -3,7 +3,6 @@ using System.IO;
 using System.Runtime.CompilerServices;
 using MusicRacer.Managers;
 using SoundUtils;
-using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using StateMachines;
 using MusicRacer.Logic;
-using TMPro;
 using UnityEngine.UI;
 
 namespace MusicRacer.UI.Modules.SplineCarModules {

@@ -1,6 +1,5 @@
 using MusicRacer.Logic;
 using SoundUtils;
-using TextRandomizer;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,6 @@
 using Cinemachine;
 using MusicRacer.Characters;
-using MusicRacer.StateMachines;
+using StateMachines;
 using UnityEngine;
 
 namespace MusicRacer.UI.Modules.SplineCarModules

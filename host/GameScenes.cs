@@ -1,0 +1,51 @@
+// What the Unity scene files and prefabs hold: the first scene with its singletons, the menu scene,
+// and the prefabs that the game instantiates. The host and the tests build the game through here.
+using MusicRacer.Logic;
+using MusicRacer.Managers;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+    public static class GameScenes
+    {
+        public const string FirstScene = "Main";
+        public const string MenuScene = "StartMenu";
+
+        /// <summary>Starts a fresh game: registers the scenes, makes the prefabs and builds the first scene.</summary>
+        public static void Boot(string dataFolder, string musicFolder)
+        {
+            EngineHost.Reset(dataFolder);
+            EngineHost.MusicFolder = musicFolder;
+            EngineHost.RegisterScene(MenuScene, BuildMenuScene);
+            var startMenuState = EngineHost.MakePrefab("StartMenuState", go => go.AddComponent<StartMenuState>().sceneName = MenuScene);
+            EngineHost.LoadFirstScene(FirstScene, scene =>
+            {
+                var loading = new GameObject("LoadingScreen");
+                var main = new GameObject("MainManager").AddComponent<MainManager>();
+                Set(main, "entryState_prefab", startMenuState.GetComponent<StartMenuState>());
+                Set(main, "loadingScreen", loading);
+                new GameObject("EmbeddedSound").AddComponent<EmbeddedSound>();
+            });
+        }
+
+        static void BuildMenuScene(Scene scene)
+        {
+            new GameObject("SceneEntryPoint").AddComponent<SceneEntryPoint>();
+            new GameObject("StartMenuLogic").AddComponent<StartMenuLogic>();
+        }
+
+        /// <summary>Sets a serialized field, as the scene file does.</summary>
+        public static void Set(object target, string field, object value)
+        {
+            for (var t = target.GetType(); t != null; t = t.BaseType)
+            {
+                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
+                if (f == null) continue;
+                f.SetValue(target, value);
+                return;
+            }
+            throw new System.MissingFieldException(target.GetType().Name, field);
+        }
+    }
+}

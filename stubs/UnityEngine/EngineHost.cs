@@ -1,0 +1,68 @@
+// Stand-in-only API (no Unity counterpart): what the Unity player and the scene files do. Only the
+// host and the tests call it: set the data and music folders, build the first scene, register the
+// scenes that the game loads by name, make prefabs, and run frames.
+using System;
+using System.IO;
+using UnityEngine.SceneManagement;
+
+namespace UnityEngine
+{
+    public static class EngineHost
+    {
+        public static string DataFolder { get; private set; } = Path.Combine(Path.GetTempPath(), "musicracer-data");
+        public static string MusicFolder { get; set; } = "";
+        public static bool QuitRequested { get; set; }
+        /// <summary>Where the stand-ins print what a device would show or do (OpenURL, vibration, ...).</summary>
+        public static Action<string> Output { get; set; } = Console.WriteLine;
+        /// <summary>Where Debug.Log and its kin go.</summary>
+        public static Action<string, object> LogSink { get; set; } = (kind, m) => Console.Error.WriteLine(kind + ": " + m);
+
+        internal static void Print(string line) => Output(line);
+        internal static void Log(string kind, object message) => LogSink(kind, message);
+
+        /// <summary>Starts a fresh world: no objects, scenes or pending work, the clock at zero.</summary>
+        public static void Reset(string dataFolder)
+        {
+            DataFolder = dataFolder;
+            Directory.CreateDirectory(dataFolder);
+            Engine.Reset();
+            SceneManager.Reset();
+            Time.Reset();
+            PlayerPrefs.Forget();
+            QuitRequested = false;
+        }
+
+        /// <summary>Builds the first scene at once and makes it active, as the player does at launch.</summary>
+        public static Scene LoadFirstScene(string name, Action<Scene> builder)
+        {
+            var data = Engine.Build(name, builder);
+            Engine.activeScene = data;
+            return new Scene(data);
+        }
+
+        public static void RegisterScene(string name, Action<Scene> builder) => SceneManager.builders[name] = builder;
+
+        /// <summary>Makes a prefab: a hierarchy held outside every scene that never gets messages.</summary>
+        public static GameObject MakePrefab(string name, Action<GameObject> build)
+        {
+            Engine.prefabMode++;
+            try
+            {
+                var root = new GameObject(name);
+                build(root);
+                return root;
+            }
+            finally { Engine.prefabMode--; }
+        }
+
+        public static void RunFrame(float dt) => Engine.RunFrame(dt);
+
+        public static void RunSeconds(float seconds, float dt = 1f / 30f)
+        {
+            for (float t = 0; t < seconds - 1e-4f; t += dt) Engine.RunFrame(dt);
+        }
+
+        /// <summary>Ends the session as the player does on quit: PlayerPrefs are written.</summary>
+        public static void Shutdown() => PlayerPrefs.Save();
+    }
+}

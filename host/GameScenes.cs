@@ -1,7 +1,9 @@
 // What the Unity scene files and prefabs hold: the first scene with its singletons, the menu scene,
 // and the prefabs that the game instantiates. The host and the tests build the game through here.
 using MusicRacer.Logic;
+using System.Collections.Generic;
 using MusicRacer.Managers;
+using MusicRacer.PlayerInfo;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -12,11 +14,19 @@ namespace Host
         public const string FirstScene = "Main";
         public const string MenuScene = "StartMenu";
 
+        /// <summary>The cars of the gallery, each with its price; the first is free and unlocked from the start.</summary>
+        public static readonly PriceItem[] Characters =
+        {
+            new PriceItem { itemName = "Car_Default", itemAlias = "Default", cost = 0, achievement_id = "ACHIEVEMENT_ID_CAR_DEFAULT" },
+            new PriceItem { itemName = "Car_Phantom", itemAlias = "Phantom", cost = 300, achievement_id = "ACHIEVEMENT_ID_CAR_PHANTOM" },
+        };
+
         /// <summary>Starts a fresh game: registers the scenes, makes the prefabs and builds the first scene.</summary>
         public static void Boot(string dataFolder, string musicFolder)
         {
             EngineHost.Reset(dataFolder);
             EngineHost.MusicFolder = musicFolder;
+            PlayerStorage.CurrData = null;
             EngineHost.RegisterScene(MenuScene, BuildMenuScene);
             var startMenuState = EngineHost.MakePrefab("StartMenuState", go => go.AddComponent<StartMenuState>().sceneName = MenuScene);
             EngineHost.LoadFirstScene(FirstScene, scene =>
@@ -26,6 +36,9 @@ namespace Host
                 Set(main, "entryState_prefab", startMenuState.GetComponent<StartMenuState>());
                 Set(main, "loadingScreen", loading);
                 new GameObject("EmbeddedSound").AddComponent<EmbeddedSound>();
+                var store = new GameObject("PlayerStore").AddComponent<PlayerStore>();
+                store.defaultCharacters = new List<PriceItem> { Characters[0] };
+                store.defaultLevels = new List<PriceItem>();
             });
         }
 

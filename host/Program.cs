@@ -4,6 +4,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using MusicRacer.Managers;
+using MusicRacer.PlayerInfo;
 using SoundUtils;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -48,6 +49,7 @@ namespace Host
                     {
                         case "wait": EngineHost.RunSeconds(float.Parse(parts[1], CultureInfo.InvariantCulture), Step); break;
                         case "tracks": ListTracks(); continue;
+                        case "buy": Console.WriteLine(PlayerStore.Instance.TryBuyCharacter(System.Array.Find(GameScenes.Characters, c => c.itemName == parts[1])) ? "bought" : "refused"); break;
                         case "show": break;
                         case "quit": EngineHost.QuitRequested = true; continue;
                         default: Console.WriteLine("unknown action: " + parts[0]); continue;
@@ -72,6 +74,8 @@ namespace Host
         static void Show()
         {
             Console.WriteLine($"screen: time {Time.time:F1}s, active scene {SceneManager.GetActiveScene().name}, state {MainManager.MainStateMachine?.State?.GetType().Name ?? "none"}");
+            var data = PlayerStorage.CurrData;
+            Console.WriteLine($"  player: {data.coins} coins, cars [{string.Join(", ", data.unlockedCharacters)}], levels [{string.Join(", ", data.unlockedLevels)}], favourites {data.favTracks.Count}, no ads {data.noAds}");
             var loading = GameObject.Find("LoadingScreen");
             if (loading != null) Console.WriteLine("  [loading screen]");
         }

@@ -1,6 +1,7 @@
 // Replacement for the game's Android plugin class com.unityplugins.androidplugins.audiohelper.AudioFinder,
 // reached through AndroidJavaClass. parseAllAudio lists the device's music as the media store does:
 // every mp3, wav and ogg file under the host's music folder, read with TagLibSharp.
+// getInternalDataPath returns the app's internal folder: "internal" under the data folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -12,6 +13,13 @@ namespace com.unityplugins.androidplugins.audiohelper
     public static class AudioFinder
     {
         static readonly string[] extensions = { ".mp3", ".wav", ".ogg" };
+
+        public static string getInternalDataPath(AndroidJavaObject activity)
+        {
+            var path = Path.Combine(EngineHost.DataFolder, "internal");
+            Directory.CreateDirectory(path);
+            return path;
+        }
 
         /// <summary>Four strings per track: path, title, artist, duration in ms.</summary>
         public static string[] parseAllAudio(AndroidJavaObject activity)

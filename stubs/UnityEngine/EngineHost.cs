@@ -29,6 +29,8 @@ namespace UnityEngine
             SceneManager.Reset();
             Time.Reset();
             PlayerPrefs.Forget();
+            Social.Active = null;
+            Purchasing.StoreStandIn.completeNext = false;
             QuitRequested = false;
         }
 

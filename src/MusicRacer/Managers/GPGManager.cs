@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using GooglePlayGames;
 using GooglePlayGames.BasicApi;
-using GooglePlayGames.BasicApi.Multiplayer;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 

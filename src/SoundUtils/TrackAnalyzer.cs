@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using MathUtilsUnity;
 using UnityEngine;
@@ -15,6 +16,104 @@ namespace SoundUtils
             Hamming,
             Magic,
             WaveZero
+        }
+
+        /// <summary>
+        /// Reads the sound's PCM through FMOD, mixed to mono, and cuts it into windowsCount windows
+        /// of windowSize samples at a hop of half a window (past the end the samples are zero). Each
+        /// window is weighted by the window function and transformed by FFT.CalculateFFT.
+        /// spectrogram[window][bin] holds the magnitudes of bins 0 to windowSize/2 - 1, and
+        /// amplitudes[window] the window's RMS loudness. The windows are computed in parallel by at
+        /// most threadsCount tasks: the files say nothing else of this argument, and the class
+        /// already runs its loops in parallel, so this is the plainest reading. The sound is left
+        /// seeked to its start, ready to play.
+        /// </summary>
+        public static void AnalyzeTrack(FMOD.Sound sound, int windowSize, FFTWindowing windowing, uint windowsCount, int threadsCount, out float[][] spectrogram, out float[] amplitudes)
+        {
+            float[] mono = ReadMono(sound);
+            int hop = windowSize / 2;
+            float invN = 1f / (windowSize - 1);
+            float[] window = new float[windowSize];
+            for (int i = 0; i < windowSize; i++)
+                window[i] = GetWindow(windowing, i, invN);
+
+            var outSpectrogram = new float[windowsCount][];
+            var outAmplitudes = new float[windowsCount];
+            var options = new ParallelOptions { MaxDegreeOfParallelism = Math.Max(1, threadsCount) };
+            Parallel.For(0, (int)windowsCount, options, w =>
+            {
+                var samples = new Vector2[windowSize];
+                double squares = 0;
+                long start = (long)w * hop;
+                for (int i = 0; i < windowSize; i++)
+                {
+                    long index = start + i;
+                    float v = index < mono.Length ? mono[index] : 0f;
+                    squares += v * v;
+                    samples[i] = new Vector2(v * window[i], 0f);
+                }
+                FFT.CalculateFFT(samples);
+                var bins = new float[windowSize / 2];
+                for (int i = 0; i < bins.Length; i++)
+                    bins[i] = samples[i].magnitude;
+                outSpectrogram[w] = bins;
+                outAmplitudes[w] = (float)Math.Sqrt(squares / windowSize);
+            });
+
+            sound.seekData(0);
+            spectrogram = outSpectrogram;
+            amplitudes = outAmplitudes;
+        }
+
+        /// <summary>
+        /// The window functions. The files give no formula for Magic or WaveZero: Magic, the one
+        /// the levels use, is taken as the Hann window, the plainest smooth window, and WaveZero as
+        /// the raw wave with no weighting, like None.
+        /// </summary>
+        static float GetWindow(FFTWindowing windowing, int i, float invN_Minus1)
+        {
+            switch (windowing)
+            {
+                case FFTWindowing.BlackmanHarris: return GetWindow_BlackmanHarris(i, invN_Minus1);
+                case FFTWindowing.Blackman: return GetWindow_Blackman(i, invN_Minus1);
+                case FFTWindowing.Hamming: return GetWindow_Hamming(i, invN_Minus1);
+                case FFTWindowing.Magic: return 0.5f - 0.5f * Mathf.Cos(2 * Mathf.PI * i * invN_Minus1);
+                default: return 1f;
+            }
+        }
+
+        /// <summary>The whole sound as mono float samples, read from its start.</summary>
+        static float[] ReadMono(FMOD.Sound sound)
+        {
+            sound.getFormat(out _, out FMOD.SOUND_FORMAT format, out int channels, out int bits);
+            sound.getLength(out uint lengthPcm, FMOD.TIMEUNIT.PCM);
+            int bytesPerSample = bits / 8;
+            uint bytes = lengthPcm * (uint)(channels * bytesPerSample);
+            byte[] raw = new byte[bytes];
+            IntPtr buffer = Marshal.AllocHGlobal((int)bytes);
+            try
+            {
+                sound.seekData(0);
+                sound.readData(buffer, bytes, out uint read);
+                Marshal.Copy(buffer, raw, 0, (int)read);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(buffer);
+            }
+
+            var mono = new float[lengthPcm];
+            for (int i = 0; i < mono.Length; i++)
+            {
+                float sum = 0f;
+                for (int c = 0; c < channels; c++)
+                {
+                    int offset = (i * channels + c) * bytesPerSample;
+                    sum += format == FMOD.SOUND_FORMAT.PCMFLOAT ? BitConverter.ToSingle(raw, offset) : BitConverter.ToInt16(raw, offset) / 32768f;
+                }
+                mono[i] = sum / channels;
+            }
+            return mono;
         }
 
         /// <summary>

@@ -1,9 +1,12 @@
 // Stand-in for the FMOD low-level C# wrapper (namespace FMOD). createSound decodes the whole file
 // (WAV through NAudio.Core, MP3 through NLayer, OGG through NVorbis) into float PCM; a Sound keeps
-// it and reports its length and format.
+// it and reports its length and format, and readData gives it as float PCM. A channel's position
+// advances with the engine stand-in's unscaled clock while it plays and is not paused. The FFT DSP
+// returns the spectrum of the samples at its channel's position.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 
 namespace FMOD
 {
@@ -20,6 +23,20 @@ namespace FMOD
     public enum INITFLAGS : uint { NORMAL = 0 }
     public enum SOUND_TYPE { UNKNOWN, MPEG = 13, OGGVORBIS = 14, WAV = 20 }
     public enum SOUND_FORMAT { NONE, PCM8, PCM16, PCM24, PCM32, PCMFLOAT }
+
+    public enum DSP_TYPE { UNKNOWN, FFT = 21 }
+    public enum DSP_FFT { WINDOWSIZE, WINDOWTYPE, SPECTRUMDATA, DOMINANT_FREQ }
+
+    public struct CHANNELCONTROL_DSP_INDEX
+    {
+        public const int HEAD = -1;
+        public const int FADER = -2;
+        public const int TAIL = -3;
+    }
+
+    public delegate RESULT CHANNEL_CALLBACK(IntPtr channelcontrol, int controltype, int callbacktype, IntPtr commanddata1, IntPtr commanddata2);
+
+    public class ChannelGroup { }
 
     public static class Factory
     {
@@ -41,6 +58,18 @@ namespace FMOD
             try { sound = Sound.Decode(name); }
             catch (Exception) { return RESULT.ERR_FORMAT; }
             return RESULT.OK;
+        }
+
+        public RESULT playSound(Sound sound, ChannelGroup channelgroup, bool paused, out Channel channel)
+        {
+            channel = new Channel(sound, paused);
+            return sound.released ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+        }
+
+        public RESULT createDSPByType(DSP_TYPE type, out DSP dsp)
+        {
+            dsp = new DSP();
+            return type == DSP_TYPE.FFT ? RESULT.OK : RESULT.ERR_INVALID_PARAM;
         }
     }
 
@@ -114,10 +143,160 @@ namespace FMOD
             return released ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
         }
 
+        int readPosition;
+
+        public RESULT seekData(uint pcm)
+        {
+            readPosition = (int)Math.Min(pcm, LengthPcm) * channels;
+            return released ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+        }
+
+        /// <summary>Copies float PCM from the read position into buffer; read is the bytes written.</summary>
+        public RESULT readData(IntPtr buffer, uint length, out uint read)
+        {
+            int count = (int)Math.Min(length / 4, (uint)(samples.Length - readPosition));
+            Marshal.Copy(samples, readPosition, buffer, count);
+            readPosition += count;
+            read = (uint)count * 4;
+            return released ? RESULT.ERR_INVALID_HANDLE : RESULT.OK;
+        }
+
         public RESULT release()
         {
             released = true;
             return RESULT.OK;
+        }
+    }
+
+    public class Channel
+    {
+        internal readonly Sound sound;
+        double position;
+        float lastClock, volume = 1f;
+        bool paused, stopped;
+
+        internal Channel(Sound sound, bool paused)
+        {
+            this.sound = sound;
+            this.paused = paused;
+            lastClock = UnityEngine.Time.unscaledTime;
+        }
+
+        void Advance()
+        {
+            float now = UnityEngine.Time.unscaledTime;
+            if (!paused && !stopped) position += (now - lastClock) * (double)sound.rate;
+            lastClock = now;
+            if (position >= sound.LengthPcm) { position = sound.LengthPcm; stopped = true; }
+        }
+
+        internal int PositionPcm { get { Advance(); return (int)position; } }
+
+        public RESULT getPosition(out uint pos, TIMEUNIT unit)
+        {
+            Advance();
+            pos = unit == TIMEUNIT.MS ? (uint)(position * 1000 / sound.rate) : (uint)position;
+            return RESULT.OK;
+        }
+
+        public RESULT setPosition(uint pos, TIMEUNIT unit)
+        {
+            Advance();
+            position = Math.Min(unit == TIMEUNIT.MS ? pos * (double)sound.rate / 1000 : pos, sound.LengthPcm);
+            return RESULT.OK;
+        }
+
+        public RESULT setPaused(bool value) { Advance(); paused = value; return RESULT.OK; }
+        public RESULT getPaused(out bool value) { Advance(); value = paused; return RESULT.OK; }
+        public RESULT isPlaying(out bool value) { Advance(); value = !stopped; return RESULT.OK; }
+        public RESULT stop() { Advance(); stopped = true; return RESULT.OK; }
+        public RESULT setVolume(float value) { volume = value; return RESULT.OK; }
+        public RESULT getVolume(out float value) { value = volume; return RESULT.OK; }
+
+        public RESULT addDSP(int index, DSP dsp)
+        {
+            dsp.channel = this;
+            return RESULT.OK;
+        }
+    }
+
+    /// <summary>
+    /// The FFT DSP. SPECTRUMDATA points to FMOD's layout: int length, int numchannels, then 32
+    /// pointers to each channel's magnitudes (length = window size; the upper half mirrors the
+    /// lower), for the window of samples that ends at the channel's position.
+    /// </summary>
+    public class DSP
+    {
+        internal Channel channel;
+        int windowSize = 2048;
+        IntPtr block;
+        IntPtr[] spectra = new IntPtr[0];
+
+        public RESULT setParameterInt(int index, int value)
+        {
+            if (index == (int)DSP_FFT.WINDOWSIZE) windowSize = value;
+            return RESULT.OK;
+        }
+
+        public RESULT getParameterData(int index, out IntPtr data, out uint length)
+        {
+            data = IntPtr.Zero;
+            length = 0;
+            if (index != (int)DSP_FFT.SPECTRUMDATA || channel == null) return RESULT.ERR_INVALID_PARAM;
+            var s = channel.sound;
+            int n = windowSize, end = channel.PositionPcm;
+            if (block == IntPtr.Zero)
+            {
+                block = Marshal.AllocHGlobal(8 + 32 * IntPtr.Size);
+                spectra = new IntPtr[s.channels];
+                for (int c = 0; c < spectra.Length; c++) spectra[c] = Marshal.AllocHGlobal(n * 4);
+            }
+            Marshal.WriteInt32(block, 0, n);
+            Marshal.WriteInt32(block, 4, spectra.Length);
+            for (int c = 0; c < spectra.Length; c++)
+            {
+                var re = new double[n];
+                var im = new double[n];
+                for (int i = 0; i < n; i++)
+                {
+                    int frame = end - n + i;
+                    re[i] = frame >= 0 && frame < s.LengthPcm ? s.samples[frame * s.channels + c] : 0;
+                }
+                Transform(re, im);
+                var mags = new float[n];
+                for (int k = 0; k < n; k++) mags[k] = (float)(2 * Math.Sqrt(re[k] * re[k] + im[k] * im[k]) / n);
+                Marshal.Copy(mags, 0, spectra[c], n);
+                Marshal.WriteIntPtr(block, 8 + c * IntPtr.Size, spectra[c]);
+            }
+            data = block;
+            length = (uint)(8 + 32 * IntPtr.Size);
+            return RESULT.OK;
+        }
+
+        /// <summary>In-place radix-2 FFT; n is a power of two.</summary>
+        static void Transform(double[] re, double[] im)
+        {
+            int n = re.Length;
+            for (int i = 1, j = 0; i < n; i++)
+            {
+                int bit = n >> 1;
+                for (; (j & bit) != 0; bit >>= 1) j ^= bit;
+                j ^= bit;
+                if (i < j) { (re[i], re[j]) = (re[j], re[i]); (im[i], im[j]) = (im[j], im[i]); }
+            }
+            for (int len = 2; len <= n; len <<= 1)
+            {
+                double ang = -2 * Math.PI / len;
+                for (int i = 0; i < n; i += len)
+                    for (int k = 0; k < len / 2; k++)
+                    {
+                        double wr = Math.Cos(ang * k), wi = Math.Sin(ang * k);
+                        double xr = re[i + k + len / 2] * wr - im[i + k + len / 2] * wi;
+                        double xi = re[i + k + len / 2] * wi + im[i + k + len / 2] * wr;
+                        re[i + k + len / 2] = re[i + k] - xr; im[i + k + len / 2] = im[i + k] - xi;
+                        re[i + k] += xr; im[i + k] += xi;
+                    }
+            }
         }
     }
 }

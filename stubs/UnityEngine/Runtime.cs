@@ -18,6 +18,7 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float realtimeSinceStartup => unscaledTime;
+        public static float fixedDeltaTime => 0.02f;
 
         internal static void Advance(float dt)
         {
@@ -76,7 +77,7 @@ namespace UnityEngine
         public static string persistentDataPath => Dir("persistent");
         public static string temporaryCachePath => Dir("cache");
         public static string dataPath => Dir("app");
-        public static bool isMobilePlatform => false;
+        public static bool isMobilePlatform => true;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static void OpenURL(string url) => EngineHost.Print("OpenURL: " + url);
         public static void Quit() => EngineHost.QuitRequested = true;
@@ -95,6 +96,12 @@ namespace UnityEngine
         public static int height { get; private set; } = 1080;
         public static float dpi => 420f;
         public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
+        public static void SetResolution(int width, int height, bool fullscreen)
+        {
+            Screen.width = width;
+            Screen.height = height;
+        }
     }
 
     public static class Resources
@@ -138,6 +145,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class ExecuteInEditMode : Attribute { }
+    [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
     public sealed class RequireComponent : Attribute

@@ -52,7 +52,7 @@ namespace MusicRacer.Characters
                 contentDetector = value;
             }
         }
-        virtual public MusicalLevelLogic MusicalLevelLogicMonoBeh { get; protected set; }
+        virtual public MusicalLevelLogic LevelLogic { get; set; }
         virtual public ISplineBuilder SplineBuilder { get; set; }
         virtual public CoordsTr CoordsGoComponent
         {
@@ -76,7 +76,7 @@ namespace MusicRacer.Characters
         /// </summary>
         public virtual void Init(MusicalLevelLogic musicalLevelLogic, ISplineBuilder splineBuilder, AudioPlayer audioPlayer)
         {
-            MusicalLevelLogicMonoBeh = musicalLevelLogic;
+            LevelLogic = musicalLevelLogic;
             SplineBuilder = splineBuilder;
             contentDetector.coordsTr = coordsGoComponent;
             contentDetector.OnDetectEvent += OnDetect;

@@ -78,7 +78,7 @@ namespace MusicRacer.LevelModules
                 }
             }
 
-            int graphicsLevel = QualityManager.CurrQuality;
+            string graphicsLevel = QualityManager.CurrQuality;
 
             CreateGround();
             CreateEndWall();

@@ -1,5 +1,6 @@
 using Cinemachine;
 using MusicRacer.Characters;
+using MusicRacer.UI.Modules.SplineCarModules;
 using SoundUtils;
 using StateMachines;
 using System.Collections.Generic;

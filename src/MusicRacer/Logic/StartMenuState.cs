@@ -1,5 +1,6 @@
 using MusicRacer.Characters;
 using MusicRacer.Managers;
+using MusicRacer.UI.Modules.SplineCarModules;
 using SoundUtils;
 using StateMachines;
 using System;

@@ -1,4 +1,3 @@
-using GoogleMobileAds.Api;
 using MusicRacer.PlayerInfo;
 using UnityEngine;
 

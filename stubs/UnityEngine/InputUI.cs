@@ -1,0 +1,180 @@
+// Stand-in for the Unity engine's input, UI and audio-source types (UnityEngine, UnityEngine.UI,
+// UnityEngine.EventSystems, UnityEngine.Events). Input comes from the host through EngineHost;
+// UI objects keep their texts, colours and events and draw nothing.
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine
+{
+    public enum KeyCode { None = 0, Escape = 27, Space = 32, LeftArrow = 276, RightArrow = 275 }
+
+    public static class Input
+    {
+        internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>();
+        internal static readonly HashSet<KeyCode> pressedThisFrame = new HashSet<KeyCode>();
+        public static Vector3 acceleration { get; internal set; }
+        public static bool GetKeyDown(KeyCode key) => pressedThisFrame.Contains(key);
+        public static float GetAxisRaw(string axisName) =>
+            axisName == "Horizontal" ? (held.Contains(KeyCode.RightArrow) ? 1f : 0f) - (held.Contains(KeyCode.LeftArrow) ? 1f : 0f) : 0f;
+    }
+
+    public static class SleepTimeout
+    {
+        public const int NeverSleep = -1;
+        public const int SystemSetting = -2;
+    }
+
+    public static class ScreenCapture
+    {
+        /// <summary>Writes a PNG of the (blank) frame, under persistentDataPath for a relative name, as the device does.</summary>
+        public static void CaptureScreenshot(string filename, int superSize = 1)
+        {
+            var path = System.IO.Path.IsPathRooted(filename) ? filename : System.IO.Path.Combine(Application.persistentDataPath, filename);
+            System.IO.File.WriteAllBytes(path, Png.Blank(Screen.width * Math.Max(1, superSize), Screen.height * Math.Max(1, superSize)));
+        }
+    }
+
+    /// <summary>A blank PNG of the given size (grey, uncompressed deflate blocks).</summary>
+    static class Png
+    {
+        internal static byte[] Blank(int w, int h)
+        {
+            var raw = new System.IO.MemoryStream();
+            var row = new byte[1 + w * 3];
+            for (int i = 1; i < row.Length; i++) row[i] = 0x80;
+            for (int y = 0; y < h; y++) raw.Write(row, 0, row.Length);
+            var ms = new System.IO.MemoryStream();
+            ms.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A }, 0, 8);
+            var ihdr = new System.IO.MemoryStream();
+            WriteInt(ihdr, w); WriteInt(ihdr, h); ihdr.Write(new byte[] { 8, 2, 0, 0, 0 }, 0, 5);
+            Chunk(ms, "IHDR", ihdr.ToArray());
+            var z = new System.IO.MemoryStream();
+            using (var zl = new System.IO.Compression.ZLibStream(z, System.IO.Compression.CompressionLevel.Fastest, true)) raw.WriteTo(zl);
+            Chunk(ms, "IDAT", z.ToArray());
+            Chunk(ms, "IEND", new byte[0]);
+            return ms.ToArray();
+        }
+        static void WriteInt(System.IO.Stream s, int v) { s.WriteByte((byte)(v >> 24)); s.WriteByte((byte)(v >> 16)); s.WriteByte((byte)(v >> 8)); s.WriteByte((byte)v); }
+        static void Chunk(System.IO.Stream s, string type, byte[] data)
+        {
+            WriteInt(s, data.Length);
+            var td = new byte[4 + data.Length];
+            System.Text.Encoding.ASCII.GetBytes(type).CopyTo(td, 0);
+            data.CopyTo(td, 4);
+            s.Write(td, 0, td.Length);
+            uint crc = 0xFFFFFFFF;
+            foreach (byte b in td) { crc ^= b; for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1; }
+            WriteInt(s, (int)~crc);
+        }
+    }
+
+    public struct Rect
+    {
+        public float x, y, width, height;
+        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+    }
+
+    public class RectTransform : Component
+    {
+        public enum Axis { Horizontal, Vertical }
+        public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
+        public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
+        public void SetSizeWithCurrentAnchors(Axis axis, float size) =>
+            sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
+    }
+
+    public class CanvasGroup : Component
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+    }
+
+    public class Canvas : Behaviour { }
+
+    public class Sprite : Object { }
+
+    public class AudioClip : Object { }
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public bool mute { get; set; }
+        public float volume { get; set; } = 1f;
+        public bool isPlaying { get; private set; }
+        public void Play() { isPlaying = true; }
+        public void Stop() { isPlaying = false; }
+    }
+}
+
+namespace UnityEngine.Events
+{
+    public class UnityEvent
+    {
+        readonly List<UnityAction> listeners = new List<UnityAction>();
+        public void AddListener(UnityAction call) => listeners.Add(call);
+        public void RemoveListener(UnityAction call) => listeners.Remove(call);
+        public void RemoveAllListeners() => listeners.Clear();
+        public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
+    }
+
+    public class UnityEvent<T0>
+    {
+        readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+        public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
+        public void RemoveAllListeners() => listeners.Clear();
+        public void Invoke(T0 arg) { foreach (var l in listeners.ToArray()) l(arg); }
+    }
+}
+
+namespace UnityEngine.UI
+{
+    public class Graphic : Behaviour
+    {
+        public Color color { get; set; } = Color.white;
+    }
+
+    public class Text : Graphic
+    {
+        public string text { get; set; } = "";
+    }
+
+    public class Image : Graphic
+    {
+        public Sprite sprite { get; set; }
+        public float fillAmount { get; set; } = 1f;
+    }
+
+    public class Selectable : Behaviour
+    {
+        public bool interactable { get; set; } = true;
+    }
+
+    public class Button : Selectable
+    {
+        public class ButtonClickedEvent : UnityEvent { }
+        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class BaseEventData { }
+
+    public class PointerEventData : BaseEventData
+    {
+        public int pointerId { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+        public Vector2 pressPosition { get; set; }
+    }
+
+    public interface IEventSystemHandler { }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+}

@@ -2,6 +2,7 @@
 // and the prefabs that the game instantiates. The host and the tests build the game through here.
 using MusicRacer.Logic;
 using System.Collections.Generic;
+using System.Linq;
 using MusicRacer.Managers;
 using MusicRacer.PlayerInfo;
 using UnityEngine;
@@ -21,6 +22,9 @@ namespace Host
             new PriceItem { itemName = "Car_Phantom", itemAlias = "Phantom", cost = 300, achievement_id = "ACHIEVEMENT_ID_CAR_PHANTOM" },
         };
 
+        /// <summary>The car prefabs, in the order of Characters.</summary>
+        public static MusicRacer.Characters.SplineCar[] Cars;
+
         /// <summary>Starts a fresh game: registers the scenes, makes the prefabs and builds the first scene.</summary>
         public static void Boot(string dataFolder, string musicFolder)
         {
@@ -29,6 +33,8 @@ namespace Host
             PlayerStorage.CurrData = null;
             EngineHost.RegisterScene(MenuScene, BuildMenuScene);
             var startMenuState = EngineHost.MakePrefab("StartMenuState", go => go.AddComponent<StartMenuState>().sceneName = MenuScene);
+            LevelScenes.Register(startMenuState.GetComponent<StartMenuState>());
+            Cars = Characters.Select(c => LevelScenes.MakeCarPrefab(c.itemName)).ToArray();
             EngineHost.LoadFirstScene(FirstScene, scene =>
             {
                 var loading = new GameObject("LoadingScreen");
@@ -36,6 +42,7 @@ namespace Host
                 Set(main, "entryState_prefab", startMenuState.GetComponent<StartMenuState>());
                 Set(main, "loadingScreen", loading);
                 new GameObject("EmbeddedSound").AddComponent<EmbeddedSound>();
+                new GameObject("FirebaseController").AddComponent<FirebaseController>();
                 var store = new GameObject("PlayerStore").AddComponent<PlayerStore>();
                 store.defaultCharacters = new List<PriceItem> { Characters[0] };
                 store.defaultLevels = new List<PriceItem>();

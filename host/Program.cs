@@ -3,6 +3,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using MusicRacer.Managers;
 using MusicRacer.PlayerInfo;
 using SoundUtils;
@@ -49,19 +50,48 @@ namespace Host
                     {
                         case "wait": EngineHost.RunSeconds(float.Parse(parts[1], CultureInfo.InvariantCulture), Step); break;
                         case "tracks": ListTracks(); continue;
+                        case "track": Menu().SelectTrack(TrackFinder.TracksData[int.Parse(parts[1])]); break;
+                        case "level": Menu().SelectLevel(LevelScenes.StatePrefabs[parts[1]]); break;
+                        case "mode": Menu().SelectMode("LevelMode_" + parts[1]); break;
+                        case "car": Menu().SelectCharacter(GameScenes.Cars[Array.FindIndex(GameScenes.Characters, c => c.itemName == parts[1])]); break;
+                        case "start": Menu().StartConfiguratedLevel(); EngineHost.RunSeconds(0.5f, Step); break;
+                        case "press": Press(parts[1]); EngineHost.RunFrame(Step); break;
+                        case "key": EngineHost.HoldKey(parts[1] == "left" ? KeyCode.LeftArrow : KeyCode.RightArrow, Step); break;
+                        case "tilt": EngineHost.Tilt(float.Parse(parts[1], CultureInfo.InvariantCulture)); EngineHost.RunFrame(Step); break;
+                        case "drag": Drag(parts[1]); break;
                         case "buy": Console.WriteLine(PlayerStore.Instance.TryBuyCharacter(System.Array.Find(GameScenes.Characters, c => c.itemName == parts[1])) ? "bought" : "refused"); break;
                         case "show": break;
                         case "quit": EngineHost.QuitRequested = true; continue;
                         default: Console.WriteLine("unknown action: " + parts[0]); continue;
                     }
                 }
-                catch (Exception e) { Console.WriteLine("action failed: " + e.Message); }
+                catch (Exception e) { Console.WriteLine("action failed: " + e.Message); Console.Error.WriteLine(e); }
                 Show();
             }
             EngineHost.Shutdown();
             Console.WriteLine("quit");
             return 0;
         }
+
+        static MusicRacer.Logic.StartMenuLogic Menu() => UnityEngine.Object.FindObjectOfType<MusicRacer.Logic.StartMenuLogic>() ?? throw new InvalidOperationException("the menu is not open");
+
+        /// <summary>Clicks the active button whose name or path ends with the given path.</summary>
+        static void Press(string path)
+        {
+            var button = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => b.isActiveAndEnabled && b.interactable && PathOf(b.transform).EndsWith(path))
+                ?? throw new InvalidOperationException("no active button " + path);
+            button.onClick.Invoke();
+        }
+
+        /// <summary>Drags one pointer across the first active panel that takes drags: "dx,dy" pixels over half a second.</summary>
+        static void Drag(string delta)
+        {
+            var d = delta.Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+            var panel = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().OfType<UnityEngine.EventSystems.IDragHandler>().First();
+            EngineHost.Drag((MonoBehaviour)panel, new Vector2(d[0], d[1]), 0.5f, Step);
+        }
+
+        static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
 
         static void ListTracks()
         {
@@ -78,6 +108,8 @@ namespace Host
             Console.WriteLine($"  player: {data.coins} coins, cars [{string.Join(", ", data.unlockedCharacters)}], levels [{string.Join(", ", data.unlockedLevels)}], favourites {data.favTracks.Count}, no ads {data.noAds}");
             var loading = GameObject.Find("LoadingScreen");
             if (loading != null) Console.WriteLine("  [loading screen]");
+            foreach (var text in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.isActiveAndEnabled && t.text != ""))
+                Console.WriteLine($"  {PathOf(text.transform)}: {text.text}");
         }
     }
 }

@@ -424,7 +424,7 @@ namespace UnityEngine
         static bool IsPlainClass(Type t) => t.IsClass && t != typeof(string) && !typeof(Object).IsAssignableFrom(t) && !t.IsArray
             && !(t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>));
 
-        /// <summary>Unity creates serialized [Serializable] class fields, arrays and lists that are null.</summary>
+        /// <summary>Unity creates serialized strings, [Serializable] class fields, arrays and lists that are null.</summary>
         internal static void FillDefaults(object o, int depth = 0)
         {
             if (depth > 7) return;
@@ -436,7 +436,8 @@ namespace UnityEngine
                     if (IsPlainClass(f.FieldType)) FillDefaults(v, depth + 1);
                     continue;
                 }
-                if (f.FieldType.IsArray) f.SetValue(o, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                if (f.FieldType == typeof(string)) f.SetValue(o, "");
+                else if (f.FieldType.IsArray) f.SetValue(o, Array.CreateInstance(f.FieldType.GetElementType(), 0));
                 else if (!typeof(Object).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(string) && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
                 {
                     var n = Activator.CreateInstance(f.FieldType);
@@ -456,6 +457,7 @@ namespace UnityEngine
         {
             if (v == null)
             {
+                if (type == typeof(string)) return "";
                 if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
                 if (typeof(Object).IsAssignableFrom(type) || type == typeof(string) || type.GetConstructor(Type.EmptyTypes) == null) return null;
                 var fresh = Activator.CreateInstance(type);

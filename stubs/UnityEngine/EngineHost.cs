@@ -64,6 +64,39 @@ namespace UnityEngine
             for (float t = 0; t < seconds - 1e-4f; t += dt) Engine.RunFrame(dt);
         }
 
+        /// <summary>Holds a key down for one frame, then lets it go.</summary>
+        public static void HoldKey(KeyCode key, float dt)
+        {
+            Input.held.Add(key);
+            Input.pressedThisFrame.Add(key);
+            Engine.RunFrame(dt);
+            Input.held.Remove(key);
+            Input.pressedThisFrame.Clear();
+            Engine.RunFrame(dt);
+        }
+
+        /// <summary>Sets the device's tilt (Input.acceleration.x).</summary>
+        public static void Tilt(float x) => Input.acceleration = new Vector3(x, 0, 0);
+
+        /// <summary>One pointer goes down on target, moves by delta over the given seconds, and goes up.</summary>
+        public static void Drag(MonoBehaviour target, Vector2 delta, float seconds, float dt)
+        {
+            var data = new EventSystems.PointerEventData { position = new Vector2(Screen.width / 2f, Screen.height / 2f) };
+            data.pressPosition = data.position;
+            (target as EventSystems.IPointerDownHandler)?.OnPointerDown(data);
+            int frames = Math.Max(1, (int)(seconds / dt));
+            for (int i = 0; i < frames; i++)
+            {
+                data.delta = delta / frames;
+                data.position += data.delta;
+                (target as EventSystems.IDragHandler)?.OnDrag(data);
+                Engine.RunFrame(dt);
+            }
+            data.delta = Vector2.zero;
+            (target as EventSystems.IPointerUpHandler)?.OnPointerUp(data);
+            Engine.RunFrame(dt);
+        }
+
         /// <summary>Ends the session as the player does on quit: PlayerPrefs are written.</summary>
         public static void Shutdown() => PlayerPrefs.Save();
     }

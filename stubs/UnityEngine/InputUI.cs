@@ -69,6 +69,7 @@ namespace UnityEngine
         }
     }
 
+    [Serializable]
     public struct Rect
     {
         public float x, y, width, height;

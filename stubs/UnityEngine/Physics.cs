@@ -9,6 +9,7 @@ namespace UnityEngine
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
 
+    [Serializable]
     public struct LayerMask
     {
         public int value;

@@ -63,7 +63,8 @@ namespace Host
                 }
                 if (!(c is Renderer))
                 {
-                    go.AddComponent<MeshFilter>();
+                    // A blank 40-unit tile: the grounds are laid end to end by their mesh's length.
+                    go.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { new Vector3(-20, 0, -20), new Vector3(20, 0, 20) } };
                     go.AddComponent<MeshRenderer>();
                 }
                 if (c is ParticleSystem) go.AddComponent<SpectrumColorReaction>();

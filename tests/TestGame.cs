@@ -37,5 +37,37 @@ namespace Tests
 
         public static string Tone(string path, double seconds, double hz = 440) =>
             WriteWav(path, seconds, t => 0.5 * Math.Sin(2 * Math.PI * hz * t));
+
+        /// <summary>A low thump every interval seconds, starting at the first interval, over silence.</summary>
+        public static string ClickTrack(string path, double seconds, double interval = 0.5) =>
+            WriteWav(path, seconds, t =>
+            {
+                double since = t % interval;
+                double click = t >= interval - 1e-9 && since < 0.08 ? 0.9 * Math.Exp(-since * 40) * Math.Sin(2 * Math.PI * 70 * since) : 0;
+                return click;
+            });
+
+        /// <summary>Boots the game on a music folder holding one click track and opens the menu.</summary>
+        public static void BootWithTrack(double seconds = 12)
+        {
+            var music = NewFolder("music");
+            ClickTrack(Path.Combine(music, "Clicks.wav"), seconds);
+            Host.GameScenes.Boot(NewFolder("data"), music);
+            UnityEngine.Random.InitState(7);
+            UnityEngine.EngineHost.RunSeconds(1f);
+        }
+
+        /// <summary>Chooses the first track, the level, the mode and the first car in the menu, and starts.</summary>
+        public static MusicRacer.Logic.MusicalLevelLogic StartLevel(string level, string mode)
+        {
+            var menu = UnityEngine.Object.FindObjectOfType<MusicRacer.Logic.StartMenuLogic>();
+            menu.SelectTrack(SoundUtils.TrackFinder.TracksData[0]);
+            menu.SelectLevel(Host.LevelScenes.StatePrefabs[level]);
+            menu.SelectMode("LevelMode_" + mode);
+            menu.SelectCharacter(Host.GameScenes.Cars[0]);
+            menu.StartConfiguratedLevel();
+            UnityEngine.EngineHost.RunSeconds(0.2f);
+            return UnityEngine.Object.FindObjectOfType<MusicRacer.Logic.MusicalLevelLogic>();
+        }
     }
 }

@@ -231,8 +231,8 @@ namespace Host
                 foreach (var control in new[] { "tapsControl", "accelControl" })
                     ((Component)Wiring.Fields(typeof(ControlUI)).First(f => f.Name == control).GetValue(controls)).gameObject.SetActive(false);
                 var taps = controls.GetComponentInChildren<TapsJoystickControl>(true);
-                Wiring.Button(taps.transform, "Left", taps.MoveLeft, "<");
-                Wiring.Button(taps.transform, "Right", taps.MoveRight, ">");
+                Wiring.Button(taps.transform, "Left", taps, nameof(taps.MoveLeft), "<");
+                Wiring.Button(taps.transform, "Right", taps, nameof(taps.MoveRight), ">");
 
                 var main = new GameObject("MainUI").AddComponent<MainUI>();
                 main.transform.SetParent(go.transform, false);
@@ -251,24 +251,24 @@ namespace Host
                 Wiring.Set(pause, "alphaLerpSpeed", 10f);
                 Component Field(object o, string n) => (Component)Wiring.Fields(o.GetType()).First(f => f.Name == n).GetValue(o);
                 GameObject Go(object o, string n) => (GameObject)Wiring.Fields(o.GetType()).First(f => f.Name == n).GetValue(o);
-                Wiring.Button(Go(pause, "pauseButton").transform, "Pause", pause.ShowPauseMenu, "||");
-                Wiring.Button(Go(pause, "pauseCinematicButton").transform, "Pause", pause.ShowPauseMenu, "||");
+                Wiring.Button(Go(pause, "pauseButton").transform, "Pause", pause, nameof(pause.ShowPauseMenu), "||");
+                Wiring.Button(Go(pause, "pauseCinematicButton").transform, "Pause", pause, nameof(pause.ShowPauseMenu), "||");
                 Go(pause, "pauseCinematicButton").SetActive(false);
                 var menu = new GameObject("Menu").AddComponent<CanvasGroup>();
                 menu.transform.SetParent(pause.transform, false);
                 Wiring.Set(pause, "menuCanvasGroup", menu);
-                Wiring.Button(menu.transform, "Resume", pause.HidePauseMenu);
-                Wiring.Button(menu.transform, "Restart", pause.Restart);
-                Wiring.Button(menu.transform, "Menu", pause.GoToMenu);
-                Wiring.Button(menu.transform, "Photo", pause.ScreenshotMode);
+                Wiring.Button(menu.transform, "Resume", pause, nameof(pause.HidePauseMenu));
+                Wiring.Button(menu.transform, "Restart", pause, nameof(pause.Restart));
+                Wiring.Button(menu.transform, "Menu", pause, nameof(pause.GoToMenu));
+                Wiring.Button(menu.transform, "Photo", pause, nameof(pause.ScreenshotMode));
                 menu.gameObject.SetActive(false);
                 Go(pause, "timerGameObject").SetActive(false);
 
                 var shot = wiring.Add<ScreenshotMenuUI>("ScreenshotMenuUI", go.transform, true);
                 Wiring.Set(module, "screenshotMenuUI", shot);
-                Wiring.Button(shot.transform, "TakePhoto", shot.TakeScreenshot);
-                Wiring.Button(Go(shot, "shareButton").transform, "Share", shot.ShareLastScreenshot);
-                Wiring.Button(shot.transform, "Close", shot.CloseMenu);
+                Wiring.Button(shot.transform, "TakePhoto", shot, nameof(shot.TakeScreenshot));
+                Wiring.Button(Go(shot, "shareButton").transform, "Share", shot, nameof(shot.ShareLastScreenshot));
+                Wiring.Button(shot.transform, "Close", shot, nameof(shot.CloseMenu));
                 shot.gameObject.SetActive(false);
 
                 var end = wiring.Add<EndScreenUI>("EndScreenUI", go.transform, true);
@@ -277,8 +277,8 @@ namespace Host
                 group.name = "EndScreen";
                 var stars = Enumerable.Range(1, 3).Select(i => { var s = new GameObject("Star" + i); s.transform.SetParent(group.transform, false); s.AddComponent<Text>().text = "*"; s.SetActive(false); return s; }).ToArray();
                 Wiring.Set(end, "stars", stars);
-                Wiring.Button(group.transform, "Restart", end.Restart);
-                Wiring.Button(group.transform, "Menu", end.GoToMenu);
+                Wiring.Button(group.transform, "Restart", end, nameof(end.Restart));
+                Wiring.Button(group.transform, "Menu", end, nameof(end.GoToMenu));
                 group.gameObject.SetActive(false);
 
                 var orbit = wiring.Add<OrbitalCameraUI>("OrbitalCameraUI", go.transform, true);

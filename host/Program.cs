@@ -76,7 +76,7 @@ namespace Host
         static MusicRacer.Logic.StartMenuLogic Menu() => UnityEngine.Object.FindObjectOfType<MusicRacer.Logic.StartMenuLogic>() ?? throw new InvalidOperationException("the menu is not open");
 
         /// <summary>Clicks the active button whose name or path ends with the given path.</summary>
-        static void Press(string path)
+        public static void Press(string path)
         {
             var button = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => b.isActiveAndEnabled && b.interactable && PathOf(b.transform).EndsWith(path))
                 ?? throw new InvalidOperationException("no active button " + path);

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.Events;
 using UnityEngine.UI;
 
 namespace Host
@@ -115,13 +114,13 @@ namespace Host
             f.SetValue(target, value);
         }
 
-        /// <summary>A button named name under parent that calls action, as a scene's OnClick entry does.</summary>
-        public static Button Button(Transform parent, string name, UnityAction action, string label = null)
+        /// <summary>A button named name under parent whose OnClick calls target's method, as a scene file's entry does.</summary>
+        public static Button Button(Transform parent, string name, UnityEngine.Object target, string method, string label = null)
         {
             var go = new GameObject(name);
             go.transform.SetParent(parent, false);
             var button = go.AddComponent<Button>();
-            button.onClick.AddListener(action);
+            EngineHost.AddPersistentListener(button.onClick, target, method);
             go.AddComponent<Text>().text = label ?? name;
             return button;
         }

@@ -48,13 +48,15 @@ namespace Tests
             });
 
         /// <summary>Boots the game on a music folder holding one click track and opens the menu.</summary>
-        public static void BootWithTrack(double seconds = 12)
+        public static string BootWithTrack(double seconds = 12, string data = null)
         {
             var music = NewFolder("music");
             ClickTrack(Path.Combine(music, "Clicks.wav"), seconds);
-            Host.GameScenes.Boot(NewFolder("data"), music);
+            data = data ?? NewFolder("data");
+            Host.GameScenes.Boot(data, music);
             UnityEngine.Random.InitState(7);
             UnityEngine.EngineHost.RunSeconds(1f);
+            return data;
         }
 
         /// <summary>Chooses the first track, the level, the mode and the first car in the menu, and starts.</summary>

@@ -64,6 +64,10 @@ namespace UnityEngine
             for (float t = 0; t < seconds - 1e-4f; t += dt) Engine.RunFrame(dt);
         }
 
+        /// <summary>Adds a listener as a scene file holds it: it is copied with the object, pointing at the copy of target.</summary>
+        public static void AddPersistentListener(Events.UnityEventBase unityEvent, Object target, string methodName) =>
+            unityEvent.m_PersistentCalls.Add(new Events.PersistentCall { target = target, methodName = methodName });
+
         /// <summary>Holds a key down for one frame, then lets it go.</summary>
         public static void HoldKey(KeyCode key, float dt)
         {

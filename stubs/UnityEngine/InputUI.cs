@@ -3,6 +3,7 @@
 // UI objects keep their texts, colours and events and draw nothing.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.Events;
 
 namespace UnityEngine
@@ -111,22 +112,49 @@ namespace UnityEngine
 
 namespace UnityEngine.Events
 {
-    public class UnityEvent
+    /// <summary>A listener set in a scene file: copied with its object, its target mapped to the copy.</summary>
+    [Serializable]
+    public class PersistentCall
     {
-        readonly List<UnityAction> listeners = new List<UnityAction>();
+        public Object target;
+        public string methodName;
+    }
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        [SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+        /// <summary>Calls the scene's listeners, each with the event's argument where its method takes one.</summary>
+        protected void InvokePersistent(object[] args)
+        {
+            foreach (var call in m_PersistentCalls.ToArray())
+            {
+                if (call.target == null) continue;
+                var method = call.target.GetType().GetMethods().First(m => m.Name == call.methodName && m.GetParameters().Length <= args.Length);
+                method.Invoke(call.target, args.Take(method.GetParameters().Length).ToArray());
+            }
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        [NonSerialized] readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void RemoveAllListeners() => listeners.Clear();
-        public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
+        public void Invoke() { InvokePersistent(new object[0]); foreach (var l in listeners.ToArray()) l(); }
     }
 
-    public class UnityEvent<T0>
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
     {
-        readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+        [NonSerialized] readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
         public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
         public void RemoveAllListeners() => listeners.Clear();
-        public void Invoke(T0 arg) { foreach (var l in listeners.ToArray()) l(arg); }
+        public void Invoke(T0 arg) { InvokePersistent(new object[] { arg }); foreach (var l in listeners.ToArray()) l(arg); }
     }
 }
 
@@ -155,8 +183,9 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEvent { }
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        [Serializable] public class ButtonClickedEvent : UnityEvent { }
+        [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
     }
 }
 

@@ -1,0 +1,157 @@
+using System.Collections.Generic;
+using System.Linq;
+using Host;
+using MusicRacer.Characters;
+using MusicRacer.LevelModules.LevelContents;
+using MusicRacer.Logic;
+using MusicRacer.Managers;
+using MusicRacer.PlayerInfo;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class LevelPlayTests
+    {
+        static List<string> CaptureOutput()
+        {
+            var lines = new List<string>();
+            EngineHost.Output = lines.Add;
+            return lines;
+        }
+
+        static T Content<T>(MusicalLevelLogic logic, string prefabField) where T : LevelContentObj
+        {
+            var obj = (T)Object.Instantiate((LevelContentObj)Wiring.Fields(logic.ContentGenerator.GetType()).First(f => f.Name == prefabField).GetValue(logic.ContentGenerator));
+            obj.CoordsGoComponent.Coords = logic.Coords;
+            return obj;
+        }
+
+        [Fact]
+        public void ALevelChosenInTheMenuPlaysToTheEndScreenAndPaysCoins()
+        {
+            TestGame.BootWithTrack(10);
+            var output = CaptureOutput();
+            var logic = TestGame.StartLevel("Legacy", "Standard");
+            Assert.Equal("Legacy", SceneManager.GetActiveScene().name);
+            Assert.IsType<MusicalLevelState>(MainManager.MainStateMachine.State);
+            Assert.NotNull(logic.Character);
+
+            EngineHost.RunSeconds(12f);
+            var judge = logic.Judge;
+            Assert.True(judge.Scores > 0);
+            Assert.NotNull(GameObject.Find("EndScreen"));
+            int stars = Object.FindObjectsOfType<Text>().Count(t => t.name.StartsWith("Star"));
+            Assert.Equal(judge.GetStarsCount(), stars);
+            Assert.Contains("analytics: level_win", output);
+
+            PlayerStorage.CurrData = null;
+            Assert.Equal(judge.Scores + judge.Combo, PlayerStorage.CurrData.coins);
+        }
+
+        [Fact]
+        public void JudgeScoresCrystalsPunishesPillarsAndCapsStarsAfterAHit()
+        {
+            TestGame.BootWithTrack(10);
+            var logic = TestGame.StartLevel("Legacy", "Standard");
+            var judge = logic.Judge;
+            logic.Pause();
+            int max = logic.ContentGenerator.MaxCrystalsCount;
+
+            for (int i = 0; i < max; i++) judge.OnDetected(Content<Crystal>(logic, "crystal_prefab"));
+            Assert.Equal(2 * max, judge.Scores);
+            Assert.Equal(2 * max, judge.Combo);
+            Assert.Equal(3, judge.GetStarsCount());
+
+            judge.OnDetected(Content<Pillar>(logic, "pillar_prefab"));
+            Assert.Equal(2 * max - 20, judge.Scores);
+            Assert.Equal(0, judge.Combo);
+            for (int i = 0; i < 10; i++) judge.OnDetected(Content<Crystal>(logic, "crystal_prefab"));
+            Assert.Equal(2 * max, judge.Scores);
+            Assert.Equal(2, judge.GetStarsCount());
+            Assert.False(judge.IsOutro());
+
+            TestGame.BootWithTrack(10);
+            var hard = TestGame.StartLevel("Legacy", "Hard");
+            var output = CaptureOutput();
+            EngineHost.RunSeconds(0.1f);
+            hard.Judge.OnDetected(Content<Pillar>(hard, "pillar_prefab"));
+            Assert.True(hard.Judge.IsOutro());
+            Assert.Contains("analytics: level_fail", output);
+        }
+
+        [Fact]
+        public void FreeRunsScoreNothing()
+        {
+            TestGame.BootWithTrack(10);
+            var logic = TestGame.StartLevel("Legacy", "Free");
+            logic.Judge.OnDetected(Content<Crystal>(logic, "crystal_prefab"));
+            logic.Judge.OnDetected(Content<Pillar>(logic, "pillar_prefab"));
+            Assert.Equal(0, logic.Judge.Scores);
+            Assert.True(logic.ContentGenerator.MaxCrystalsCount > 0);
+        }
+
+        [Fact]
+        public void PauseCountsDownThenRestartAndMenuReturnToTheirStates()
+        {
+            TestGame.BootWithTrack(10);
+            var logic = TestGame.StartLevel("Legacy", "Standard");
+            EngineHost.RunSeconds(3f);
+            Program.Press("Pause");
+            EngineHost.RunFrame(0.05f);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.True(logic.AudioPlayerObj.IsPaused());
+            float audioTime = logic.AudioPlayerObj.Time_sec;
+
+            Program.Press("Resume");
+            var counts = new HashSet<string>();
+            for (int i = 0; i < 60; i++) { EngineHost.RunFrame(1f / 30f); var t = Object.FindObjectsOfType<Text>().FirstOrDefault(x => x.name == "timerLabel"); if (t != null) counts.Add(t.text); }
+            Assert.Superset(new HashSet<string> { "3", "2", "1" }, counts);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.False(logic.AudioPlayerObj.IsPaused());
+            Assert.True(logic.AudioPlayerObj.Time_sec > audioTime);
+
+            Program.Press("Pause");
+            Program.Press("Restart");
+            EngineHost.RunSeconds(0.5f);
+            var restarted = Object.FindObjectOfType<MusicalLevelLogic>();
+            Assert.NotSame(logic, restarted);
+            Assert.Same(logic.State, restarted.State);
+            Assert.True(restarted.AudioPlayerObj.Time_sec < 0.5f);
+
+            Program.Press("Pause");
+            Program.Press("Menu");
+            EngineHost.RunSeconds(0.5f);
+            Assert.IsType<StartMenuState>(MainManager.MainStateMachine.State);
+            Assert.True(SceneManager.GetSceneByName(GameScenes.MenuScene).isLoaded);
+            Assert.False(SceneManager.GetSceneByName("Legacy").isLoaded);
+            Assert.Equal(1f, Time.timeScale);
+        }
+
+        [Fact]
+        public void SteeringMovesTheCarAcrossLanes()
+        {
+            var data = TestGame.BootWithTrack(10);
+            var logic = TestGame.StartLevel("Legacy", "Standard");
+            var car = (SplineCar)logic.Character;
+            EngineHost.RunSeconds(1f);
+            EngineHost.HoldKey(KeyCode.RightArrow, 1f / 30f);
+            EngineHost.RunSeconds(1f);
+            Assert.Equal(car.slideLen, car.modelContainer.localPosition.x, 1);
+            EngineHost.HoldKey(KeyCode.LeftArrow, 1f / 30f);
+            EngineHost.HoldKey(KeyCode.LeftArrow, 1f / 30f);
+            EngineHost.RunSeconds(1f);
+            Assert.Equal(-car.slideLen, car.modelContainer.localPosition.x, 1);
+
+            PlayerPrefs.SetString("ControlCurrent", "ControlTilt");
+            PlayerPrefs.Save();
+            TestGame.BootWithTrack(10, data);
+            car = (SplineCar)TestGame.StartLevel("Legacy", "Standard").Character;
+            EngineHost.Tilt(0.1f);
+            EngineHost.RunSeconds(1f);
+            Assert.Equal(Mathf.Clamp(0.1f * 4f * car.slideLen, car.slideMin, car.slideMax), car.modelContainer.localPosition.x, 1);
+        }
+    }
+}

@@ -262,7 +262,9 @@ namespace Host
                 Wiring.Button(menu.transform, "Menu", pause, nameof(pause.GoToMenu));
                 Wiring.Button(menu.transform, "Photo", pause, nameof(pause.ScreenshotMode));
                 menu.gameObject.SetActive(false);
-                Go(pause, "timerGameObject").SetActive(false);
+                var timer = Go(pause, "timerGameObject");
+                Field(pause, "timerLabel").transform.SetParent(timer.transform, false);
+                timer.SetActive(false);
 
                 var shot = wiring.Add<ScreenshotMenuUI>("ScreenshotMenuUI", go.transform, true);
                 Wiring.Set(module, "screenshotMenuUI", shot);

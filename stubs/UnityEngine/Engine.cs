@@ -401,11 +401,15 @@ namespace UnityEngine
 
     internal static class Serialization
     {
+        /// <summary>
+        /// The fields that Unity keeps: public or [SerializeField] ones of serializable types; for the
+        /// engine's own types (this stand-in), all their state, as Unity serializes its built-in components.
+        /// </summary>
         internal static IEnumerable<FieldInfo> SerializedFields(Type type)
         {
             for (var t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component) && t != typeof(object); t = t.BaseType)
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && IsSerializable(f.FieldType))
+                    if (!f.IsNotSerialized && !f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), false) || t.Assembly == typeof(Object).Assembly) && IsSerializable(f.FieldType))
                         yield return f;
         }
 

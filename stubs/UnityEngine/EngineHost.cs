@@ -10,7 +10,26 @@ namespace UnityEngine
     public static class EngineHost
     {
         public static string DataFolder { get; private set; } = Path.Combine(Path.GetTempPath(), "musicracer-data");
-        public static string MusicFolder { get; set; } = "";
+        static string musicFolder = "";
+
+        /// <summary>
+        /// The device's music folder. The device's Pictures folder is "Pictures" under the data folder;
+        /// both are what Environment.SpecialFolder.MyMusic and MyPictures give, as on the device.
+        /// </summary>
+        public static string MusicFolder
+        {
+            get => musicFolder;
+            set
+            {
+                musicFolder = value;
+                var config = Path.Combine(DataFolder, "xdg");
+                Directory.CreateDirectory(config);
+                Directory.CreateDirectory(Path.Combine(DataFolder, "Pictures"));
+                File.WriteAllText(Path.Combine(config, "user-dirs.dirs"),
+                    $"XDG_MUSIC_DIR=\"{value}\"\nXDG_PICTURES_DIR=\"{Path.Combine(DataFolder, "Pictures")}\"\n");
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
+            }
+        }
         public static bool QuitRequested { get; set; }
         /// <summary>Where the stand-ins print what a device would show or do (OpenURL, vibration, ...).</summary>
         public static Action<string> Output { get; set; } = Console.WriteLine;

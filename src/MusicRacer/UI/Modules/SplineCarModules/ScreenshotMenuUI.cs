@@ -62,8 +62,8 @@ namespace MusicRacer.UI.Modules.SplineCarModules {
       // Capture writes asynchronously; the one-second wait gives the file time to exist before
       // copying.
       yield return new WaitForSecondsRealtime( 1 );
-      string startPath ="/storage/emulated/0/Android/data/com.solmevo.music_racer/files/"+ filename;
-      string endPath = "/storage/emulated/0/Pictures/" + filename;
+      string startPath = Application.persistentDataPath + "/" + filename;
+      string endPath = System.Environment.GetFolderPath( System.Environment.SpecialFolder.MyPictures ) + "/" + filename;
       // Copy throws if the name already exists; names come from only 100000 random values.
       File.Copy( startPath, endPath );
       File.Delete( startPath );

@@ -98,6 +98,9 @@ namespace Host
             Wiring.Set(logic, "_coordsObserverTr", observer.CoordsTrObj);
             wiring.Wire(creator, false);
             wiring.Wire(logic, false);
+            // Scenery that the low qualities leave out.
+            var decoration = new GameObject("Decoration").AddComponent<MusicRacer.QualityDisabler>();
+            decoration.targetQuality = new[] { "QualityLow", "QualityMinimal" };
             var grid = logic.GetComponentInChildren<TetraGrid>(true);
             if (grid != null) Wiring.Set(grid, "generatorComponent", grid.gameObject.AddComponent<TetraChunkDefaultGenerator>());
             foreach (var c in scene.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Component>(true)).ToList())
@@ -279,6 +282,8 @@ namespace Host
                 group.name = "EndScreen";
                 var stars = Enumerable.Range(1, 3).Select(i => { var s = new GameObject("Star" + i); s.transform.SetParent(group.transform, false); s.AddComponent<Text>().text = "*"; s.SetActive(false); return s; }).ToArray();
                 Wiring.Set(end, "stars", stars);
+                foreach (var f in new[] { "trackInfoLabel", "beatsCountValue", "comboValue", "scoresValue" }) Field(end, f).transform.SetParent(group.transform, false);
+                Go(end, "statsGo").transform.SetParent(group.transform, false);
                 Wiring.Button(group.transform, "Restart", end, nameof(end.Restart));
                 Wiring.Button(group.transform, "Menu", end, nameof(end.GoToMenu));
                 group.gameObject.SetActive(false);

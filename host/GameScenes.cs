@@ -31,7 +31,7 @@ namespace Host
             EngineHost.Reset(dataFolder);
             EngineHost.MusicFolder = musicFolder;
             PlayerStorage.CurrData = null;
-            EngineHost.RegisterScene(MenuScene, BuildMenuScene);
+            EngineHost.RegisterScene(MenuScene, scene => Host.MenuScene.Build());
             var startMenuState = EngineHost.MakePrefab("StartMenuState", go => go.AddComponent<StartMenuState>().sceneName = MenuScene);
             LevelScenes.Register(startMenuState.GetComponent<StartMenuState>());
             Cars = Characters.Select(c => LevelScenes.MakeCarPrefab(c.itemName)).ToArray();
@@ -45,14 +45,8 @@ namespace Host
                 new GameObject("FirebaseController").AddComponent<FirebaseController>();
                 var store = new GameObject("PlayerStore").AddComponent<PlayerStore>();
                 store.defaultCharacters = new List<PriceItem> { Characters[0] };
-                store.defaultLevels = new List<PriceItem>();
+                store.defaultLevels = LevelScenes.Levels.Select(level => new PriceItem { itemName = level, itemAlias = level }).ToList();
             });
-        }
-
-        static void BuildMenuScene(Scene scene)
-        {
-            new GameObject("SceneEntryPoint").AddComponent<SceneEntryPoint>();
-            new GameObject("StartMenuLogic").AddComponent<StartMenuLogic>();
         }
 
         /// <summary>Sets a serialized field, as the scene file does.</summary>

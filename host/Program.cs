@@ -56,6 +56,8 @@ namespace Host
                         case "car": Menu().SelectCharacter(GameScenes.Cars[Array.FindIndex(GameScenes.Characters, c => c.itemName == parts[1])]); break;
                         case "start": Menu().StartConfiguratedLevel(); EngineHost.RunSeconds(0.5f, Step); break;
                         case "press": Press(parts[1]); EngineHost.RunFrame(Step); break;
+                        case "pick": Pick(parts[1]); EngineHost.RunFrame(Step); break;
+                        case "type": Type(parts[1]); EngineHost.RunFrame(Step); break;
                         case "key": EngineHost.HoldKey(parts[1] == "left" ? KeyCode.LeftArrow : KeyCode.RightArrow, Step); break;
                         case "tilt": EngineHost.Tilt(float.Parse(parts[1], CultureInfo.InvariantCulture)); EngineHost.RunFrame(Step); break;
                         case "drag": Drag(parts[1]); break;
@@ -81,6 +83,28 @@ namespace Host
             var button = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().FirstOrDefault(b => b.isActiveAndEnabled && b.interactable && PathOf(b.transform).EndsWith(path))
                 ?? throw new InvalidOperationException("no active button " + path);
             button.onClick.Invoke();
+        }
+
+        /// <summary>Clicks the row of a list that shows the given text: the nearest button above that text.</summary>
+        public static void Pick(string text)
+        {
+            var label = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().FirstOrDefault(t => t.isActiveAndEnabled && t.text == text)
+                ?? throw new InvalidOperationException("no active text " + text);
+            for (var t = label.transform; t != null; t = t.parent)
+            {
+                var button = t.GetComponent<UnityEngine.UI.Button>();
+                if (button != null) { button.onClick.Invoke(); return; }
+            }
+            throw new InvalidOperationException("no button holds " + text);
+        }
+
+        /// <summary>"FIELD TEXT": types into the active input field of that name (an empty TEXT clears it).</summary>
+        public static void Type(string args)
+        {
+            var parts = args.Split(' ', 2);
+            var field = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.InputField>().FirstOrDefault(f => f.isActiveAndEnabled && PathOf(f.transform).EndsWith(parts[0]))
+                ?? throw new InvalidOperationException("no active field " + parts[0]);
+            field.text = parts.Length > 1 ? parts[1] : "";
         }
 
         /// <summary>Drags one pointer across the first active panel that takes drags: "dx,dy" pixels over half a second.</summary>
@@ -110,6 +134,8 @@ namespace Host
             if (loading != null) Console.WriteLine("  [loading screen]");
             foreach (var text in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.isActiveAndEnabled && t.text != ""))
                 Console.WriteLine($"  {PathOf(text.transform)}: {text.text}");
+            foreach (var mark in UnityEngine.Object.FindObjectsOfType<UIUtils.ImageColorSetter>().Where(m => m.isActiveAndEnabled && m.state))
+                Console.WriteLine($"  {PathOf(mark.transform)}: on");
         }
     }
 }

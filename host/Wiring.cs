@@ -115,12 +115,12 @@ namespace Host
         }
 
         /// <summary>A button named name under parent whose OnClick calls target's method, as a scene file's entry does.</summary>
-        public static Button Button(Transform parent, string name, UnityEngine.Object target, string method, string label = null)
+        public static Button Button(Transform parent, string name, UnityEngine.Object target, string method, string label = null, string argument = null)
         {
             var go = new GameObject(name);
             go.transform.SetParent(parent, false);
             var button = go.AddComponent<Button>();
-            EngineHost.AddPersistentListener(button.onClick, target, method);
+            EngineHost.AddPersistentListener(button.onClick, target, method, argument);
             go.AddComponent<Text>().text = label ?? name;
             return button;
         }

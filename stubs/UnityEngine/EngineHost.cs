@@ -84,8 +84,8 @@ namespace UnityEngine
         }
 
         /// <summary>Adds a listener as a scene file holds it: it is copied with the object, pointing at the copy of target.</summary>
-        public static void AddPersistentListener(Events.UnityEventBase unityEvent, Object target, string methodName) =>
-            unityEvent.m_PersistentCalls.Add(new Events.PersistentCall { target = target, methodName = methodName });
+        public static void AddPersistentListener(Events.UnityEventBase unityEvent, Object target, string methodName, string argument = null) =>
+            unityEvent.m_PersistentCalls.Add(new Events.PersistentCall { target = target, methodName = methodName, argument = argument });
 
         /// <summary>Holds a key down for one frame, then lets it go.</summary>
         public static void HoldKey(KeyCode key, float dt)

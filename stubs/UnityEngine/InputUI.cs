@@ -93,7 +93,10 @@ namespace UnityEngine
         public bool blocksRaycasts { get; set; } = true;
     }
 
-    public class Canvas : Behaviour { }
+    public class Canvas : Behaviour
+    {
+        public Camera worldCamera { get; set; }
+    }
 
     public class Sprite : Object { }
 
@@ -118,6 +121,8 @@ namespace UnityEngine.Events
     {
         public Object target;
         public string methodName;
+        /// <summary>The argument that the scene file gives the call, if any; else the event's own.</summary>
+        public string argument;
     }
 
     [Serializable]
@@ -131,8 +136,9 @@ namespace UnityEngine.Events
             foreach (var call in m_PersistentCalls.ToArray())
             {
                 if (call.target == null) continue;
-                var method = call.target.GetType().GetMethods().First(m => m.Name == call.methodName && m.GetParameters().Length <= args.Length);
-                method.Invoke(call.target, args.Take(method.GetParameters().Length).ToArray());
+                var given = call.argument != null ? new object[] { call.argument } : args;
+                var method = call.target.GetType().GetMethods().First(m => m.Name == call.methodName && m.GetParameters().Length <= given.Length);
+                method.Invoke(call.target, given.Take(method.GetParameters().Length).ToArray());
             }
         }
     }
@@ -179,6 +185,43 @@ namespace UnityEngine.UI
     public class Selectable : Behaviour
     {
         public bool interactable { get; set; } = true;
+    }
+
+    /// <summary>A text field: setting text to a new value fires onValueChanged, as typing does.</summary>
+    public class InputField : Selectable
+    {
+        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        [SerializeField] string m_Text = "";
+        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public string text
+        {
+            get => m_Text;
+            set
+            {
+                if (m_Text == (value ?? "")) return;
+                m_Text = value ?? "";
+                m_OnValueChanged.Invoke(m_Text);
+            }
+        }
+    }
+
+    public class ScrollRect : Behaviour
+    {
+        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
+        [SerializeField] ScrollRectEvent m_OnValueChanged = new ScrollRectEvent();
+        float position = 1f;
+        public ScrollRectEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public float verticalNormalizedPosition
+        {
+            get => position;
+            set
+            {
+                if (position == value) return;
+                position = value;
+                m_OnValueChanged.Invoke(new Vector2(0, value));
+            }
+        }
     }
 
     public class Button : Selectable

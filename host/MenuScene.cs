@@ -149,10 +149,71 @@ namespace Host
             Wiring.Button(colors.transform, "BodyColor", colors, nameof(colors.ShowPickerForBody));
             Wiring.Button(colors.transform, "DisksColor", colors, nameof(colors.ShowPickerForDisks));
 
+            BuildSettings(ui);
+
+            var gdpr = Child<GDPRConsentUI>(ui, "GDPRConsentUI");
+            var window = Child<CanvasGroup>(gdpr.transform, "ConsentWindow");
+            var fader = window.gameObject.AddComponent<CanvasGroupASetter>();
+            Wiring.Set(fader, "group", window);
+            Wiring.Set(gdpr, "window", fader);
+            Label(window.transform, "question", "Allow personalised ads?");
+            Wiring.Button(window.transform, "Agree", gdpr, nameof(gdpr.SetConsent), null, "1");
+            Wiring.Button(window.transform, "Disagree", gdpr, nameof(gdpr.SetConsent), null, "0");
+
             var info = Child<InfoUI>(ui, "InfoUI");
             Wiring.Set(info, "coinsLabel", Label(info.transform, "coinsLabel"));
             var join = Child<JoinUsUI>(ui, "JoinUsUI");
             Wiring.Button(join.transform, "JoinUs", join, nameof(join.OnButtonClick), "Join us");
+        }
+
+        /// <summary>The settings panel, opened and closed by its button, with one row per setting.</summary>
+        static void BuildSettings(Transform ui)
+        {
+            var settings = Child<SettingsUI>(ui, "SettingsUI");
+            var panel = Child<CanvasGroup>(settings.transform, "SettingsPanel");
+            Wiring.Set(settings, "group", panel);
+            Wiring.Set(settings, "lerpSpeed", 8f);
+            Wiring.Button(settings.transform, "Settings", settings, nameof(settings.ToggleMenu));
+            T Row<T>(string name) where T : SettingsElemUI
+            {
+                var row = Child<T>(panel.transform, name);
+                Wiring.Set(row, "settingsUI", settings);
+                return row;
+            }
+            void Choice<T>(string name, params string[] options) where T : SettingsElemUI
+            {
+                var row = Row<T>(name);
+                var dropdown = Child<Dropdown>(row.transform, "dropdown");
+                dropdown.options = options.Select(o => new Dropdown.OptionData(o)).ToList();
+                dropdown.captionText = Label(dropdown.transform, "value");
+                Wiring.Set(row, "dropdown", dropdown);
+            }
+            void Check<T>(string name) where T : SettingsElemUI
+            {
+                var row = Row<T>(name);
+                Wiring.Set(row, "toggle", Child<Toggle>(row.transform, "toggle"));
+            }
+            void Steps<T>(string name) where T : SettingsElemUI
+            {
+                var row = Row<T>(name);
+                Wiring.Set(row, "valueText", Label(row.transform, "value"));
+                Wiring.Button(row.transform, "Less", row, "ChangeValue", "-", "-0.1");
+                Wiring.Button(row.transform, "More", row, "ChangeValue", "+", "0.1");
+            }
+            Choice<BloomUI>("Bloom", "High", "Low");
+            Check<BlurUI>("Blur");
+            Steps<CameraDistanceUI>("CameraDistance");
+            Choice<CameraShakeUI>("CameraShake", "Very high", "High", "Medium", "Low");
+            Choice<MusicRacer.UI.ControlUI>("Control", "Tilt", "Taps");
+            Choice<LanguageUI>("Language", "English", "Russian");
+            Check<PersonalizedAdsUI>("PersonalizedAds");
+            Choice<QualityUI>("Quality", "High", "Medium", "Low", "Minimal");
+            Steps<ResolutionScalingUI>("ResolutionScaling");
+            Check<SnowUI>("Snow");
+            Check<SoundEffectsUI>("SoundEffects");
+            Check<VibrationUI>("Vibration");
+            Choice<VsyncUI>("Vsync", "Every frame", "Every second frame");
+            panel.gameObject.SetActive(false);
         }
     }
 }

@@ -58,6 +58,7 @@ namespace Host
                         case "press": Press(parts[1]); EngineHost.RunFrame(Step); break;
                         case "pick": Pick(parts[1]); EngineHost.RunFrame(Step); break;
                         case "type": Type(parts[1]); EngineHost.RunFrame(Step); break;
+                        case "set": Set(parts[1]); EngineHost.RunFrame(Step); break;
                         case "key": EngineHost.HoldKey(parts[1] == "left" ? KeyCode.LeftArrow : KeyCode.RightArrow, Step); break;
                         case "tilt": EngineHost.Tilt(float.Parse(parts[1], CultureInfo.InvariantCulture)); EngineHost.RunFrame(Step); break;
                         case "drag": Drag(parts[1]); break;
@@ -107,6 +108,19 @@ namespace Host
             field.text = parts.Length > 1 ? parts[1] : "";
         }
 
+        /// <summary>"CONTROL VALUE": sets the active toggle (on/off) or drop-down (option text) of that name, as a tap does.</summary>
+        public static void Set(string args)
+        {
+            var parts = args.Split(' ', 2);
+            var toggle = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Toggle>().FirstOrDefault(t => t.isActiveAndEnabled && PathOf(t.transform).EndsWith(parts[0]));
+            if (toggle != null) { toggle.isOn = parts[1] == "on"; return; }
+            var dropdown = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Dropdown>().FirstOrDefault(d => d.isActiveAndEnabled && PathOf(d.transform).EndsWith(parts[0]))
+                ?? throw new InvalidOperationException("no active control " + parts[0]);
+            int index = dropdown.options.FindIndex(o => o.text == parts[1]);
+            if (index < 0) throw new InvalidOperationException("no option " + parts[1]);
+            dropdown.value = index;
+        }
+
         /// <summary>Drags one pointer across the first active panel that takes drags: "dx,dy" pixels over half a second.</summary>
         static void Drag(string delta)
         {
@@ -134,6 +148,8 @@ namespace Host
             if (loading != null) Console.WriteLine("  [loading screen]");
             foreach (var text in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>().Where(t => t.isActiveAndEnabled && t.text != ""))
                 Console.WriteLine($"  {PathOf(text.transform)}: {text.text}");
+            foreach (var toggle in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Toggle>().Where(t => t.isActiveAndEnabled))
+                Console.WriteLine($"  {PathOf(toggle.transform)}: {(toggle.isOn ? "[x]" : "[ ]")}");
             foreach (var mark in UnityEngine.Object.FindObjectsOfType<UIUtils.ImageColorSetter>().Where(m => m.isActiveAndEnabled && m.state))
                 Console.WriteLine($"  {PathOf(mark.transform)}: on");
         }

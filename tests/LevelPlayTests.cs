@@ -65,7 +65,9 @@ namespace Tests
             Assert.Equal(2 * max, judge.Combo);
             Assert.Equal(3, judge.GetStarsCount());
 
+            var vibrations = CaptureOutput();
             judge.OnDetected(Content<Pillar>(logic, "pillar_prefab"));
+            Assert.Contains("vibrate: 100 ms", vibrations);
             Assert.Equal(2 * max - 20, judge.Scores);
             Assert.Equal(0, judge.Combo);
             for (int i = 0; i < 10; i++) judge.OnDetected(Content<Crystal>(logic, "crystal_prefab"));

@@ -138,7 +138,9 @@ namespace UnityEngine.Events
                 if (call.target == null) continue;
                 var given = call.argument != null ? new object[] { call.argument } : args;
                 var method = call.target.GetType().GetMethods().First(m => m.Name == call.methodName && m.GetParameters().Length <= given.Length);
-                method.Invoke(call.target, given.Take(method.GetParameters().Length).ToArray());
+                var parameters = method.GetParameters();
+                method.Invoke(call.target, given.Take(parameters.Length).Select((a, i) =>
+                    a is string text && parameters[i].ParameterType != typeof(string) ? Convert.ChangeType(text, parameters[i].ParameterType, System.Globalization.CultureInfo.InvariantCulture) : a).ToArray());
             }
         }
     }
@@ -202,6 +204,51 @@ namespace UnityEngine.UI
                 if (m_Text == (value ?? "")) return;
                 m_Text = value ?? "";
                 m_OnValueChanged.Invoke(m_Text);
+            }
+        }
+    }
+
+    /// <summary>A check box: setting isOn to a new value fires onValueChanged, as a tap does.</summary>
+    public class Toggle : Selectable
+    {
+        [Serializable] public class ToggleEvent : UnityEvent<bool> { }
+        [SerializeField] ToggleEvent m_OnValueChanged = new ToggleEvent();
+        [SerializeField] bool m_IsOn;
+        public ToggleEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public bool isOn
+        {
+            get => m_IsOn;
+            set
+            {
+                if (m_IsOn == value) return;
+                m_IsOn = value;
+                m_OnValueChanged.Invoke(value);
+            }
+        }
+    }
+
+    /// <summary>A drop-down list: setting value to a new index shows that option in the caption and fires onValueChanged.</summary>
+    public class Dropdown : Selectable
+    {
+        [Serializable] public class OptionData { public string text; public OptionData(string text) { this.text = text; } }
+        [Serializable] public class DropdownEvent : UnityEvent<int> { }
+        [SerializeField] DropdownEvent m_OnValueChanged = new DropdownEvent();
+        [SerializeField] int m_Value;
+        [SerializeField] List<OptionData> m_Options = new List<OptionData>();
+        [SerializeField] Text m_CaptionText;
+        public DropdownEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public List<OptionData> options { get => m_Options; set => m_Options = value; }
+        public Text captionText { get => m_CaptionText; set => m_CaptionText = value; }
+        public int value
+        {
+            get => m_Value;
+            set
+            {
+                value = Math.Max(0, Math.Min(value, m_Options.Count - 1));
+                if (m_CaptionText != null && m_Options.Count > 0) m_CaptionText.text = m_Options[value].text;
+                if (m_Value == value) return;
+                m_Value = value;
+                m_OnValueChanged.Invoke(value);
             }
         }
     }

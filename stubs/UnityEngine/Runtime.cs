@@ -84,6 +84,11 @@ namespace UnityEngine
         static string Dir(string name) { var d = Path.Combine(EngineHost.DataFolder, name); Directory.CreateDirectory(d); return d; }
     }
 
+    public static class QualitySettings
+    {
+        public static int vSyncCount { get; set; } = 1;
+    }
+
     public struct Resolution
     {
         public int width, height, refreshRate;

@@ -97,6 +97,7 @@ namespace MusicRacer.Logic
                     // One hit drops the race from clear for good, capping stars at two and ending
                     // Hard mode.
                     IsClearRace = false;
+                    Vibrate(100);
                 }
 
                 ((Pillar)obj).DestroyPillar(Logic.Character);

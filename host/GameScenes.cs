@@ -45,7 +45,15 @@ namespace Host
                 new GameObject("FirebaseController").AddComponent<FirebaseController>();
                 var store = new GameObject("PlayerStore").AddComponent<PlayerStore>();
                 store.defaultCharacters = new List<PriceItem> { Characters[0] };
-                store.defaultLevels = LevelScenes.Levels.Select(level => new PriceItem { itemName = level, itemAlias = level }).ToList();
+                var levels = LevelScenes.Levels.Select(level => new PriceItem { itemName = level, itemAlias = level, achievement_id = "ACHIEVEMENT_ID_LEVEL_" + level.ToUpperInvariant() }).ToList();
+                store.defaultLevels = levels;
+                new GameObject("GPGManager").AddComponent<GPGManager>();
+                new GameObject("GPGAutoCloudSaving").AddComponent<GPGAutoCloudSaving>();
+                var achievements = new GameObject("AchievementsManager").AddComponent<AchievementsManager>();
+                achievements.allCharacters = Characters.ToList();
+                achievements.allLevels = levels;
+                new GameObject("AppodealAdManager").AddComponent<AppodealAdManager>();
+                new GameObject("IAPManager").AddComponent<IAPManager>();
             });
         }
 

@@ -160,6 +160,13 @@ namespace Host
             Wiring.Button(window.transform, "Agree", gdpr, nameof(gdpr.SetConsent), null, "1");
             Wiring.Button(window.transform, "Disagree", gdpr, nameof(gdpr.SetConsent), null, "0");
 
+            var achievements = Child<AchievementsUI>(ui, "AchievementsUI");
+            Wiring.Set(achievements, "button", Wiring.Button(achievements.transform, "Achievements", achievements, nameof(achievements.OnClick)).gameObject);
+            var noAds = Child<NoAdsUI>(ui, "NoAdsUI");
+            Wiring.Set(noAds, "button", Wiring.Button(noAds.transform, "NoAds", noAds, nameof(noAds.OnNoAdsClick), "No ads").gameObject);
+            var freeCoins = Child<FreeCoinsUI>(ui, "FreeCoinsUI");
+            Wiring.Set(freeCoins, "button", Wiring.Button(freeCoins.transform, "FreeCoins", freeCoins, nameof(freeCoins.OnButtonClick), "+100").gameObject);
+
             var info = Child<InfoUI>(ui, "InfoUI");
             Wiring.Set(info, "coinsLabel", Label(info.transform, "coinsLabel"));
             var join = Child<JoinUsUI>(ui, "JoinUsUI");
@@ -213,6 +220,14 @@ namespace Host
             Check<SoundEffectsUI>("SoundEffects");
             Check<VibrationUI>("Vibration");
             Choice<VsyncUI>("Vsync", "Every frame", "Every second frame");
+            var cloud = Row<CloudSaveUI>("CloudSave");
+            var spinner = Child<CanvasGroup>(cloud.transform, "loader").gameObject.AddComponent<CanvasGroupASetter>();
+            Wiring.Set(cloud, "loaderSpinner", spinner);
+            var cloudButtons = new GameObject("buttons");
+            cloudButtons.transform.SetParent(cloud.transform, false);
+            Wiring.Set(cloud, "buttons", cloudButtons);
+            Wiring.Button(cloudButtons.transform, "Save", cloud, nameof(cloud.SaveToCloud));
+            Wiring.Button(cloudButtons.transform, "Load", cloud, nameof(cloud.LoadFromCloud));
             panel.gameObject.SetActive(false);
         }
     }

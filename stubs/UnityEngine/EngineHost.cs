@@ -50,6 +50,7 @@ namespace UnityEngine
             PlayerPrefs.Forget();
             Social.Active = null;
             Purchasing.StoreStandIn.completeNext = false;
+            AppodealAds.Unity.Api.Appodeal.Reset();
             QuitRequested = false;
         }
 

@@ -160,3 +160,23 @@ namespace UnityEngine
         public RequireComponent(Type requiredComponent, Type requiredComponent2) { m_Type0 = requiredComponent; m_Type1 = requiredComponent2; }
     }
 }
+
+namespace UnityEngine
+{
+    /// <summary>
+    /// Stand-in for Unity's old WWW request. No outside host is contacted: a request is answered
+    /// by this machine's network state. It fails when no network interface other than loopback is
+    /// up, and otherwise succeeds with an empty body.
+    /// </summary>
+    public class WWW
+    {
+        public WWW(string url)
+        {
+            if (!System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable())
+                error = "Cannot resolve destination host";
+        }
+
+        public string error { get; }
+        public string text => "";
+    }
+}

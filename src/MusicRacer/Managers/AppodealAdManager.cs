@@ -1,9 +1,11 @@
+using AppodealAds.Unity.Api;
+using AppodealAds.Unity.Common;
 using MusicRacer.PlayerInfo;
 using UnityEngine;
 
 namespace MusicRacer.Managers
 {
-    public class AppodealAdManager : SingletonMonoBeh<AppodealAdManager>
+    public class AppodealAdManager : SingletonMonoBeh<AppodealAdManager>, IRewardedVideoAdListener
     {
         #region Appodeal block ==============================================================================
         
@@ -17,21 +19,32 @@ namespace MusicRacer.Managers
         /// </summary>
         private const long ramThreshold_bytes = 1073741824L;
         
+        private const string appKey = "APPODEAL_APP_KEY_PLACEHOLDER";
+
+        /// <summary>
+        /// Shows a rewarded video on devices with enough RAM, unless the player bought no-ads and
+        /// the caller does not ask to show it always. The reward is paid when the video finishes.
+        /// </summary>
         public static void TryShowRewardedVideo(int reward = 0, bool showAlways = false)
         {
-            
+            if (!useAdByRAM || (PlayerStorage.CurrData.noAds && !showAlways))
+                return;
+            currReward = reward;
+            Appodeal.show(Appodeal.REWARDED_VIDEO);
         }
 
         
         public static void TryShowRewardedVideoAlways(int reward = 0)
         {
-            
+            TryShowRewardedVideo(reward, true);
         }
 
         
         public static void TryShowInterstitial(bool showAlways = false)
         {
-            
+            if (!useAdByRAM || (PlayerStorage.CurrData.noAds && !showAlways))
+                return;
+            Appodeal.show(Appodeal.INTERSTITIAL);
         }
 
         #region RewardedVideoEventListener props
@@ -110,8 +123,14 @@ namespace MusicRacer.Managers
             }
         }
 
+        /// <summary>
+        /// Sets the SDK up with this manager as the rewarded-video listener; ads are personalised
+        /// only with the player's consent.
+        /// </summary>
         private void Start()
         {
+            Appodeal.setRewardedVideoCallbacks(this);
+            Appodeal.initialize(appKey, Appodeal.REWARDED_VIDEO | Appodeal.INTERSTITIAL, GetConsent());
         }
 
         void OnApplicationFocus(bool hasFocus){

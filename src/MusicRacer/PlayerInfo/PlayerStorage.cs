@@ -21,7 +21,7 @@ namespace MusicRacer.PlayerInfo
         /// </summary>
         public System.Action<int> OnCoinsChanged = (a) => { };
 
-        int _coins;
+        [SerializeField] int _coins;
 
         public int coins
         {

@@ -54,7 +54,17 @@ namespace Host
                 achievements.allLevels = levels;
                 new GameObject("AppodealAdManager").AddComponent<AppodealAdManager>();
                 new GameObject("IAPManager").AddComponent<IAPManager>();
+                new GameObject("FFmpegUnityHandler").AddComponent<FFmpegUnityHandler>();
             });
+        }
+
+        /// <summary>Points the game's video-site and media-proxy settings at a server (the stand-in).</summary>
+        public static void PointAtVideoSite(string root)
+        {
+            PlayerPrefs.SetString("VideoSiteSearchUrl", root + "results?search_query=");
+            PlayerPrefs.SetString("VideoSiteThumbnailUrl", root + "vi/");
+            PlayerPrefs.SetString("VideoSiteWatchUrl", root + "watch?v=");
+            PlayerPrefs.SetString("MediaProxyUrl", root + "proxy/");
         }
 
         /// <summary>Sets a serialized field, as the scene file does.</summary>

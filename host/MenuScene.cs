@@ -167,10 +167,57 @@ namespace Host
             var freeCoins = Child<FreeCoinsUI>(ui, "FreeCoinsUI");
             Wiring.Set(freeCoins, "button", Wiring.Button(freeCoins.transform, "FreeCoins", freeCoins, nameof(freeCoins.OnButtonClick), "+100").gameObject);
 
+            BuildVideoTracks(ui, module);
+
             var info = Child<InfoUI>(ui, "InfoUI");
             Wiring.Set(info, "coinsLabel", Label(info.transform, "coinsLabel"));
             var join = Child<JoinUsUI>(ui, "JoinUsUI");
             Wiring.Button(join.transform, "JoinUs", join, nameof(join.OnButtonClick), "Join us");
+        }
+
+        /// <summary>The video-site tracks: a search field, the popular and search pages of previews, and the loading window.</summary>
+        static void BuildVideoTracks(Transform ui, StartMenuUIModule module)
+        {
+            var select = Child<SelectYouTubeTrackUI>(ui, "SelectYouTubeTrackUI");
+            select.UIModule = module;
+            var preview = EngineHost.MakePrefab("YouTubeVideoPreview", go =>
+            {
+                var p = go.AddComponent<YouTubeVideoPreview>();
+                p.Thumbnail = Child<Image>(go.transform, "Thumbnail");
+                p.Title = Label(go.transform, "Title");
+                p.Length = Label(go.transform, "Length");
+                EngineHost.AddPersistentListener(go.AddComponent<Button>().onClick, p, nameof(p.OnSelect));
+            }).GetComponent<YouTubeVideoPreview>();
+            YouTubeData.YouTubeSearch Searcher(string name)
+            {
+                var browser = new GameObject(name + "Browser");
+                browser.transform.SetParent(select.transform, false);
+                browser.SetActive(false);
+                var search = browser.AddComponent<YouTubeData.YouTubeSearch>();
+                Wiring.Set(search, "browser", browser.AddComponent<WebViewObject>());
+                browser.SetActive(true);
+                return search;
+            }
+            var searchPage = Child<YouTubeSearchPage>(select.transform, "SearchPage");
+            searchPage.Search = Searcher("Search");
+            Wiring.Set(searchPage, "selectYouTubeTrackUI", select);
+            Wiring.Set(searchPage, "content", Child<RectTransform>(searchPage.transform, "Content").transform);
+            Wiring.Set(searchPage, "preview_prefab", preview);
+            var popular = Child<YouTubePopularPage>(select.transform, "PopularPage");
+            popular.Search = Searcher("Popular");
+            Wiring.Set(popular, "selectYouTubeTrackUI", select);
+            Wiring.Set(popular, "searchPage", searchPage);
+            Wiring.Set(popular, "content", Child<RectTransform>(popular.transform, "Content").transform);
+            Wiring.Set(popular, "preview_prefab", preview);
+            popular.gameObject.SetActive(false);
+            Wiring.Set(select, "searchPage", searchPage);
+            Wiring.Set(select, "popularPage", popular);
+            var loading = Label(select.transform, "LoadingWindow", "Loading...").gameObject;
+            loading.SetActive(false);
+            Wiring.Set(select, "loadingWindow", loading);
+            var field = Child<InputField>(select.transform, "VideoSearch");
+            EngineHost.AddPersistentListener(field.onEndEdit, select, nameof(select.SubmitSearchRequest));
+            Wiring.Button(select.transform, "Popular", select, nameof(select.ShowPopularPage));
         }
 
         /// <summary>The settings panel, opened and closed by its button, with one row per setting.</summary>

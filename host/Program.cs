@@ -20,18 +20,21 @@ namespace Host
         {
             string data = Path.Combine(Path.GetTempPath(), "musicracer-data");
             string music = Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
+            string videoSite = null;
             for (int i = 0; i + 1 < args.Length; i += 2)
             {
                 switch (args[i])
                 {
                     case "--data": data = Path.GetFullPath(args[i + 1]); break;
                     case "--music": music = Path.GetFullPath(args[i + 1]); break;
+                    case "--video-site": videoSite = args[i + 1].TrimEnd('/') + "/"; break;
                     default: Console.Error.WriteLine("unknown option " + args[i]); return 2;
                 }
             }
 
             Console.WriteLine($"boot: data folder {data}, music folder {music}");
             GameScenes.Boot(data, music);
+            if (videoSite != null) GameScenes.PointAtVideoSite(videoSite);
             SceneManager.sceneLoaded += (s, m) => Console.WriteLine("scene loaded: " + s.name);
             SceneManager.sceneUnloaded += s => Console.WriteLine("scene unloaded: " + s.name);
             Console.WriteLine($"tracks found: {TrackFinder.TracksData.Length}");
@@ -106,6 +109,7 @@ namespace Host
             var field = UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.InputField>().FirstOrDefault(f => f.isActiveAndEnabled && PathOf(f.transform).EndsWith(parts[0]))
                 ?? throw new InvalidOperationException("no active field " + parts[0]);
             field.text = parts.Length > 1 ? parts[1] : "";
+            field.onEndEdit.Invoke(field.text);
         }
 
         /// <summary>"CONTROL VALUE": sets the active toggle (on/off) or drop-down (option text) of that name, as a tap does.</summary>

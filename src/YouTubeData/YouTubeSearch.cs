@@ -10,7 +10,7 @@ namespace YouTubeData
         [SerializeField] private WebViewObject browser;
 
         private const string PAGE_HTML_CODE = "PAGE_HTML_CODE";
-        private const string BASE_URL = "https://m.youtube.com/results?search_query=";
+        private static string BASE_URL => PlayerPrefs.GetString("VideoSiteSearchUrl", "https://m.youtube.com/results?search_query=");
 
         /// <summary>
         /// Act when data is loaded.
@@ -57,7 +57,7 @@ namespace YouTubeData
                 // build the thumbnail address.
                 var _url = videoHtmlNodes[i].Attributes["href"].Value.Substring(9);
 
-                result.Items.Add(new YouTubeSearchItem(_url, titleHtmlNodes[i].InnerHtml, "https://i.ytimg.com/vi/" + _url + "/sddefault.jpg", lengthHtmlNodes[i].InnerHtml));
+                result.Items.Add(new YouTubeSearchItem(_url, titleHtmlNodes[i].InnerHtml, PlayerPrefs.GetString("VideoSiteThumbnailUrl", "https://i.ytimg.com/vi/") + _url + "/sddefault.jpg", lengthHtmlNodes[i].InnerHtml));
             }
 
             OnDataParsed?.Invoke(result);

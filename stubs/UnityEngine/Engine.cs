@@ -19,6 +19,13 @@ namespace UnityEngine
         static readonly List<(Object obj, float time)> destroys = new List<(Object, float)>();
         internal static readonly List<SceneData> scenes = new List<SceneData>();
         internal static readonly Queue<Action> sceneOps = new Queue<Action>();
+        /// <summary>Work that the plugins' background threads hand back to the main thread, run at the start of each frame.</summary>
+        static readonly System.Collections.Concurrent.ConcurrentQueue<Action> posted = new System.Collections.Concurrent.ConcurrentQueue<Action>();
+        internal static void Post(Action action) => posted.Enqueue(action);
+        /// <summary>Background operations (requests, programs) still running; their results come back through Post.</summary>
+        internal static int pending;
+        internal static void BeginBackground() => System.Threading.Interlocked.Increment(ref pending);
+        internal static void EndBackground(Action result) { posted.Enqueue(result); System.Threading.Interlocked.Decrement(ref pending); }
         internal static SceneData activeScene, buildingScene;
         internal static int suspend, prefabMode;
         static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
@@ -27,6 +34,7 @@ namespace UnityEngine
         {
             all.Clear(); behaviours.Clear(); pendingAwake.Clear(); coroutines.Clear(); destroys.Clear();
             scenes.Clear(); sceneOps.Clear();
+            while (posted.TryDequeue(out _)) { }
             activeScene = buildingScene = null;
             suspend = prefabMode = 0;
         }
@@ -300,6 +308,7 @@ namespace UnityEngine
         internal static void RunFrame(float dt)
         {
             Time.Advance(dt);
+            while (posted.TryDequeue(out var action)) action();
             while (sceneOps.Count > 0) sceneOps.Dequeue()();
             foreach (var mb in behaviours.ToList())
             {

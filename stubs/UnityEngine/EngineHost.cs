@@ -79,9 +79,18 @@ namespace UnityEngine
 
         public static void RunFrame(float dt) => Engine.RunFrame(dt);
 
+        /// <summary>
+        /// Runs frames for the given game time, as fast as they go; while background work (a
+        /// download, a conversion) is running, each frame also lets dt of real time pass, so that
+        /// the work keeps pace with the game's clock as on the device.
+        /// </summary>
         public static void RunSeconds(float seconds, float dt = 1f / 30f)
         {
-            for (float t = 0; t < seconds - 1e-4f; t += dt) Engine.RunFrame(dt);
+            for (float t = 0; t < seconds - 1e-4f; t += dt)
+            {
+                Engine.RunFrame(dt);
+                if (Engine.pending > 0) System.Threading.Thread.Sleep((int)(dt * 1000));
+            }
         }
 
         /// <summary>Adds a listener as a scene file holds it: it is copied with the object, pointing at the copy of target.</summary>

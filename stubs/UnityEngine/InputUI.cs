@@ -75,6 +75,7 @@ namespace UnityEngine
     {
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+        public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
     }
 
     public class RectTransform : Component
@@ -98,7 +99,7 @@ namespace UnityEngine
         public Camera worldCamera { get; set; }
     }
 
-    public class Sprite : Object { }
+    public partial class Sprite : Object { }
 
     public class AudioClip : Object { }
 
@@ -193,9 +194,13 @@ namespace UnityEngine.UI
     public class InputField : Selectable
     {
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
+        [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+        [SerializeField] SubmitEvent m_OnEndEdit = new SubmitEvent();
         [SerializeField] string m_Text = "";
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        /// <summary>Fired when typing ends (the keyboard's Done); EngineHost.Submit stands in for the player.</summary>
+        public SubmitEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public string text
         {
             get => m_Text;

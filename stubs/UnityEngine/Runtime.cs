@@ -142,8 +142,14 @@ namespace UnityEngine
 
     public class AsyncOperation : YieldInstruction
     {
-        public bool isDone { get; internal set; }
+        bool done;
+        public bool isDone
+        {
+            get => done;
+            internal set { done = value; if (value) completed?.Invoke(this); }
+        }
         public float progress => isDone ? 1f : 0f;
+        public event Action<AsyncOperation> completed;
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }

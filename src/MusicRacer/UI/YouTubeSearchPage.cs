@@ -47,7 +47,7 @@ namespace MusicRacer.UI
         public async void DownloadAndSelectTrack(YouTubeSearchItem item)
         {
             lastSelectedItem = item;
-            UnityWebRequest request = UnityWebRequest.Get("http://203.0.113.10:3000/https://www.youtube.com/watch?v=" + item.ID);
+            UnityWebRequest request = UnityWebRequest.Get(PlayerPrefs.GetString("MediaProxyUrl", "http://203.0.113.10:3000/") + PlayerPrefs.GetString("VideoSiteWatchUrl", "https://www.youtube.com/watch?v=") + item.ID);
             await request.SendWebRequest();
 
             UnityWebRequest request2 = UnityWebRequest.Get(request.downloadHandler.text);

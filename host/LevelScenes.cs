@@ -33,10 +33,13 @@ namespace Host
         public static Type LogicType(string level) => typeof(MusicalLevelLogic).Assembly.GetType("MusicRacer.Logic." + (level == "Colorful" ? "Colorful_" : level) + "LevelLogic");
         public static Type CreatorType(string level) => typeof(MusicalLevelLogic).Assembly.GetType("MusicRacer.LevelModules." + level + "ContentCreator");
 
+        /// <summary>The in-level UI prefab that the level scenes' UI fabric instantiates.</summary>
+        public static SplineCarUIModule UIPrefab { get; private set; }
+
         public static void Register(StartMenuState menuStatePrefab)
         {
             StatePrefabs.Clear();
-            var uiPrefab = MakeUIModulePrefab();
+            var uiPrefab = UIPrefab = MakeUIModulePrefab();
             foreach (var level in Levels)
             {
                 EngineHost.RegisterScene(level, scene => BuildLevel(level, uiPrefab, scene));
@@ -75,7 +78,7 @@ namespace Host
         }
 
         /// <summary>Builds a level scene as its scene file would hold it.</summary>
-        public static MusicalLevelLogic BuildLevel(string level, SplineCarUIModule uiPrefab, UnityEngine.SceneManagement.Scene scene)
+        public static MusicalLevelLogic BuildLevel(string level, SplineCarUIModule uiPrefab, UnityEngine.SceneManagement.Scene scene, Type creatorType = null)
         {
             var wiring = new Wiring(SharedTypes, (t, n) => t == typeof(SplineCarUIModule) ? uiPrefab : Prefab(t, n), true);
             new GameObject("SceneEntryPoint").AddComponent<SceneEntryPoint>();
@@ -101,7 +104,7 @@ namespace Host
             var spline = wiring.Shared<OffsettedSplineBuilder>();
 
             var logic = (MusicalLevelLogic)new GameObject("LevelLogic").AddComponent(LogicType(level));
-            var creator = (LevelContentGeneratorBase)new GameObject("ContentCreator").AddComponent(CreatorType(level));
+            var creator = (LevelContentGeneratorBase)new GameObject("ContentCreator").AddComponent(creatorType ?? CreatorType(level));
             Wiring.Set(logic, "splineBuilderMonoBeh", spline);
             Wiring.Set(logic, "_contentGenerator", creator);
             Wiring.Set(creator, "pointsCreator", spline);
@@ -114,6 +117,30 @@ namespace Host
             // Scenery that the low qualities leave out.
             var decoration = new GameObject("Decoration").AddComponent<MusicRacer.QualityDisabler>();
             decoration.targetQuality = new[] { "QualityLow", "QualityMinimal" };
+            // The spectrum visuals that some scenes hold.
+            if (level == "Vega")
+            {
+                var visualizer = wiring.Add<VegaVisualizer>("VegaVisualizer", null);
+                visualizer.target = camera.transform;
+                visualizer.pointsCount = 64;
+                visualizer.step = 1f;
+                visualizer.smooth = 10f;
+                visualizer.centerScale = Vector3.one;
+                visualizer.centerMaterial = new Material((Shader)null);
+            }
+            if (level == "Horizon")
+            {
+                var waves = wiring.Add<Waves>("Waves", null);
+                var bind = waves.gameObject.AddComponent<SpectrumFlowBind>();
+                bind.SpectrumFlow = wiring.Shared<SpectrumFlow>();
+                bind.target = waves;
+            }
+            if (level == "Fireworks")
+            {
+                var spheres = wiring.Add<SpheresGroup>("Spheres", null);
+                spheres.SpheresCount = 8;
+                spheres.Force = 5f;
+            }
             var grid = logic.GetComponentInChildren<TetraGrid>(true);
             if (grid != null) Wiring.Set(grid, "generatorComponent", grid.gameObject.AddComponent<TetraChunkDefaultGenerator>());
             foreach (var c in scene.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Component>(true)).ToList())

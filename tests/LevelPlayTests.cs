@@ -29,6 +29,28 @@ namespace Tests
             return obj;
         }
 
+        public static IEnumerable<object[]> Levels => LevelScenes.Levels.Select(l => new object[] { l }).Append(new object[] { "ModernRetro" });
+
+        /// <summary>Each level logic, with its content creator (ModernRetro's in the Retro_2 scene), builds and plays to its end.</summary>
+        [Theory, MemberData(nameof(Levels))]
+        public void EveryLevelBuildsAndPlaysToItsEnd(string level)
+        {
+            TestGame.BootWithTrack(6);
+            var failures = new List<string>();
+            EngineHost.LogSink = (kind, message) => { if (kind == "exception" || kind == "error") failures.Add(message.ToString()); };
+            if (level == "ModernRetro")
+            {
+                level = "Retro_2";
+                EngineHost.RegisterScene(level, scene => LevelScenes.BuildLevel(level, LevelScenes.UIPrefab, scene, typeof(MusicRacer.LevelModules.ModernRetroContentCreator)));
+            }
+            var logic = TestGame.StartLevel(level, "Standard");
+            Assert.True(logic.ContentGenerator.MaxCrystalsCount > 0);
+            EngineHost.RunSeconds(9f);
+            Assert.NotNull(GameObject.Find("EndScreen"));
+            Assert.True(logic.ContentManager.ContentObjects.Count > 0);
+            Assert.Empty(failures);
+        }
+
         [Fact]
         public void ALevelChosenInTheMenuPlaysToTheEndScreenAndPaysCoins()
         {

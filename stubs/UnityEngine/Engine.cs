@@ -318,6 +318,10 @@ namespace UnityEngine
                     Send(mb, "Start");
                 }
             }
+            // One physics step per frame: FixedUpdate, then the bodies move.
+            foreach (var mb in behaviours.ToList())
+                if (Object.Alive(mb) && mb.started && mb.isActiveAndEnabled) Send(mb, "FixedUpdate");
+            foreach (Rigidbody body in (List<object>)FindObjects(typeof(Rigidbody), false)) body.Step(Time.fixedDeltaTime);
             foreach (var mb in behaviours.ToList())
                 if (Object.Alive(mb) && mb.started && mb.isActiveAndEnabled) Send(mb, "Update");
             RunCoroutines(false);

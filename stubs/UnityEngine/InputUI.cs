@@ -94,6 +94,13 @@ namespace UnityEngine
         public bool blocksRaycasts { get; set; } = true;
     }
 
+    /// <summary>Keeps the triggers set on it; no animation runs.</summary>
+    public class Animator : Behaviour
+    {
+        readonly HashSet<string> triggers = new HashSet<string>();
+        public void SetTrigger(string name) => triggers.Add(name);
+    }
+
     public class Canvas : Behaviour
     {
         public Camera worldCamera { get; set; }

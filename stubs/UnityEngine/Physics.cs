@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's physics queries (UnityEngine): colliders keep their real shape,
-// and Physics.OverlapCapsule tests them against the capsule. Rigidbodies only record forces.
+// and Physics.OverlapCapsule tests them against the capsule. Rigidbodies take forces and move by
+// their velocities once a frame, slowed by their drags; there are no collisions.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -73,6 +74,17 @@ namespace UnityEngine
     {
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+
+        internal void Step(float dt)
+        {
+            velocity *= Math.Max(0f, 1f - drag * dt);
+            angularVelocity *= Math.Max(0f, 1f - angularDrag * dt);
+            transform.position += velocity * dt;
+            float speed = angularVelocity.magnitude;
+            if (speed > 1e-6f) transform.rotation = Quaternion.AngleAxis(speed * dt * Mathf.Rad2Deg, angularVelocity / speed) * transform.rotation;
+        }
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) =>
             velocity += mode == ForceMode.VelocityChange || mode == ForceMode.Impulse ? force : force * Time.fixedDeltaTime;
         public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) =>

@@ -112,6 +112,8 @@ namespace UnityEngine
     public static class Resources
     {
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { isDone = true };
+        /// <summary>The game ships no Resources folder here, so nothing is found.</summary>
+        public static Object Load(string path) => null;
     }
 
     public class YieldInstruction { }

@@ -39,8 +39,8 @@ namespace Host
             {
                 var loading = new GameObject("LoadingScreen");
                 var main = new GameObject("MainManager").AddComponent<MainManager>();
-                Set(main, "entryState_prefab", startMenuState.GetComponent<StartMenuState>());
-                Set(main, "loadingScreen", loading);
+                Wiring.Set(main, "entryState_prefab", startMenuState.GetComponent<StartMenuState>());
+                Wiring.Set(main, "loadingScreen", loading);
                 new GameObject("EmbeddedSound").AddComponent<EmbeddedSound>();
                 new GameObject("FirebaseController").AddComponent<FirebaseController>();
                 var store = new GameObject("PlayerStore").AddComponent<PlayerStore>();
@@ -65,19 +65,6 @@ namespace Host
             PlayerPrefs.SetString("VideoSiteThumbnailUrl", root + "vi/");
             PlayerPrefs.SetString("VideoSiteWatchUrl", root + "watch?v=");
             PlayerPrefs.SetString("MediaProxyUrl", root + "proxy/");
-        }
-
-        /// <summary>Sets a serialized field, as the scene file does.</summary>
-        public static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.DeclaredOnly);
-                if (f == null) continue;
-                f.SetValue(target, value);
-                return;
-            }
-            throw new System.MissingFieldException(target.GetType().Name, field);
         }
     }
 }

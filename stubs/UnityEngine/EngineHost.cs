@@ -34,7 +34,8 @@ namespace UnityEngine
         /// <summary>Where the stand-ins print what a device would show or do (OpenURL, vibration, ...).</summary>
         public static Action<string> Output { get; set; } = Console.WriteLine;
         /// <summary>Where Debug.Log and its kin go.</summary>
-        public static Action<string, object> LogSink { get; set; } = (kind, m) => Console.Error.WriteLine(kind + ": " + m);
+        public static Action<string, object> LogSink { get; set; } = DefaultLog;
+        static void DefaultLog(string kind, object message) => Console.Error.WriteLine(kind + ": " + message);
 
         internal static void Print(string line) => Output(line);
         internal static void Log(string kind, object message) => LogSink(kind, message);
@@ -44,6 +45,8 @@ namespace UnityEngine
         {
             DataFolder = dataFolder;
             Directory.CreateDirectory(dataFolder);
+            Output = Console.WriteLine;
+            LogSink = DefaultLog;
             Engine.Reset();
             SceneManager.Reset();
             Time.Reset();

@@ -54,6 +54,34 @@ namespace Tests
         }
 
         [Fact]
+        public void SpectrumFlowFollowsThePlayingChannel()
+        {
+            UnityEngine.EngineHost.Reset(TestGame.NewFolder("data"));
+            // Silence for the first second, then a 1 kHz tone.
+            var path = TestGame.WriteWav(Path.Combine(TestGame.NewFolder("music"), "tone.wav"), 3, t => t < 1 ? 0 : 0.5 * System.Math.Sin(2 * System.Math.PI * 1000 * t));
+            var go = new GameObject("player");
+            var player = go.AddComponent<AudioPlayer>();
+            player.SetSound(FmodManager.CreateSound(path));
+            go.SetActive(false);
+            var flow = go.AddComponent<SpectrumFlow>();
+            flow.player = player;
+            go.SetActive(true);
+            flow.Init();
+            player.UnPause();
+
+            UnityEngine.EngineHost.RunSeconds(0.5f);
+            Assert.Equal(0f, flow.spectrum_sum);
+            UnityEngine.EngineHost.RunSeconds(1f);
+            Assert.True(flow.spectrum_sum > 0);
+            int peak = System.Array.IndexOf(flow.spectrum_norm, flow.spectrum_norm.Max());
+            Assert.InRange(peak, 1000 * 1024 / 44100 - 1, 1000 * 1024 / 44100 + 1);
+            player.Pause();
+            float paused = player.Time_sec;
+            UnityEngine.EngineHost.RunSeconds(0.5f);
+            Assert.Equal(paused, player.Time_sec);
+        }
+
+        [Fact]
         public void SplineIsDeterministicWithUnitFramesAlongZ()
         {
             UnityEngine.EngineHost.Reset(TestGame.NewFolder("data"));

@@ -29,8 +29,6 @@ namespace FMOD
 
     public struct CHANNELCONTROL_DSP_INDEX
     {
-        public const int HEAD = -1;
-        public const int FADER = -2;
         public const int TAIL = -3;
     }
 
@@ -211,7 +209,6 @@ namespace FMOD
         public RESULT isPlaying(out bool value) { Advance(); value = !stopped; return RESULT.OK; }
         public RESULT stop() { Advance(); stopped = true; return RESULT.OK; }
         public RESULT setVolume(float value) { volume = value; return RESULT.OK; }
-        public RESULT getVolume(out float value) { value = volume; return RESULT.OK; }
 
         public RESULT addDSP(int index, DSP dsp)
         {

@@ -249,11 +249,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (var co in coroutines) if (co.owner == (object)owner) co.done = true;
-        }
-
         static void Step(Coroutine co)
         {
             co.lastFrame = Time.frameCount;

@@ -158,8 +158,6 @@ namespace UnityEngine
         internal int createdFrame;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() => Engine.StopCoroutines(this);
         public static void print(object message) => Debug.Log(message);
     }
 
@@ -235,12 +233,6 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = localRot * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            var q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
-        }
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
         public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
@@ -254,23 +246,8 @@ namespace UnityEngine
         public Transform root => parentTr == null ? this : parentTr.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public int GetSiblingIndex() => parentTr == null ? 0 : parentTr.children.IndexOf(this);
-        public void SetSiblingIndex(int index)
-        {
-            if (parentTr == null) return;
-            parentTr.children.Remove(this);
-            parentTr.children.Insert(Math.Max(0, Math.Min(index, parentTr.children.Count)), this);
-        }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public bool IsChildOf(Transform p)
-        {
-            for (var t = this; t != null; t = t.parentTr) if (t == p) return true;
-            return false;
-        }
         public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays) => Engine.SetParent(this, p, worldPositionStays);
-        public void DetachChildren() { foreach (var c in children.ToArray()) c.SetParent(null); }
 
         public Transform Find(string path)
         {

@@ -123,7 +123,6 @@ namespace UnityEngine
         bool instanced;
         public bool enabled { get; set; } = true;
         public Material sharedMaterial { get => shared.Length > 0 ? shared[0] : null; set { shared = new[] { value }; instanced = false; } }
-        public Material[] sharedMaterials { get => (Material[])shared.Clone(); set { shared = (Material[])value.Clone(); instanced = false; } }
         /// <summary>As in Unity, reading material gives this renderer its own material instances.</summary>
         public Material material { get => materials.FirstOrDefault(); set { shared = new[] { value }; instanced = true; } }
 
@@ -157,9 +156,7 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] points = new Vector3[0];
-        public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
         public void SetPositions(Vector3[] positions) { points = (Vector3[])positions.Clone(); }
-        public int GetPositions(Vector3[] positions) { Array.Copy(points, positions, Math.Min(points.Length, positions.Length)); return points.Length; }
     }
 
     public class Texture : Object
@@ -188,7 +185,6 @@ namespace UnityEngine
 
     public class Camera : Behaviour
     {
-        public float fieldOfView { get; set; } = 60f;
         public float aspect => (float)Screen.width / Screen.height;
         public static Camera main => allCameras.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? allCameras.FirstOrDefault();
         public static Camera[] allCameras => ((List<object>)Engine.FindObjects(typeof(Camera), false)).Cast<Camera>().Where(c => c.enabled).ToArray();
@@ -251,7 +247,6 @@ namespace UnityEngine
     {
         public GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0), new GradientColorKey(Color.white, 1) };
         public GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1, 0), new GradientAlphaKey(1, 1) };
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
 
         public Color Evaluate(float time)
         {

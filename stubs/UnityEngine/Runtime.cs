@@ -17,7 +17,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static float fixedDeltaTime => 0.02f;
 
         internal static void Advance(float dt)
@@ -35,7 +34,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) => EngineHost.Log("log", message);
-        public static void LogWarning(object message) => EngineHost.Log("warning", message);
         public static void LogError(object message) => EngineHost.Log("error", message);
         public static void LogException(Exception exception) => EngineHost.Log("exception", exception);
     }
@@ -80,7 +78,6 @@ namespace UnityEngine
         public static bool isMobilePlatform => true;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static void OpenURL(string url) => EngineHost.Print("OpenURL: " + url);
-        public static void Quit() => EngineHost.QuitRequested = true;
         static string Dir(string name) { var d = Path.Combine(EngineHost.DataFolder, name); Directory.CreateDirectory(d); return d; }
     }
 

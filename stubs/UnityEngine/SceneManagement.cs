@@ -15,8 +15,6 @@ namespace UnityEngine.SceneManagement
         internal Scene(SceneData data) { this.data = data; }
         public string name => data?.name;
         public bool isLoaded => data != null && data.loaded;
-        public bool IsValid() => data != null;
-        public int rootCount => data?.roots.Count ?? 0;
         public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : data.roots.Where(g => Object.Alive(g)).ToArray();
         public static bool operator ==(Scene a, Scene b) => a.data == b.data;
         public static bool operator !=(Scene a, Scene b) => a.data != b.data;

@@ -75,6 +75,7 @@ namespace UnityEngine
         public static string persistentDataPath => Dir("persistent");
         public static string temporaryCachePath => Dir("cache");
         public static string dataPath => Dir("app");
+        /// <summary>The game runs as on its Android device, whose plugins the Java bridge replaces.</summary>
         public static bool isMobilePlatform => true;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static void OpenURL(string url) => EngineHost.Print("OpenURL: " + url);

@@ -443,20 +443,20 @@ namespace UnityEngine
             foreach (var f in SerializedFields(o.GetType()))
             {
                 var v = f.GetValue(o);
-                if (v != null)
-                {
-                    if (IsPlainClass(f.FieldType)) FillDefaults(v, depth + 1);
-                    continue;
-                }
-                if (f.FieldType == typeof(string)) f.SetValue(o, "");
-                else if (f.FieldType.IsArray) f.SetValue(o, Array.CreateInstance(f.FieldType.GetElementType(), 0));
-                else if (!typeof(Object).IsAssignableFrom(f.FieldType) && f.FieldType != typeof(string) && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
-                {
-                    var n = Activator.CreateInstance(f.FieldType);
-                    if (IsPlainClass(f.FieldType)) FillDefaults(n, depth + 1);
-                    f.SetValue(o, n);
-                }
+                if (v == null) f.SetValue(o, DefaultFor(f.FieldType, depth));
+                else if (IsPlainClass(f.FieldType)) FillDefaults(v, depth + 1);
             }
+        }
+
+        /// <summary>What Unity puts in a serialized field that holds nothing: "", an empty array, a new [Serializable] object.</summary>
+        static object DefaultFor(Type type, int depth)
+        {
+            if (type == typeof(string)) return "";
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+            if (typeof(Object).IsAssignableFrom(type) || type.GetConstructor(Type.EmptyTypes) == null) return null;
+            var fresh = Activator.CreateInstance(type);
+            if (IsPlainClass(type)) FillDefaults(fresh, depth + 1);
+            return fresh;
         }
 
         internal static void CopyFields(object src, object dst, Dictionary<Object, Object> map, int depth = 0)
@@ -467,15 +467,7 @@ namespace UnityEngine
 
         static object CopyValue(object v, Type type, Dictionary<Object, Object> map, int depth)
         {
-            if (v == null)
-            {
-                if (type == typeof(string)) return "";
-                if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
-                if (typeof(Object).IsAssignableFrom(type) || type == typeof(string) || type.GetConstructor(Type.EmptyTypes) == null) return null;
-                var fresh = Activator.CreateInstance(type);
-                if (IsPlainClass(type)) FillDefaults(fresh, depth + 1);
-                return fresh;
-            }
+            if (v == null) return DefaultFor(type, depth);
             switch (v)
             {
                 case Object o: return map.TryGetValue(o, out var m) ? m : o;

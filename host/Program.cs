@@ -42,7 +42,8 @@ namespace Host
             Show();
 
             string line;
-            while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
+            bool quit = false;
+            while (!quit && (line = Console.ReadLine()) != null)
             {
                 var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
                 if (parts.Length == 0 || parts[0].StartsWith("#")) continue;
@@ -67,7 +68,7 @@ namespace Host
                         case "drag": Drag(parts[1]); break;
                         case "buy": Console.WriteLine(PlayerStore.Instance.TryBuyCharacter(System.Array.Find(GameScenes.Characters, c => c.itemName == parts[1])) ? "bought" : "refused"); break;
                         case "show": break;
-                        case "quit": EngineHost.QuitRequested = true; continue;
+                        case "quit": quit = true; continue;
                         default: Console.WriteLine("unknown action: " + parts[0]); continue;
                     }
                 }

@@ -22,7 +22,7 @@ namespace Tests
             return lines;
         }
 
-        static T Content<T>(MusicalLevelLogic logic, string prefabField) where T : LevelContentObj
+        internal static T Content<T>(MusicalLevelLogic logic, string prefabField) where T : LevelContentObj
         {
             var obj = (T)Object.Instantiate((LevelContentObj)Wiring.Fields(logic.ContentGenerator.GetType()).First(f => f.Name == prefabField).GetValue(logic.ContentGenerator));
             obj.CoordsGoComponent.Coords = logic.Coords;

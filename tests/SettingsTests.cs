@@ -33,9 +33,7 @@ namespace Tests
             var vibrations = new System.Collections.Generic.List<string>();
             EngineHost.Output = vibrations.Add;
             var logic = TestGame.StartLevel("Legacy", "Standard");
-            var pillar = Object.Instantiate((MusicRacer.LevelModules.LevelContents.LevelContentObj)Wiring.Fields(logic.ContentGenerator.GetType()).First(f => f.Name == "pillar_prefab").GetValue(logic.ContentGenerator));
-            pillar.CoordsGoComponent.Coords = logic.Coords;
-            logic.Judge.OnDetected(pillar);
+            logic.Judge.OnDetected(LevelPlayTests.Content<MusicRacer.LevelModules.LevelContents.Pillar>(logic, "pillar_prefab"));
             Assert.DoesNotContain(vibrations, l => l.StartsWith("vibrate"));
         }
 

@@ -30,7 +30,6 @@ namespace UnityEngine
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", config);
             }
         }
-        public static bool QuitRequested { get; set; }
         /// <summary>Where the stand-ins print what a device would show or do (OpenURL, vibration, ...).</summary>
         public static Action<string> Output { get; set; } = Console.WriteLine;
         /// <summary>Where Debug.Log and its kin go.</summary>
@@ -54,7 +53,6 @@ namespace UnityEngine
             Social.Active = null;
             Purchasing.StoreStandIn.completeNext = false;
             AppodealAds.Unity.Api.Appodeal.Reset();
-            QuitRequested = false;
         }
 
         /// <summary>Builds the first scene at once and makes it active, as the player does at launch.</summary>

@@ -17,6 +17,7 @@ using ControlUI = MusicRacer.UI.Modules.SplineCarModules.ControlUI;
 using SoundUtils;
 using UIUtils;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host
@@ -142,7 +143,12 @@ namespace Host
                 spheres.Force = 5f;
             }
             var grid = logic.GetComponentInChildren<TetraGrid>(true);
-            if (grid != null) Wiring.Set(grid, "generatorComponent", grid.gameObject.AddComponent<TetraChunkDefaultGenerator>());
+            if (grid != null)
+            {
+                var generator = grid.gameObject.AddComponent<TetraChunkPathCorrectedGenerator>();
+                generator.pointsCreator = spline;
+                Wiring.Set(grid, "generatorComponent", generator);
+            }
             foreach (var c in scene.GetRootGameObjects().SelectMany(g => g.GetComponentsInChildren<Component>(true)).ToList())
                 Configure(c);
             return logic;
@@ -159,6 +165,7 @@ namespace Host
                     break;
                 case LevelContentGeneratorBase g:
                     Wiring.Set(g, "lines", new[] { -14f, 0f, 14f });
+                    if (g is SeekerContentCreator seeker) { seeker.cellStep = 1f; seeker.hexCellStep = 2f; seeker.monStep = 3f; }
                     foreach (var f in Wiring.Fields(g.GetType()).Where(f => f.FieldType.IsArray))
                     {
                         var value = (Array)f.GetValue(g);
@@ -270,6 +277,8 @@ namespace Host
                 Wiring.Set(module, "_introLen", 2f);
                 Wiring.Set(module, "_introCurve", AnimationCurve.EaseInOut(0, 0, 1, 1));
 
+                Component Field(object o, string n) => (Component)Wiring.Fields(o.GetType()).First(f => f.Name == n).GetValue(o);
+                GameObject Go(object o, string n) => (GameObject)Wiring.Fields(o.GetType()).First(f => f.Name == n).GetValue(o);
                 var controls = wiring.Add<ControlUI>("ControlUI", go.transform, true);
                 foreach (var control in new[] { "tapsControl", "accelControl" })
                     ((Component)Wiring.Fields(typeof(ControlUI)).First(f => f.Name == control).GetValue(controls)).gameObject.SetActive(false);
@@ -286,14 +295,14 @@ namespace Host
                 Wiring.Set(main, "progressContainer", progress);
                 Wiring.Set(main, "whiteProgressImage", bar);
                 wiring.Wire(main, true);
+                Field(main, "scoresLabel").transform.SetParent(Go(main, "scoresGo").transform, false);
+                Field(main, "comboLabel").transform.SetParent(Go(main, "comboGo").transform, false);
                 Wiring.Set(module, "mainUI", main);
                 Wiring.Set(module, "controlUI", controls);
 
                 var pause = wiring.Add<PauseUI>("PauseUI", go.transform, true);
                 Wiring.Set(module, "pauseUI", pause);
                 Wiring.Set(pause, "alphaLerpSpeed", 10f);
-                Component Field(object o, string n) => (Component)Wiring.Fields(o.GetType()).First(f => f.Name == n).GetValue(o);
-                GameObject Go(object o, string n) => (GameObject)Wiring.Fields(o.GetType()).First(f => f.Name == n).GetValue(o);
                 Wiring.Button(Go(pause, "pauseButton").transform, "Pause", pause, nameof(pause.ShowPauseMenu), "||");
                 Wiring.Button(Go(pause, "pauseCinematicButton").transform, "Pause", pause, nameof(pause.ShowPauseMenu), "||");
                 Go(pause, "pauseCinematicButton").SetActive(false);
@@ -309,8 +318,17 @@ namespace Host
                 Field(pause, "timerLabel").transform.SetParent(timer.transform, false);
                 timer.SetActive(false);
 
+                // The orbit panel lies under the photo menu, which takes the drags while it is open.
+                var orbit = wiring.Add<OrbitalCameraUI>("OrbitalCameraUI", go.transform, true);
+                module.OrbitalCameraUI = orbit;
+
                 var shot = wiring.Add<ScreenshotMenuUI>("ScreenshotMenuUI", go.transform, true);
                 Wiring.Set(module, "screenshotMenuUI", shot);
+                Wiring.Set(shot, "sens", new Vector2(0.2f, 0.2f));
+                Wiring.Set(shot, "moveSpeed", 5f);
+                Wiring.Trigger(shot.transform, "DragArea", shot, (EventTriggerType.Drag, nameof(shot.OnDrag), null));
+                foreach (var (name, method, value) in new[] { ("Forward", nameof(shot.MoveForward), "1"), ("Back", nameof(shot.MoveForward), "-1"), ("Left", nameof(shot.MoveRight), "-1"), ("Right", nameof(shot.MoveRight), "1") })
+                    Wiring.Trigger(shot.transform, name, shot, (EventTriggerType.PointerDown, method, value), (EventTriggerType.PointerUp, method, "0")).gameObject.AddComponent<Text>().text = name;
                 Wiring.Button(shot.transform, "TakePhoto", shot, nameof(shot.TakeScreenshot));
                 Wiring.Button(Go(shot, "shareButton").transform, "Share", shot, nameof(shot.ShareLastScreenshot));
                 Wiring.Button(shot.transform, "Close", shot, nameof(shot.CloseMenu));
@@ -322,14 +340,13 @@ namespace Host
                 group.name = "EndScreen";
                 var stars = Enumerable.Range(1, 3).Select(i => { var s = new GameObject("Star" + i); s.transform.SetParent(group.transform, false); s.AddComponent<Text>().text = "*"; s.SetActive(false); return s; }).ToArray();
                 Wiring.Set(end, "stars", stars);
-                foreach (var f in new[] { "trackInfoLabel", "beatsCountValue", "comboValue", "scoresValue" }) Field(end, f).transform.SetParent(group.transform, false);
+                Field(end, "trackInfoLabel").transform.SetParent(group.transform, false);
                 Go(end, "statsGo").transform.SetParent(group.transform, false);
+                foreach (var f in new[] { "beatsCountValue", "comboValue", "scoresValue" }) Field(end, f).transform.SetParent(Go(end, "statsGo").transform, false);
                 Wiring.Button(group.transform, "Restart", end, nameof(end.Restart));
                 Wiring.Button(group.transform, "Menu", end, nameof(end.GoToMenu));
                 group.gameObject.SetActive(false);
 
-                var orbit = wiring.Add<OrbitalCameraUI>("OrbitalCameraUI", go.transform, true);
-                module.OrbitalCameraUI = orbit;
                 wiring.Wire(module, true);
             }).GetComponent<SplineCarUIModule>();
         }

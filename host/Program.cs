@@ -8,6 +8,7 @@ using MusicRacer.Managers;
 using MusicRacer.PlayerInfo;
 using SoundUtils;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 
 namespace Host
@@ -66,6 +67,7 @@ namespace Host
                         case "key": EngineHost.HoldKey(parts[1] == "left" ? KeyCode.LeftArrow : KeyCode.RightArrow, Step); break;
                         case "tilt": EngineHost.Tilt(float.Parse(parts[1], CultureInfo.InvariantCulture)); EngineHost.RunFrame(Step); break;
                         case "drag": Drag(parts[1]); break;
+                        case "hold": Hold(parts[1]); break;
                         case "buy": Console.WriteLine(PlayerStore.Instance.TryBuyCharacter(System.Array.Find(GameScenes.Characters, c => c.itemName == parts[1])) ? "bought" : "refused"); break;
                         case "show": break;
                         case "quit": quit = true; continue;
@@ -126,12 +128,25 @@ namespace Host
             dropdown.value = index;
         }
 
-        /// <summary>Drags one pointer across the first active panel that takes drags: "dx,dy" pixels over half a second.</summary>
-        static void Drag(string delta)
+        /// <summary>
+        /// Drags one pointer across the active panel on top that takes drags: "dx,dy" pixels over half
+        /// a second. The last one found comes last in its hierarchy, so it is drawn on top.
+        /// </summary>
+        public static void Drag(string delta)
         {
             var d = delta.Split(',').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
-            var panel = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().OfType<UnityEngine.EventSystems.IDragHandler>().First();
-            EngineHost.Drag((MonoBehaviour)panel, new Vector2(d[0], d[1]), 0.5f, Step);
+            var panel = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().Last(m => m.isActiveAndEnabled && m is IDragHandler
+                && !(m is EventTrigger trigger && !trigger.triggers.Any(e => e.eventID == EventTriggerType.Drag)));
+            EngineHost.Drag(panel, new Vector2(d[0], d[1]), 0.5f, Step);
+        }
+
+        /// <summary>"NAME SECONDS": puts the pointer down on the active control of that name, lets the time pass, then lets it go.</summary>
+        public static void Hold(string args)
+        {
+            var parts = args.Split(' ', 2);
+            var control = UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().LastOrDefault(m => m.isActiveAndEnabled && m is IPointerDownHandler && PathOf(m.transform).EndsWith(parts[0]))
+                ?? throw new InvalidOperationException("no active control " + parts[0]);
+            EngineHost.Hold(control, float.Parse(parts[1], CultureInfo.InvariantCulture), Step);
         }
 
         static string PathOf(Transform t) => t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
@@ -157,6 +172,12 @@ namespace Host
                 Console.WriteLine($"  {PathOf(toggle.transform)}: {(toggle.isOn ? "[x]" : "[ ]")}");
             foreach (var mark in UnityEngine.Object.FindObjectsOfType<UIUtils.ImageColorSetter>().Where(m => m.isActiveAndEnabled && m.state))
                 Console.WriteLine($"  {PathOf(mark.transform)}: on");
+            var car = UnityEngine.Object.FindObjectOfType<MusicRacer.Logic.MusicalLevelLogic>()?.Character as MusicRacer.Characters.SplineCar;
+            var vcam = UnityEngine.Object.FindObjectOfType<Cinemachine.CinemachineVirtualCamera>();
+            if (car != null && vcam != null)
+                Console.WriteLine($"  view: car {Round(car.modelContainer.position)}, camera {Round(vcam.transform.position)} facing {Round(vcam.transform.eulerAngles)}");
         }
+
+        static string Round(Vector3 v) => FormattableString.Invariant($"({v.x:F1}, {v.y:F1}, {v.z:F1})");
     }
 }

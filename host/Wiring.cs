@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace Host
@@ -123,6 +124,21 @@ namespace Host
             EngineHost.AddPersistentListener(button.onClick, target, method, argument);
             go.AddComponent<Text>().text = label ?? name;
             return button;
+        }
+
+        /// <summary>An EventTrigger named name under parent whose entries call target's methods, as a scene file's entries do.</summary>
+        public static EventTrigger Trigger(Transform parent, string name, UnityEngine.Object target, params (EventTriggerType id, string method, string argument)[] entries)
+        {
+            var go = new GameObject(name);
+            go.transform.SetParent(parent, false);
+            var trigger = go.AddComponent<EventTrigger>();
+            foreach (var (id, method, argument) in entries)
+            {
+                var entry = new EventTrigger.Entry { eventID = id };
+                EngineHost.AddPersistentListener(entry.callback, target, method, argument);
+                trigger.triggers.Add(entry);
+            }
+            return trigger;
         }
     }
 }

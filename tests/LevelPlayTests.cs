@@ -115,6 +115,31 @@ namespace Tests
             logic.Judge.OnDetected(Content<Pillar>(logic, "pillar_prefab"));
             Assert.Equal(0, logic.Judge.Scores);
             Assert.True(logic.ContentGenerator.MaxCrystalsCount > 0);
+            Assert.DoesNotContain(Object.FindObjectsOfType<Text>(), t => t.name == "scoresLabel" || t.name == "comboLabel");
+        }
+
+        [Fact]
+        public void PhotoModeCameraTurnsOnDragFliesOnHoldAndCloseRestoresThePose()
+        {
+            TestGame.BootWithTrack(10);
+            TestGame.StartLevel("Legacy", "Standard");
+            EngineHost.RunSeconds(3f);
+            Program.Press("Pause");
+            Program.Press("Photo");
+            var cam = Object.FindObjectOfType<Cinemachine.CinemachineVirtualCamera>().transform;
+            Vector3 startPos = cam.position;
+            Quaternion startRot = cam.rotation;
+
+            Program.Drag("100,50");
+            Assert.True(startRot != cam.rotation);
+            Assert.True(startPos == cam.position);
+            Program.Hold("Forward 1");
+            Vector3 moved = cam.position - startPos;
+            Assert.True(moved.magnitude > 1f);
+            Assert.True(Vector3.Dot(moved.normalized, cam.forward) > 0.999f);
+
+            Program.Press("Close");
+            Assert.True(startPos == cam.position && startRot == cam.rotation);
         }
 
         [Fact]

@@ -112,23 +112,41 @@ namespace UnityEngine
         /// <summary>Sets the device's tilt (Input.acceleration.x).</summary>
         public static void Tilt(float x) => Input.acceleration = new Vector3(x, 0, 0);
 
-        /// <summary>One pointer goes down on target, moves by delta over the given seconds, and goes up.</summary>
+        /// <summary>One pointer goes down on target, moves by delta over the given seconds, and goes up, as the event system sends it.</summary>
         public static void Drag(MonoBehaviour target, Vector2 delta, float seconds, float dt)
         {
-            var data = new EventSystems.PointerEventData { position = new Vector2(Screen.width / 2f, Screen.height / 2f) };
-            data.pressPosition = data.position;
-            (target as EventSystems.IPointerDownHandler)?.OnPointerDown(data);
+            var data = PointerDown(target);
             int frames = Math.Max(1, (int)(seconds / dt));
             for (int i = 0; i < frames; i++)
             {
                 data.delta = delta / frames;
                 data.position += data.delta;
+                if (i == 0) (target as EventSystems.IBeginDragHandler)?.OnBeginDrag(data);
                 (target as EventSystems.IDragHandler)?.OnDrag(data);
                 Engine.RunFrame(dt);
             }
             data.delta = Vector2.zero;
             (target as EventSystems.IPointerUpHandler)?.OnPointerUp(data);
+            (target as EventSystems.IEndDragHandler)?.OnEndDrag(data);
             Engine.RunFrame(dt);
+        }
+
+        /// <summary>One pointer goes down on target, stays for the given seconds, and goes up.</summary>
+        public static void Hold(MonoBehaviour target, float seconds, float dt)
+        {
+            var data = PointerDown(target);
+            RunSeconds(seconds, dt);
+            (target as EventSystems.IPointerUpHandler)?.OnPointerUp(data);
+            Engine.RunFrame(dt);
+        }
+
+        /// <summary>A pointer goes down on target at the centre of the screen.</summary>
+        static EventSystems.PointerEventData PointerDown(MonoBehaviour target)
+        {
+            var data = new EventSystems.PointerEventData { position = new Vector2(Screen.width / 2f, Screen.height / 2f) };
+            data.pressPosition = data.position;
+            (target as EventSystems.IPointerDownHandler)?.OnPointerDown(data);
+            return data;
         }
 
         /// <summary>Ends the session as the player does on quit: PlayerPrefs are written.</summary>

@@ -128,7 +128,7 @@ namespace UnityEngine.Events
     {
         public Object target;
         public string methodName;
-        /// <summary>The argument that the scene file gives the call, if any; else the event's own.</summary>
+        /// <summary>The argument that the scene file gives the call, if any (empty for none, as a copy holds it); else the event's own.</summary>
         public string argument;
     }
 
@@ -143,7 +143,7 @@ namespace UnityEngine.Events
             foreach (var call in m_PersistentCalls.ToArray())
             {
                 if (call.target == null) continue;
-                var given = call.argument != null ? new object[] { call.argument } : args;
+                var given = !string.IsNullOrEmpty(call.argument) ? new object[] { call.argument } : args;
                 var method = call.target.GetType().GetMethods().First(m => m.Name == call.methodName && m.GetParameters().Length <= given.Length);
                 var parameters = method.GetParameters();
                 method.Invoke(call.target, given.Take(parameters.Length).Select((a, i) =>
@@ -306,4 +306,23 @@ namespace UnityEngine.EventSystems
     public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+
+    public enum EventTriggerType { PointerDown = 2, PointerUp = 3, Drag = 5 }
+
+    /// <summary>Relays the pointer and drag events that it receives to the entries of their type.</summary>
+    public class EventTrigger : MonoBehaviour, IPointerDownHandler, IPointerUpHandler, IDragHandler
+    {
+        [Serializable] public class TriggerEvent : UnityEvent<BaseEventData> { }
+        [Serializable] public class Entry { public EventTriggerType eventID; public TriggerEvent callback = new TriggerEvent(); }
+        [SerializeField] List<Entry> m_Delegates = new List<Entry>();
+        public List<Entry> triggers { get => m_Delegates; set => m_Delegates = value; }
+
+        void Execute(EventTriggerType id, BaseEventData eventData)
+        {
+            foreach (var entry in m_Delegates.Where(e => e.eventID == id).ToList()) entry.callback.Invoke(eventData);
+        }
+        public void OnPointerDown(PointerEventData eventData) => Execute(EventTriggerType.PointerDown, eventData);
+        public void OnPointerUp(PointerEventData eventData) => Execute(EventTriggerType.PointerUp, eventData);
+        public void OnDrag(PointerEventData eventData) => Execute(EventTriggerType.Drag, eventData);
+    }
 }

@@ -40,15 +40,22 @@ namespace Tests
             Directory.CreateDirectory(Path.Combine(music, "album"));
             TestGame.Tone(Path.Combine(music, "Zulu.wav"), 1.5);
             TestGame.Tone(Path.Combine(music, "album", "Alpha.wav"), 0.5);
+            using (var w = new BinaryWriter(File.Open(TestGame.Tone(Path.Combine(music, "Bravo.wav"), 0.5), FileMode.Open)))
+            {
+                // The artist as a tagger writes it in a WAV: a LIST INFO chunk holding IART, then the new RIFF size.
+                w.Seek(0, SeekOrigin.End);
+                w.Write("LIST".ToCharArray()); w.Write(24); w.Write("INFOIART".ToCharArray()); w.Write(11); w.Write("Bravo Band\0\0".ToCharArray());
+                w.Seek(4, SeekOrigin.Begin); w.Write((int)w.BaseStream.Length - 8);
+            }
             File.WriteAllText(Path.Combine(music, "notes.txt"), "not audio");
             GameScenes.Boot(TestGame.NewFolder("boot"), music);
 
             var tracks = TrackFinder.TracksData;
-            Assert.Equal(new[] { "Alpha", "Zulu" }, tracks.Select(t => t.title));
-            Assert.Equal("", tracks[0].artist);
-            Assert.Equal("1500", tracks[1].time_ms);
+            Assert.Equal(new[] { "Alpha", "Bravo", "Zulu" }, tracks.Select(t => t.title));
+            Assert.Equal(new[] { "", "Bravo Band", "" }, tracks.Select(t => t.artist));
+            Assert.Equal("1500", tracks[2].time_ms);
 
-            FmodManager.CreateSound(tracks[1].path).getLength(out uint ms, FMOD.TIMEUNIT.MS);
+            FmodManager.CreateSound(tracks[2].path).getLength(out uint ms, FMOD.TIMEUNIT.MS);
             Assert.Equal(1500u, ms);
         }
 

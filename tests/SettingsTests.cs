@@ -19,15 +19,18 @@ namespace Tests
             Program.Set("CameraShake/dropdown Low");
             Program.Set("Vibration/toggle off");
             Program.Press("CameraDistance/More");
+            Program.Set("Language/dropdown Russian");
             Assert.Equal("ShakeLow", PlayerPrefs.GetString("ShakeCurrent"));
             Assert.Equal(0, PlayerPrefs.GetInt("VibrationOn"));
 
+            EngineHost.Shutdown();
             TestGame.BootWithTrack(10, data);
             Program.Press("Settings");
             EngineHost.RunSeconds(0.5f);
             Assert.Equal("Low", GameObject.Find("CameraShake").GetComponentInChildren<Dropdown>().captionText.text);
             Assert.False(GameObject.Find("Vibration").GetComponentInChildren<Toggle>().isOn);
             Assert.Equal("1.1", GameObject.Find("CameraDistance").GetComponentInChildren<Text>().text);
+            Assert.Equal("Russian", GameObject.Find("Language").GetComponentInChildren<Dropdown>().captionText.text);
 
             // In a level, the hit that would vibrate stays silent.
             var vibrations = new System.Collections.Generic.List<string>();

@@ -36,7 +36,8 @@ namespace com.unityplugins.androidplugins.audiohelper
                     using (var file = TagLib.File.Create(path))
                     {
                         title = file.Tag.Title;
-                        artist = file.Tag.JoinedPerformers;
+                        // A WAV's INFO artist (IART) comes as the album artist, which the media store gives as its artist.
+                        artist = file.Tag.Performers.Length > 0 ? file.Tag.JoinedPerformers : file.Tag.FirstAlbumArtist;
                         ms = (long)file.Properties.Duration.TotalMilliseconds;
                     }
                 }

@@ -1,8 +1,15 @@
-// Stand-in for the Lean Localization plugin (namespace Lean.Localization): keeps the current language.
+// Stand-in for the Lean Localization plugin (namespace Lean.Localization): keeps the current language
+// in PlayerPrefs, so that it lasts across launches.
 namespace Lean.Localization
 {
     public class LeanLocalization : UnityEngine.MonoBehaviour
     {
-        public static string CurrentLanguage { get; set; } = "English";
+        const string PrefsKey = "LeanLocalization.CurrentLanguage";
+
+        public static string CurrentLanguage
+        {
+            get => UnityEngine.PlayerPrefs.GetString(PrefsKey, "English");
+            set => UnityEngine.PlayerPrefs.SetString(PrefsKey, value);
+        }
     }
 }

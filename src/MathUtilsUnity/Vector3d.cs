@@ -71,7 +71,6 @@ namespace MathUtilsUnity
         public static Vector3d operator -(Vector3d a) { return new Vector3d(-a.x, -a.y, -a.z); }
         public static Vector3d operator *(Vector3d a, double d) { return new Vector3d(a.x * d, a.y * d, a.z * d); }
         public static Vector3d operator *(Vector3d a, float d) { return new Vector3d(a.x * d, a.y * d, a.z * d); }
-        public static Vector3d operator *(double d, Vector3d a) { return a * d; }
         public static Vector3d operator *(Vector3d a, Vector3d b) { return Scale(a, b); }
         public static Vector3d operator /(Vector3d a, double d) { return new Vector3d(a.x / d, a.y / d, a.z / d); }
         public static Vector3d operator /(Vector3d a, float d) { return new Vector3d(a.x / d, a.y / d, a.z / d); }

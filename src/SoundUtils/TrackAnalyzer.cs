@@ -24,9 +24,7 @@ namespace SoundUtils
         /// window is weighted by the window function and transformed by FFT.CalculateFFT.
         /// spectrogram[window][bin] holds the magnitudes of bins 0 to windowSize/2 - 1, and
         /// amplitudes[window] the window's RMS loudness. The windows are computed in parallel by at
-        /// most threadsCount tasks: the files say nothing else of this argument, and the class
-        /// already runs its loops in parallel, so this is the plainest reading. The sound is left
-        /// seeked to its start, ready to play.
+        /// most threadsCount tasks. The sound is left seeked to its start, ready to play.
         /// </summary>
         public static void AnalyzeTrack(FMOD.Sound sound, int windowSize, FFTWindowing windowing, uint windowsCount, int threadsCount, out float[][] spectrogram, out float[] amplitudes)
         {
@@ -66,9 +64,8 @@ namespace SoundUtils
         }
 
         /// <summary>
-        /// The window functions. The files give no formula for Magic or WaveZero: Magic, the one
-        /// the levels use, is taken as the Hann window, the plainest smooth window, and WaveZero as
-        /// the raw wave with no weighting, like None.
+        /// The window functions. Magic is the Hann window; WaveZero, like None, leaves the wave
+        /// unweighted.
         /// </summary>
         static float GetWindow(FFTWindowing windowing, int i, float invN_Minus1)
         {

@@ -7,7 +7,6 @@ namespace AppodealAds.Unity.Common
     public interface IRewardedVideoAdListener
     {
         void onRewardedVideoLoaded(bool precache);
-        void onRewardedVideoFailedToLoad();
         void onRewardedVideoShown();
         void onRewardedVideoFinished(double amount, string name);
         void onRewardedVideoClosed(bool finished);

@@ -15,17 +15,16 @@ namespace FMOD
     [Flags]
     public enum MODE : uint
     {
-        DEFAULT = 0, LOOP_OFF = 1, LOOP_NORMAL = 2, _2D = 8, _3D = 16, CREATESTREAM = 128, CREATESAMPLE = 256,
-        OPENONLY = 2048, ACCURATETIME = 16384
+        LOOP_OFF = 1, OPENONLY = 2048, ACCURATETIME = 16384
     }
 
     public enum TIMEUNIT : uint { MS = 1, PCM = 2, PCMBYTES = 4 }
     public enum INITFLAGS : uint { NORMAL = 0 }
-    public enum SOUND_TYPE { UNKNOWN, MPEG = 13, OGGVORBIS = 14, WAV = 20 }
-    public enum SOUND_FORMAT { NONE, PCM8, PCM16, PCM24, PCM32, PCMFLOAT }
+    public enum SOUND_TYPE { MPEG = 13, OGGVORBIS = 14, WAV = 20 }
+    public enum SOUND_FORMAT { PCMFLOAT = 5 }
 
-    public enum DSP_TYPE { UNKNOWN, FFT = 21 }
-    public enum DSP_FFT { WINDOWSIZE, WINDOWTYPE, SPECTRUMDATA, DOMINANT_FREQ }
+    public enum DSP_TYPE { FFT = 21 }
+    public enum DSP_FFT { WINDOWSIZE, WINDOWTYPE, SPECTRUMDATA }
 
     public struct CHANNELCONTROL_DSP_INDEX
     {
@@ -206,7 +205,6 @@ namespace FMOD
 
         public RESULT setPaused(bool value) { Advance(); paused = value; return RESULT.OK; }
         public RESULT getPaused(out bool value) { Advance(); value = paused; return RESULT.OK; }
-        public RESULT isPlaying(out bool value) { Advance(); value = !stopped; return RESULT.OK; }
         public RESULT stop() { Advance(); stopped = true; return RESULT.OK; }
         public RESULT setVolume(float value) { volume = value; return RESULT.OK; }
 

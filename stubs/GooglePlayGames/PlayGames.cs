@@ -83,8 +83,8 @@ namespace GooglePlayGames
 
 namespace GooglePlayGames.BasicApi
 {
-    public enum DataSource { ReadCacheOrNetwork, ReadNetworkOnly }
-    public enum ConflictResolutionStrategy { UseLongestPlaytime, UseOriginal, UseUnmerged }
+    public enum DataSource { ReadNetworkOnly }
+    public enum ConflictResolutionStrategy { UseLongestPlaytime }
 
     public class PlayGamesClientConfiguration
     {
@@ -102,7 +102,7 @@ namespace GooglePlayGames.BasicApi
 
 namespace GooglePlayGames.BasicApi.SavedGame
 {
-    public enum SavedGameRequestStatus { Success = 1, TimeoutError = -1, InternalError = -2, AuthenticationError = -3, BadInputError = -4 }
+    public enum SavedGameRequestStatus { Success = 1, BadInputError = -4 }
 
     public interface ISavedGameMetadata
     {

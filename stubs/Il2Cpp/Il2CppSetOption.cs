@@ -4,7 +4,7 @@ using System;
 
 namespace Unity.IL2CPP.CompilerServices
 {
-    public enum Option { NullChecks = 1, ArrayBoundsChecks = 2, DivideByZeroChecks = 3 }
+    public enum Option { NullChecks = 1, ArrayBoundsChecks = 2 }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct | AttributeTargets.Method | AttributeTargets.Property, Inherited = false, AllowMultiple = true)]
     public class Il2CppSetOptionAttribute : Attribute

@@ -71,8 +71,7 @@ namespace UnityEngine
         internal static Component AddComponent(GameObject go, Type type)
         {
             foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1 })
-                    if (req != null && go.GetComponent(req) == null) AddComponent(go, req);
+                if (go.GetComponent(rc.m_Type0) == null) AddComponent(go, rc.m_Type0);
             var c = (Component)Activator.CreateInstance(type, true);
             c.go = go;
             Serialization.FillDefaults(c);
@@ -329,7 +328,7 @@ namespace UnityEngine
         }
 
         // ---- Instantiate ----
-        internal static Object Clone(Object original, Transform parent, Vector3? position, Quaternion? rotation)
+        internal static Object Clone(Object original)
         {
             if (!Object.Alive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             var srcGo = original as GameObject ?? ((Component)original).go;
@@ -342,9 +341,6 @@ namespace UnityEngine
                     if (pair.Key is Component src && !(src is Transform))
                         Serialization.CopyFields(src, (Component)pair.Value, map);
                 copy.name = srcGo.name + "(Clone)";
-                if (parent != null) copy.tr.SetParent(parent, false);
-                if (position.HasValue) copy.tr.position = position.Value;
-                if (rotation.HasValue) copy.tr.rotation = rotation.Value;
                 return map[original];
             }
             finally { Resume(); }

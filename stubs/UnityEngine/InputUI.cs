@@ -8,7 +8,7 @@ using UnityEngine.Events;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None = 0, Escape = 27, Space = 32, LeftArrow = 276, RightArrow = 275 }
+    public enum KeyCode { Escape = 27, LeftArrow = 276, RightArrow = 275 }
 
     public static class Input
     {
@@ -80,7 +80,7 @@ namespace UnityEngine
 
     public class RectTransform : Component
     {
-        public enum Axis { Horizontal, Vertical }
+        public enum Axis { Horizontal }
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
         public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
         public void SetSizeWithCurrentAnchors(Axis axis, float size) =>
@@ -108,15 +108,9 @@ namespace UnityEngine
 
     public partial class Sprite : Object { }
 
-    public class AudioClip : Object { }
-
     public class AudioSource : Behaviour
     {
-        public AudioClip clip { get; set; }
         public bool mute { get; set; }
-        public float volume { get; set; } = 1f;
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; }
     }
 }
 
@@ -157,7 +151,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { InvokePersistent(new object[0]); foreach (var l in listeners.ToArray()) l(); }
     }
@@ -167,8 +160,6 @@ namespace UnityEngine.Events
     {
         [NonSerialized] readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
-        public void RemoveAllListeners() => listeners.Clear();
         public void Invoke(T0 arg) { InvokePersistent(new object[] { arg }); foreach (var l in listeners.ToArray()) l(arg); }
     }
 }

@@ -9,7 +9,7 @@ using UnityEngine.SceneManagement;
 namespace UnityEngine
 {
     public enum Space { World, Self }
-    public enum HideFlags { None = 0, DontSave = 52, HideAndDontSave = 61 }
+    public enum HideFlags { HideAndDontSave = 61 }
 
     public class Object
     {
@@ -31,7 +31,6 @@ namespace UnityEngine
             return ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => Alive(o);
         public override bool Equals(object o) => o is Object x ? this == x : o == null && !Alive(this);
         public override int GetHashCode() => id;
         public override string ToString() => name + " (" + GetType().Name + ")";
@@ -40,10 +39,7 @@ namespace UnityEngine
         public static void Destroy(Object obj, float t) => Engine.ScheduleDestroy(obj, t);
         public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original, null, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Engine.Clone(original, parent, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Engine.Clone(original, null, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Engine.Clone(original, parent, position, rotation);
+        public static T Instantiate<T>(T original) where T : Object => (T)Engine.Clone(original);
 
         public static Object FindObjectOfType(Type type) => Engine.FindObjects(type, true) as Object;
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
@@ -75,7 +71,6 @@ namespace UnityEngine
         public bool activeInHierarchy => activeSelfValue && (tr.parentTr == null || tr.parentTr.go.activeInHierarchy);
         public string tag { get; set; } = "Untagged";
         public int layer { get; set; }
-        public bool CompareTag(string t) => tag == t;
         internal bool IsPrefab => tr.root.go.isPrefabRoot;
         public Scene scene => new Scene(IsPrefab ? null : tr.root.go.sceneData);
 
@@ -89,12 +84,6 @@ namespace UnityEngine
         {
             foreach (var c in components) if (Alive(c) && type.IsInstanceOfType(c)) return c;
             return null;
-        }
-        public T[] GetComponents<T>()
-        {
-            var l = new List<T>();
-            foreach (var c in components) if (Alive(c) && c is T t) l.Add(t);
-            return l.ToArray();
         }
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
@@ -136,10 +125,7 @@ namespace UnityEngine
         public Transform transform => go.tr;
         public override string name { get => go.name; set => go.name = value; }
         public string tag { get => go.tag; set => go.tag = value; }
-        public bool CompareTag(string t) => go.tag == t;
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
@@ -158,7 +144,6 @@ namespace UnityEngine
         internal int createdFrame;
 
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class Transform : Component, IEnumerable
@@ -197,7 +182,6 @@ namespace UnityEngine
             var local = localPos + localRot * Vector3.Scale(localScl, p);
             return parentTr == null ? local : parentTr.TransformPoint(local);
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             var local = parentTr == null ? p : parentTr.InverseTransformPoint(p);
@@ -218,9 +202,6 @@ namespace UnityEngine
         static Vector3 InvScale(Vector3 v, Vector3 s) =>
             new Vector3(s.x == 0 ? 0 : v.x / s.x, s.y == 0 ? 0 : v.y / s.y, s.z == 0 ? 0 : v.z / s.z);
 
-        public void Translate(Vector3 v, Space relativeTo = Space.Self) =>
-            position += relativeTo == Space.Self ? TransformDirection(v) : v;
-        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
         public void Rotate(Vector3 euler, Space relativeTo = Space.Self)
         {
             var q = Quaternion.Euler(euler);
@@ -233,9 +214,6 @@ namespace UnityEngine
             if (relativeTo == Space.Self) localRotation = localRot * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
         }
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp)
         {
             var d = worldPosition - position;
@@ -246,21 +224,8 @@ namespace UnityEngine
         public Transform root => parentTr == null ? this : parentTr.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays) => Engine.SetParent(this, p, worldPositionStays);
 
-        public Transform Find(string path)
-        {
-            Transform cur = this;
-            foreach (var part in path.Split('/'))
-            {
-                Transform next = null;
-                foreach (var c in cur.children) if (c.name == part) { next = c; break; }
-                if (next == null) return null;
-                cur = next;
-            }
-            return cur;
-        }
 
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }

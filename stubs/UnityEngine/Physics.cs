@@ -8,7 +8,7 @@ using System.Linq;
 namespace UnityEngine
 {
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Force, Impulse, VelocityChange }
 
     [Serializable]
     public struct LayerMask
@@ -24,18 +24,6 @@ namespace UnityEngine
         public bool isTrigger { get; set; }
         /// <summary>Distance from a world point to the collider's surface (0 inside).</summary>
         internal abstract float Distance(Vector3 worldPoint);
-    }
-
-    public class SphereCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        internal override float Distance(Vector3 p)
-        {
-            var s = transform.lossyScale;
-            float r = radius * Math.Max(Math.Abs(s.x), Math.Max(Math.Abs(s.y), Math.Abs(s.z)));
-            return Math.Max(0f, Vector3.Distance(p, transform.TransformPoint(center)) - r);
-        }
     }
 
     public class BoxCollider : Collider

@@ -16,8 +16,6 @@ namespace UnityEngine
         public Vector3 min { get => center - extents; set => SetMinMax(value, max); }
         public Vector3 max { get => center + extents; set => SetMinMax(min, value); }
         public void SetMinMax(Vector3 lo, Vector3 hi) { center = (lo + hi) * 0.5f; extents = (hi - lo) * 0.5f; }
-        public bool Contains(Vector3 p) =>
-            p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
         public void Encapsulate(Vector3 p)
         {
             Vector3 lo = Vector3.Min(min, p), hi = Vector3.Max(max, p);
@@ -90,7 +88,6 @@ namespace UnityEngine
         {
             lock (ids) { if (!ids.TryGetValue(name, out var id)) ids[name] = id = ids.Count + 1; return id; }
         }
-        public static Shader Find(string name) => new Shader { name = name };
     }
 
     public class Material : Object
@@ -100,21 +97,14 @@ namespace UnityEngine
         public Material(Shader shader) { this.shader = shader; name = shader?.name ?? "Default"; }
         public Material(Material source) { shader = source.shader; name = source.name; foreach (var p in source.props) props[p.Key] = p.Value; }
 
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void SetColor(string n, Color v) => props[Shader.PropertyToID(n)] = v;
         public void SetColor(int id, Color v) => props[id] = v;
         public Color GetColor(string n) => GetColor(Shader.PropertyToID(n));
         public Color GetColor(int id) => props.TryGetValue(id, out var v) && v is Color c ? c : Color.white;
         public void SetFloat(string n, float v) => props[Shader.PropertyToID(n)] = v;
-        public void SetFloat(int id, float v) => props[id] = v;
-        public float GetFloat(string n) => GetFloat(Shader.PropertyToID(n));
-        public float GetFloat(int id) => props.TryGetValue(id, out var v) && v is float f ? f : 0f;
         public void SetVector(string n, Vector4 v) => props[Shader.PropertyToID(n)] = v;
-        public void SetVector(int id, Vector4 v) => props[id] = v;
         public void SetFloatArray(string n, float[] values) => props[Shader.PropertyToID(n)] = (float[])values.Clone();
-        public void SetFloatArray(int id, float[] values) => props[id] = (float[])values.Clone();
         public void SetTexture(string n, Texture t) => props[Shader.PropertyToID(n)] = t;
-        public void SetTexture(int id, Texture t) => props[id] = t;
     }
 
     public class Renderer : Component
@@ -186,7 +176,6 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float aspect => (float)Screen.width / Screen.height;
-        public static Camera main => allCameras.FirstOrDefault(c => c.CompareTag("MainCamera")) ?? allCameras.FirstOrDefault();
         public static Camera[] allCameras => ((List<object>)Engine.FindObjects(typeof(Camera), false)).Cast<Camera>().Where(c => c.enabled).ToArray();
         public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / Screen.width, p.y / Screen.height, p.z);
     }
@@ -276,18 +265,15 @@ namespace UnityEngine
         public MainModule main => new MainModule(mainData);
         public ShapeModule shape => new ShapeModule(shapeData);
 
-        class MainData { public Color startColor = Color.white; public float startSize = 1f, startSpeed = 5f, startLifetime = 5f, startSpeedMultiplier = 1f; }
-        class ShapeData { public float radius = 1f, length = 5f; }
+        class MainData { public float startSpeed = 5f, startSpeedMultiplier = 1f; }
+        class ShapeData { public float length = 5f; }
 
         /// <summary>Writes through to its particle system, as Unity's module structs do.</summary>
         public struct MainModule
         {
             readonly MainData d;
             internal MainModule(object d) { this.d = (MainData)d; }
-            public MinMaxGradient startColor { get => d.startColor; set => d.startColor = value.color; }
-            public MinMaxCurve startSize { get => d.startSize; set => d.startSize = value.constant; }
             public MinMaxCurve startSpeed { get => d.startSpeed; set => d.startSpeed = value.constant; }
-            public MinMaxCurve startLifetime { get => d.startLifetime; set => d.startLifetime = value.constant; }
             public float startSpeedMultiplier { get => d.startSpeedMultiplier; set => d.startSpeedMultiplier = value; }
         }
 
@@ -295,7 +281,6 @@ namespace UnityEngine
         {
             readonly ShapeData d;
             internal ShapeModule(object d) { this.d = (ShapeData)d; }
-            public float radius { get => d.radius; set => d.radius = value; }
             public float length { get => d.length; set => d.length = value; }
         }
 
@@ -304,13 +289,6 @@ namespace UnityEngine
             public float constant;
             public MinMaxCurve(float constant) { this.constant = constant; }
             public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
-        }
-
-        public struct MinMaxGradient
-        {
-            public Color color;
-            public MinMaxGradient(Color color) { this.color = color; }
-            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
         }
     }
 }

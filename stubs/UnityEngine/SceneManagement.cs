@@ -16,8 +16,6 @@ namespace UnityEngine.SceneManagement
         public string name => data?.name;
         public bool isLoaded => data != null && data.loaded;
         public GameObject[] GetRootGameObjects() => data == null ? new GameObject[0] : data.roots.Where(g => Object.Alive(g)).ToArray();
-        public static bool operator ==(Scene a, Scene b) => a.data == b.data;
-        public static bool operator !=(Scene a, Scene b) => a.data != b.data;
         public override bool Equals(object o) => o is Scene s && s.data == data;
         public override int GetHashCode() => data?.GetHashCode() ?? 0;
     }

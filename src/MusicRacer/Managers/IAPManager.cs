@@ -31,11 +31,6 @@ namespace MusicRacer.Managers
             this.controller = controller;
         }
 
-        public void OnInitializeFailed(InitializationFailureReason error)
-        {
-            Debug.LogError("Store initialisation failed: " + error);
-        }
-
         public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e)
         {
             if (e.purchasedProduct.definition.id == NoAdsProductId)

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using YouTubeData;
 
@@ -22,7 +21,6 @@ namespace MusicRacer.UI
         [SerializeField]
         private YouTubeVideoPreview preview_prefab;
 
-        private readonly List<YouTubeVideoPreview> previews = new List<YouTubeVideoPreview>();
         private bool requested;
 
         public void Show()
@@ -48,7 +46,6 @@ namespace MusicRacer.UI
                 preview.Info = item;
                 preview.transform.SetParent(content, false);
                 preview.OnSelectEvent += x => { selectYouTubeTrackUI.ShowLoadingScreen(); searchPage.DownloadAndSelectTrack(x); };
-                previews.Add(preview);
             }
         }
     }

@@ -16,9 +16,8 @@ namespace UnityEngine
     public class AndroidJavaObject : IDisposable
     {
         readonly Type type;
-        readonly object target;
 
-        internal AndroidJavaObject(Type type, object target) { this.type = type; this.target = target; }
+        internal AndroidJavaObject(Type type) { this.type = type; }
 
         protected static Type Resolve(string className) =>
             AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(t => t != null)
@@ -43,7 +42,7 @@ namespace UnityEngine
         }
 
         static T Convert<T>(object r) =>
-            typeof(T) == typeof(AndroidJavaObject) && r != null && !(r is AndroidJavaObject) ? (T)(object)new AndroidJavaObject(r.GetType(), r) : (T)r;
+            typeof(T) == typeof(AndroidJavaObject) && r != null && !(r is AndroidJavaObject) ? (T)(object)new AndroidJavaObject(r.GetType()) : (T)r;
 
         public T CallStatic<T>(string methodName, params object[] args) => Convert<T>(Invoke(methodName, args));
         public void CallStatic(string methodName, params object[] args) => Invoke(methodName, args);
@@ -53,6 +52,6 @@ namespace UnityEngine
 
     public class AndroidJavaClass : AndroidJavaObject
     {
-        public AndroidJavaClass(string className) : base(Resolve(className), null) { }
+        public AndroidJavaClass(string className) : base(Resolve(className)) { }
     }
 }

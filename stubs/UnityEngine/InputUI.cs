@@ -83,8 +83,8 @@ namespace UnityEngine
         public enum Axis { Horizontal }
         public Vector2 sizeDelta { get; set; } = new Vector2(100, 100);
         public Rect rect => new Rect(-sizeDelta.x / 2, -sizeDelta.y / 2, sizeDelta.x, sizeDelta.y);
-        public void SetSizeWithCurrentAnchors(Axis axis, float size) =>
-            sizeDelta = axis == Axis.Horizontal ? new Vector2(size, sizeDelta.y) : new Vector2(sizeDelta.x, size);
+        /// <summary>Only the horizontal axis is used, so it sets the width.</summary>
+        public void SetSizeWithCurrentAnchors(Axis axis, float size) => sizeDelta = new Vector2(size, sizeDelta.y);
     }
 
     public class CanvasGroup : Component

@@ -30,11 +30,12 @@ public class GaussianBlur : MonoBehaviour
         opMaterial = new Material(opShader);
     }
 
-    private void Update()
+    private void OnDisable()
     {
-        // The component turns itself off on its first Update, so OnRenderImage stops running until
-        // it is enabled again.
-        enabled = false;
+        // Both materials are made again on the next enable and render.
+        DestroyImmediate(opMaterial);
+        if (material != null)
+            DestroyImmediate(material);
     }
 
     private void OnRenderImage(RenderTexture source, RenderTexture destination)

@@ -41,7 +41,7 @@ public class ImageLoaded : MonoBehaviour
     public IEnumerator Init()
     {
         string url = "https://promo.example/ads/musicracer.txt";
-        WWW request = new WWW(url);
+        using WWW request = new WWW(url);
         yield return request;
         // A download error, or any exception during parsing or Apply, removes the popup before it
         // is ever shown.
@@ -69,6 +69,7 @@ public class ImageLoaded : MonoBehaviour
         if (promo.exeptionLanguages.Contains(Application.systemLanguage) || !promo.active)
         {
             Destroy(gameObject);
+            return;
         }
 
         Window = promo;
@@ -91,7 +92,7 @@ public class ImageLoaded : MonoBehaviour
     /// </summary>
     IEnumerator GetTexture(string url)
     {
-        UnityWebRequest www = UnityWebRequestTexture.GetTexture(url);
+        using UnityWebRequest www = UnityWebRequestTexture.GetTexture(url);
         yield return www.SendWebRequest();
 
         if (www.isNetworkError || www.isHttpError)

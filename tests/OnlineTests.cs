@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Host;
 using MusicRacer.Managers;
 using MusicRacer.PlayerInfo;
@@ -32,6 +33,12 @@ namespace Tests
         {
             SignedIn();
             PlayerStorage.CurrData.coins = 77;
+            // The fresh account's empty cloud slot leaves the local progress as it is.
+            Program.Press("Settings");
+            EngineHost.RunSeconds(0.5f);
+            Program.Press("CloudSave/buttons/Load");
+            Assert.Equal(77, PlayerStorage.CurrData.coins);
+            Assert.False(Object.FindObjectsOfType<UIUtils.CanvasGroupASetter>().Single(s => s.name == "loader").state);
             Upload(PlayerStorage.GetSerializedData());
 
             PlayerStorage.CurrData.coins = 5;
@@ -42,8 +49,6 @@ namespace Tests
             Assert.Equal(77, PlayerStorage.GetDeserializedData(loaded).coins);
 
             // The cloud-save row does the same through its buttons.
-            Program.Press("Settings");
-            EngineHost.RunSeconds(0.5f);
             Program.Press("CloudSave/buttons/Load");
             Assert.Equal(77, PlayerStorage.CurrData.coins);
         }

@@ -20,6 +20,8 @@ namespace Tests
             var videos = TestGame.NewFolder("videos");
             TestGame.ClickTrack(Path.Combine(videos, "Night Drive.wav"), 8);
             TestGame.ClickTrack(Path.Combine(videos, "Xilent Boss.wav"), 3);
+            // A file whose length can't be read is served as a live stream, with no duration.
+            File.WriteAllText(Path.Combine(videos, "Night Air.mp3"), "live");
             VideoSite.Start(videos, ++port);
             TestGame.BootWithTrack(10);
             GameScenes.PointAtVideoSite($"http://127.0.0.1:{port}/");
@@ -46,9 +48,19 @@ namespace Tests
             Assert.Equal($"http://127.0.0.1:{port}/vi/Night%20Drive.wav/sddefault.jpg", item.ImageURL);
 
             result = null;
+            search.RequestSearch("night");
+            RunUntil(() => result != null);
+            Assert.Equal(new[] { "Night Air:", "Night Drive:0:08" }, result.Items.Select(i => i.Title + ":" + i.Length));
+
+            result = null;
             search.RequestSearch("nothing like this");
             RunUntil(() => result != null);
             Assert.Empty(result.Items);
+
+            // The popular page replaces the search page.
+            Program.Press("Popular");
+            Assert.Null(GameObject.Find("SearchPage"));
+            Assert.NotNull(GameObject.Find("PopularPage"));
         }
 
         [SkippableFact]
@@ -58,6 +70,14 @@ namespace Tests
             BootWithVideoSite();
             Program.Type("VideoSearch night");
             RunUntil(() => UnityEngine.Object.FindObjectsOfType<Text>().Any(t => t.text == "Night Drive"));
+
+            // A proxy that can't be reached takes the loading screen down and leaves the menu.
+            PlayerPrefs.SetString("MediaProxyUrl", "http://127.0.0.1:1/");
+            Program.Pick("Night Drive");
+            RunUntil(() => GameObject.Find("LoadingWindow") == null);
+            Assert.IsType<StartMenuState>(MainManager.MainStateMachine.State);
+
+            GameScenes.PointAtVideoSite($"http://127.0.0.1:{port}/");
             Program.Pick("Night Drive");
             RunUntil(() => GameObject.Find("LoadingWindow") == null);
 

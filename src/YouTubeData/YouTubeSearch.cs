@@ -40,8 +40,6 @@ namespace YouTubeData
             document.LoadHtml(str.Substring(PAGE_HTML_CODE.Length-1));
 
             var videoHtmlNodes = document.DocumentNode.SelectNodes("//ytm-app/div/ytm-search/ytm-section-list-renderer/lazy-list/ytm-item-section-renderer/lazy-list/ytm-compact-video-renderer/div/a");
-            var titleHtmlNodes = document.DocumentNode.SelectNodes("//ytm-app/div/ytm-search/ytm-section-list-renderer/lazy-list/ytm-item-section-renderer/lazy-list/ytm-compact-video-renderer/div/div/a/h4/span");
-            var lengthHtmlNodes = document.DocumentNode.SelectNodes("//ytm-app/div/ytm-search/ytm-section-list-renderer/lazy-list/ytm-item-section-renderer/lazy-list/ytm-compact-video-renderer/div/a/div/div/ytm-thumbnail-overlay-time-status-renderer/span");
 
             var result = new YouTubeSearchResult();
 
@@ -49,15 +47,18 @@ namespace YouTubeData
             // still raises OnDataParsed with no items.
             int count = videoHtmlNodes == null ? 0 : videoHtmlNodes.Count;
 
-            // Title and length nodes are paired with video nodes by index, so all three lists must
-            // match in count and order.
+            // Title and length are read inside each video's own renderer; a video with no duration
+            // overlay, such as a live stream, gets an empty length.
             for (int i = 0; i < count; i++)
             {
                 // Drops the first nine characters of the link. The rest is used as the id and to
                 // build the thumbnail address.
                 var _url = videoHtmlNodes[i].Attributes["href"].Value.Substring(9);
 
-                result.Items.Add(new YouTubeSearchItem(_url, titleHtmlNodes[i].InnerHtml, PlayerPrefs.GetString("VideoSiteThumbnailUrl", "https://i.ytimg.com/vi/") + _url + "/sddefault.jpg", lengthHtmlNodes[i].InnerHtml));
+                var titleHtmlNode = videoHtmlNodes[i].SelectSingleNode("../div/a/h4/span");
+                var lengthHtmlNode = videoHtmlNodes[i].SelectSingleNode("div/div/ytm-thumbnail-overlay-time-status-renderer/span");
+
+                result.Items.Add(new YouTubeSearchItem(_url, titleHtmlNode?.InnerHtml ?? "", PlayerPrefs.GetString("VideoSiteThumbnailUrl", "https://i.ytimg.com/vi/") + _url + "/sddefault.jpg", lengthHtmlNode?.InnerHtml ?? ""));
             }
 
             OnDataParsed?.Invoke(result);

@@ -35,7 +35,7 @@ namespace UnityEngine.Networking
         public UnityWebRequest webRequest { get; internal set; }
     }
 
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         static readonly HttpClient client = new HttpClient();
         readonly Dictionary<string, string> headers = new Dictionary<string, string>();
@@ -52,6 +52,9 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Get(string uri) => new UnityWebRequest(uri);
 
         public void SetRequestHeader(string name, string value) => headers[name] = value;
+
+        /// <summary>Nothing native to release here.</summary>
+        public void Dispose() { }
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {

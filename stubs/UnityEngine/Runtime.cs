@@ -74,6 +74,7 @@ namespace UnityEngine
         public static string persistentDataPath => Dir("persistent");
         public static string temporaryCachePath => Dir("cache");
         public static string dataPath => Dir("app");
+        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         /// <summary>The game runs as on its Android device, whose plugins the Java bridge replaces.</summary>
         public static bool isMobilePlatform => true;
         public static SystemLanguage systemLanguage => SystemLanguage.English;
@@ -168,18 +169,23 @@ namespace UnityEngine
 {
     /// <summary>
     /// Stand-in for Unity's old WWW request. No outside host is contacted: a request is answered
-    /// by this machine's network state. It fails when no network interface other than loopback is
-    /// up, and otherwise succeeds with an empty body.
+    /// on a background thread by this machine's network state. It fails when no network interface
+    /// other than loopback is up, and otherwise succeeds with an empty body. As in Unity, error is
+    /// null until the request is done.
     /// </summary>
-    public class WWW
+    public class WWW : IDisposable
     {
+        readonly System.Threading.Tasks.Task<string> request;
+
         public WWW(string url)
         {
-            if (!System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable())
-                error = "Cannot resolve destination host";
+            request = System.Threading.Tasks.Task.Run(() => System.Net.NetworkInformation.NetworkInterface.GetIsNetworkAvailable() ? null : "Cannot resolve destination host");
         }
 
-        public string error { get; }
+        public bool isDone => request.IsCompleted;
+        public string error => isDone ? request.Result : null;
         public string text => "";
+        /// <summary>Nothing native to release here.</summary>
+        public void Dispose() { }
     }
 }

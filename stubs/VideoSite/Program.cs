@@ -1,6 +1,7 @@
 // Stand-in server for the video site and the media proxy, which can't be had here. It listens on
 // 127.0.0.1 and serves a folder of audio files:
-//   /results?search_query=Q   a search page, in the mobile site's page structure, of the files whose names hold every word of Q
+//   /results?search_query=Q   a search page, in the mobile site's page structure, of the files whose names hold every word of Q;
+//                             a file whose length can't be read is listed as a live stream is, with no duration overlay
 //   /vi/ID/sddefault.jpg      the file's thumbnail (a blank image)
 //   /proxy/ANY?v=ID           the media proxy's answer: the file's direct address
 //   /watch?v=ID               the video page, which the proxy resolves (not served itself)
@@ -86,13 +87,14 @@ public static class VideoSite
             var id = Uri.EscapeDataString(Path.GetFileName(file));
             var title = WebUtility.HtmlEncode(Path.GetFileNameWithoutExtension(file));
             page.Append("<ytm-compact-video-renderer><div>")
-                .Append($"<a href=\"/watch?v={id}\"><div><div><ytm-thumbnail-overlay-time-status-renderer><span>{Length(file)}</span></ytm-thumbnail-overlay-time-status-renderer></div></div></a>")
+                .Append($"<a href=\"/watch?v={id}\"><div><div>{Length(file)}</div></div></a>")
                 .Append($"<div><a href=\"/watch?v={id}\"><h4><span>{title}</span></h4></a></div>")
                 .Append("</div></ytm-compact-video-renderer>");
         }
         return page.Append("</lazy-list></ytm-item-section-renderer></lazy-list></ytm-section-list-renderer></ytm-search></div></ytm-app></body></html>").ToString();
     }
 
+    /// <summary>The file's duration overlay, or none when its length can't be read.</summary>
     static string Length(string file)
     {
         try
@@ -100,10 +102,10 @@ public static class VideoSite
             using (var tags = TagLib.File.Create(file))
             {
                 var d = tags.Properties.Duration;
-                return $"{(int)d.TotalMinutes}:{d.Seconds:00}";
+                return $"<ytm-thumbnail-overlay-time-status-renderer><span>{(int)d.TotalMinutes}:{d.Seconds:00}</span></ytm-thumbnail-overlay-time-status-renderer>";
             }
         }
-        catch (Exception) { return "0:00"; }
+        catch (Exception) { return ""; }
     }
 
     static readonly byte[] BlankPng = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8DwHwAFBQIAX8jx0gAAAABJRU5ErkJggg==");

@@ -15,9 +15,7 @@ namespace MusicRacer.Logic
         private string streamingAssetsPath;
         private void Awake()
         {
-            // This is the StreamingAssets location inside the editor's data folder, which differs
-            // in player builds.
-            streamingAssetsPath = Application.dataPath + "/StreamingAssets/Music";
+            streamingAssetsPath = Application.streamingAssetsPath + "/Music";
             MyMusicPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyMusic);
             if (Tracks != null)
                 for (int i = 0; i < Tracks.Length; i++)

@@ -73,7 +73,7 @@ namespace MusicRacer.PlayerInfo
 
         /// <summary>
         /// Resolves the save file via an Android plugin; calling it off Android throws, which
-        /// LoadLocal catches to fall back.
+        /// SaveLocal and LoadLocal catch to fall back.
         /// </summary>
         public static string SaveFullPath
         {
@@ -111,6 +111,15 @@ namespace MusicRacer.PlayerInfo
             catch (Exception e)
             {
                 Debug.LogError(e);
+                try
+                {
+                    // Falls back to the persistent data path, which LoadLocal reads then.
+                    File.WriteAllText(Application.persistentDataPath + "/playerData.data", GetSerializedData());
+                }
+                catch (Exception ef)
+                {
+                    Debug.LogError(ef);
+                }
             }
             // Coins are also stored in PlayerPrefs, and on load this copy overrides the coins in
             // the file.

@@ -138,8 +138,18 @@ namespace MusicRacer.UI
 
         private void ShowFolder(string path)
         {
-            string[] foldersPaths = Directory.GetDirectories(path);
-            string[] filePaths = Directory.GetFiles(path);
+            string[] foldersPaths, filePaths;
+            try
+            {
+                foldersPaths = Directory.GetDirectories(path);
+                filePaths = Directory.GetFiles(path);
+            }
+            catch (UnauthorizedAccessException e)
+            {
+                // A folder without access rights shows empty; MoveUp still leaves it.
+                Debug.LogError(e);
+                return;
+            }
 
             for (int i = 0; i < foldersPaths.Length; i++)
                 CreateItem(foldersPaths[i], true);

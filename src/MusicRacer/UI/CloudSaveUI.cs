@@ -37,9 +37,9 @@ namespace MusicRacer.UI
             loaderSpinner.state = true;
             load.OnLoadingEndEvent += (data) =>
             {
-                // Overwrites local progress with whatever deserialises from the loaded string,
-                // which is null when reading failed.
-                PlayerStorage.CurrData = PlayerStorage.GetDeserializedData(data);
+                // A failed read (null) or an empty slot leaves local progress as it is.
+                if (!string.IsNullOrEmpty(data))
+                    PlayerStorage.CurrData = PlayerStorage.GetDeserializedData(data);
                 loaderSpinner.state = false;
             };
             load.LoadFromCloud();

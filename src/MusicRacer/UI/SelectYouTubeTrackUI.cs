@@ -51,11 +51,9 @@ namespace MusicRacer.UI
                 SearchPage.Show();
             }
 
-            /// <summary>
-            /// The search page is not hidden on exit, unlike the popular page.
-            /// </summary>
             public int Exit()
             {
+                SearchPage.Hide();
                 return 0;
             }
 

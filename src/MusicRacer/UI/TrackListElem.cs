@@ -56,7 +56,7 @@ namespace MusicRacer.UI
             if (Int32.TryParse(_Data.time_ms, out ms))
             {
                 TimeSpan res = TimeSpan.FromMilliseconds(ms);
-                time.text = res.Minutes + ":" + res.Seconds.ToString("00");
+                time.text = (int)res.TotalMinutes + ":" + res.Seconds.ToString("00");
             }
         }
     }

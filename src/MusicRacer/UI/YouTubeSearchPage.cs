@@ -47,17 +47,28 @@ namespace MusicRacer.UI
         public async void DownloadAndSelectTrack(YouTubeSearchItem item)
         {
             lastSelectedItem = item;
-            UnityWebRequest request = UnityWebRequest.Get(PlayerPrefs.GetString("MediaProxyUrl", "http://203.0.113.10:3000/") + PlayerPrefs.GetString("VideoSiteWatchUrl", "https://www.youtube.com/watch?v=") + item.ID);
+            using UnityWebRequest request = UnityWebRequest.Get(PlayerPrefs.GetString("MediaProxyUrl", "http://203.0.113.10:3000/") + PlayerPrefs.GetString("VideoSiteWatchUrl", "https://www.youtube.com/watch?v=") + item.ID);
             await request.SendWebRequest();
+            if (Failed(request)) return;
 
-            UnityWebRequest request2 = UnityWebRequest.Get(request.downloadHandler.text);
+            using UnityWebRequest request2 = UnityWebRequest.Get(request.downloadHandler.text);
             request2.SetRequestHeader("Range", "bytes=0-1073741824");
             await request2.SendWebRequest();
+            if (Failed(request2)) return;
 
             File.WriteAllBytes(inputPath, request2.downloadHandler.data);
 
             FFmpegUnityHandler.OnFinishEvent += OnFFmpegFinish;
             FFmpegUnityHandler.EnterCommand("-y -i " + inputPath + " " + outputPath);
+        }
+
+        /// <summary>A failed request is logged and the loading screen is taken down.</summary>
+        private bool Failed(UnityWebRequest request)
+        {
+            if (!request.isNetworkError && !request.isHttpError) return false;
+            Debug.LogError(request.error);
+            selectYouTubeTrackUI.HideLoadingScreen();
+            return true;
         }
 
         private void Awake()
@@ -85,6 +96,7 @@ namespace MusicRacer.UI
             FMOD.Sound sound = SoundUtils.FmodManager.CreateSound(outputPath);
             uint length_MS;
             sound.getLength(out length_MS, FMOD.TIMEUNIT.MS);
+            sound.release();
 
             AudioTrackInfo info = new AudioTrackInfo(outputPath, lastSelectedItem.Title, "", length_MS.ToString());
             selectYouTubeTrackUI.UIModule.SelectTrack(info);

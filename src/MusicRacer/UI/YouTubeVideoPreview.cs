@@ -17,6 +17,7 @@ namespace MusicRacer.UI
         public event Action<YouTubeData.YouTubeSearchItem> OnSelectEvent;
 
         private YouTubeData.YouTubeSearchItem info;
+        private Sprite downloadedSprite;
         public YouTubeData.YouTubeSearchItem Info
         {
             get
@@ -42,12 +43,24 @@ namespace MusicRacer.UI
             Title.text = info.Title;
             Length.text = info.Length;
 
-            var loader = UnityWebRequestTexture.GetTexture(info.ImageURL);
+            using var loader = UnityWebRequestTexture.GetTexture(info.ImageURL);
             await loader.SendWebRequest();
+            // A new search may have destroyed this row meanwhile, or the download failed.
+            if (this == null || loader.isNetworkError || loader.isHttpError) return;
             var tex2d = ((DownloadHandlerTexture)loader.downloadHandler).texture;
             // Sprite covers the whole texture, with its pivot at the bottom-left corner.
             var sprite = Sprite.Create(tex2d, new Rect(Vector2.zero, new Vector2(tex2d.width, tex2d.height)), Vector2.zero);
-            Thumbnail.sprite = sprite;
+            Thumbnail.sprite = downloadedSprite = sprite;
+        }
+
+        private void OnDestroy()
+        {
+            // The downloaded thumbnail's texture and sprite belong to this row alone.
+            if (downloadedSprite != null)
+            {
+                Destroy(downloadedSprite.texture);
+                Destroy(downloadedSprite);
+            }
         }
     }
 }

@@ -75,6 +75,21 @@ namespace Tests
             Assert.True(flow.spectrum_sum > 0);
             int peak = System.Array.IndexOf(flow.spectrum_norm, flow.spectrum_norm.Max());
             Assert.InRange(peak, 1000 * 1024 / 44100 - 1, 1000 * 1024 / 44100 + 1);
+
+            // A colour reaction on the shared material tints every renderer that shares it.
+            var other = new GameObject("other").AddComponent<MeshRenderer>();
+            var reacting = new GameObject("reacting");
+            reacting.SetActive(false);
+            reacting.AddComponent<MeshRenderer>().sharedMaterial = other.sharedMaterial;
+            var reaction = reacting.AddComponent<MusicRacer.Effects.SpectrumColorReaction>();
+            reaction.colorName = "_MainCol";
+            reaction.gradient = new Gradient();
+            reaction.multiplier = 0.5f;
+            reaction.useSharedMaterial = true;
+            reaction.SpectrumFlowMonoBeh = flow;
+            reacting.SetActive(true);
+            UnityEngine.EngineHost.RunSeconds(0.1f);
+            Assert.Equal(new Color(0.5f, 0.5f, 0.5f, 0.5f), other.sharedMaterial.GetColor("_MainCol"));
             player.Pause();
             float paused = player.Time_sec;
             UnityEngine.EngineHost.RunSeconds(0.5f);
@@ -160,6 +175,16 @@ namespace Tests
             Assert.Equal(new Vector3(-5, 0, 0), mesh.vertices[0]);
             Assert.Equal(new Vector3(5, 0, 8), mesh.vertices[14]);
             Assert.Equal(new Vector3(0, 0.5f, 4), mesh.bounds.center);
+
+            // A scene's empty gizmo list keeps the serialized contour.
+            var holder = new GameObject("mesh");
+            holder.SetActive(false);
+            var serialized = holder.AddComponent<TrackMeshCreator>();
+            serialized.contour = creator.contour;
+            serialized.uv_x = creator.uv_x;
+            serialized.contourGizmo = new Transform[0];
+            holder.SetActive(true);
+            Assert.Equal(3 * 5, serialized.CreateMesh(points, normals, tangents, 2, 6).vertexCount);
         }
 
         class Sector : ISector2d

@@ -52,6 +52,24 @@ namespace Tests
         }
 
         [Fact]
+        public void FireworksPlacesCrystalsThroughARunOfDenseBeats()
+        {
+            // A roll from 3 s to 6 s of clicks 0.15 s apart, each louder than the last: 15 beats,
+            // runs of them under 0.2 s apart. A crystal takes a beat 0.2 s or more after the last
+            // crystal: 9 crystals.
+            var music = TestGame.NewFolder("music");
+            TestGame.WriteWav(System.IO.Path.Combine(music, "Roll.wav"), 12, t =>
+            {
+                double since = (t - 3) % 0.15;
+                return t >= 3 && t < 6 && since < 0.05 ? 0.05 * System.Math.Pow(1.15, System.Math.Floor((t - 3) / 0.15)) * System.Math.Exp(-since * 40) * System.Math.Sin(2 * System.Math.PI * 70 * since) : 0;
+            });
+            GameScenes.Boot(TestGame.NewFolder("data"), music);
+            EngineHost.RunSeconds(1f);
+            var logic = TestGame.StartLevel("Fireworks", "Standard");
+            Assert.Equal(9, logic.ContentGenerator.MaxCrystalsCount);
+        }
+
+        [Fact]
         public void ALevelChosenInTheMenuPlaysToTheEndScreenAndPaysCoins()
         {
             TestGame.BootWithTrack(10);
@@ -71,6 +89,13 @@ namespace Tests
 
             PlayerStorage.CurrData = null;
             Assert.Equal(judge.Scores + judge.Combo, PlayerStorage.CurrData.coins);
+
+            // A passed track segment goes with its mesh.
+            var meshes = Object.FindObjectsOfType<MusicRacer.LevelModules.TrackSegment>().Select(s => s.mf.sharedMesh).ToList();
+            Assert.NotEmpty(meshes);
+            EngineHost.RunSeconds(40f);
+            Assert.Empty(Object.FindObjectsOfType<MusicRacer.LevelModules.TrackSegment>());
+            Assert.All(meshes, m => Assert.True(m == null));
         }
 
         [Fact]
@@ -137,6 +162,19 @@ namespace Tests
             Vector3 moved = cam.position - startPos;
             Assert.True(moved.magnitude > 1f);
             Assert.True(Vector3.Dot(moved.normalized, cam.forward) > 0.999f);
+
+            // A picture name drawn twice overwrites the older picture and brings the menu back.
+            var menu = Object.FindObjectOfType<MusicRacer.UI.Modules.SplineCarModules.ScreenshotMenuUI>();
+            var paths = new List<string>();
+            for (int i = 0; i < 2; i++)
+            {
+                Random.InitState(3);
+                Program.Press("TakePhoto");
+                EngineHost.RunSeconds(1.5f);
+                paths.Add(menu.lastSavedScreenshotPath);
+                Assert.Equal(Vector3.one, menu.transform.localScale);
+            }
+            Assert.Equal(paths[0], paths[1]);
 
             Program.Press("Close");
             Assert.True(startPos == cam.position && startRot == cam.rotation);

@@ -48,11 +48,11 @@ namespace MusicRacer.Effects
             // copies are made.
             if (useTargetMaterial) return;
             
-            // Reading Renderer.materials creates per-renderer instances, so only this object's
-            // colours change.
-            materials = Rend.materials;
+            // The shared material is taken before reading Renderer.materials, which creates
+            // per-renderer instances, so only this object's colours change.
             if (useSharedMaterial)
                 sharedMaterial = Rend.sharedMaterial;
+            materials = Rend.materials;
 
             if (SpectrumFlowMonoBeh != null)
                 t = SpectrumFlowMonoBeh.spectrum_sum * tCoeff;

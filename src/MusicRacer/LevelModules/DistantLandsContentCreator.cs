@@ -150,9 +150,9 @@ namespace MusicRacer.LevelModules
                 int p = indices.BinarySearch(zPositions[i]);
                 if (p < 0) p = ~p - 1;
 
-                // Turned into a fraction of the track, e.g. point 50 of 99 gives 0.5; a tile
-                // before the first point gives -1/(n+1).
-                double fraction = ((double)p) / (indices.Count + 1);
+                // Turned into a fraction of the track, e.g. point 50 of 0..100 gives 0.5; a tile
+                // before the first point gives -1/(n-1).
+                double fraction = ((double)p) / (indices.Count - 1);
                 groundPositions.Add(fraction);
             }
 

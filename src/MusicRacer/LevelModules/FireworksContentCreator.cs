@@ -61,9 +61,9 @@ namespace MusicRacer.LevelModules
                                 while (index == currIndex) index = rnd.Next(0, lines.Length);
                                 CreatePillar(t, t_sec, lines[index]);
                             }
+                            lastIndex = currIndex;
+                            lastTime = t_sec;
                         }
-                        lastIndex = currIndex;
-                        lastTime = t_sec;
                     }
 
                     // Checked for every beat outside the dead zones, even those with no crystal.

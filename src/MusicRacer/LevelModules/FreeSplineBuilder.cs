@@ -182,9 +182,9 @@ namespace MusicRacer.LevelModules
                 }
 
             }
-            // The duplicate end point makes the final hires direction zero before it is
-            // overwritten by the copy below.
-            Points_hires.Add(Points_hires[Points_hires.Count - 1]);//добавление последней точки с дублированием
+            // The curve's end closes the hires points, so the last sampled point has a following
+            // one for its direction.
+            Points_hires.Add(SplineUtils.GetCatmulRomSmooth(1, Points, times));
             
             Bitangents_hires = new List<Vector3d>(Points_hires.Count); 
             for (int i = 0; i < Points_hires.Count - 1; i++)

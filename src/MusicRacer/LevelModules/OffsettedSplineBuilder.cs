@@ -145,9 +145,9 @@ namespace MusicRacer.LevelModules
                     t += delta;
                 }
             }
-            // Last hires point is repeated so every hires point has a following one for its
-            // direction.
-            Points_hires.Add(Points_hires[Points_hires.Count - 1]);
+            // The curve's end closes the hires points, so the last sampled point has a following
+            // one for its direction.
+            Points_hires.Add(SplineUtils.GetCatmulRomSmooth(1, Points, times));
             Bitangents_hires = new List<Vector3d>(Points_hires.Count);
             for (int i = 0; i < Points_hires.Count - 1; i++)
                 Bitangents_hires.Add((Points_hires[i + 1] - Points_hires[i]).Normalized);

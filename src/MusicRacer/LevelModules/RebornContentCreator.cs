@@ -87,9 +87,8 @@ namespace MusicRacer.LevelModules
         {
             var points = PointsCreator.Points;
             var pointsCount = points.Length;
-            // Starts with the first segment already counted, and the loop adds it again, so
-            // lengths run one segment ahead.
-            double currLen = (points[1] - points[0]).Magnitude;
+            // The loop adds each segment's length, the first one included.
+            double currLen = 0;
 
             var prevFillLen = 0d;
             int prevPrefabIndex = 0;

@@ -148,7 +148,7 @@ namespace MusicRacer.LevelModules
 				obj.CoordsGoComponent.RotationInCoords = Quaternion.LookRotation(tangent, normal);
 
 				Vector3 eulerAngles = obj.transform.localEulerAngles;
-				eulerAngles.y                       = UnityEngine.Random.value;
+				eulerAngles.y                       = UnityEngine.Random.value * 360f;
 				obj.transform.localEulerAngles = eulerAngles;
 				foreach (ISpectrumObserver observer in obj.GetComponentsInChildren<ISpectrumObserver>())
 				{

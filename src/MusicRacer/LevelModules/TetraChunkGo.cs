@@ -43,8 +43,10 @@ namespace MusicRacer.LevelModules
 		protected override void OnDestroy()
 		{
 			base.OnDestroy();
-			// MeshFilter.mesh returns an instance, so it is destroyed along with the chunk.
+			// MeshFilter.mesh and Renderer.material return instances, so they are destroyed along
+			// with the chunk.
 			DestroyImmediate(GetComponent<MeshFilter>().mesh);
+			DestroyImmediate(Mr.material);
 		}
 		
 		protected override void Awake()

@@ -132,7 +132,7 @@ namespace MusicRacer.LevelModules
 
             // A per-chunk material copy lets fade values and spectrum colours differ per chunk
             // without altering the prefab's material.
-            tetraChunk.Mr.material = new Material(tetraChunk.Mr.material);
+            tetraChunk.Mr.material = new Material(tetraChunk.Mr.sharedMaterial);
             tetraChunk.Mr.material.SetFloat("_FadeRadius0", TetraGrid_module.fadeRadius0);
             tetraChunk.Mr.material.SetFloat("_FadeRadius1", TetraGrid_module.fadeRadius1);
             tetraChunk.Mr.material.SetFloat("_FadeHeight", TetraGrid_module.fadeHeight);

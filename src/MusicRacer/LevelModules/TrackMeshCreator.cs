@@ -15,7 +15,7 @@ namespace MusicRacer.LevelModules
         public Mesh CreateMesh(Vector3d[] points, Vector3d[] normals, Vector3d[] tangents, int startIndex, int endIndex, bool calculateBounds = true, bool calculateNormals = true)
         {
             Mesh mesh = new Mesh();
-            // Requires endIndex above startIndex; with one point the division below is by zero.
+            // With one point (endIndex equal to startIndex) the segment has no triangles.
             var pointCount = endIndex - startIndex + 1;
             Vector3[] verts = new Vector3[contour.Length * pointCount];
             Vector2[] uvs = new Vector2[verts.Length];
@@ -26,7 +26,7 @@ namespace MusicRacer.LevelModules
             for (int i = startIndex; i <= endIndex; i++)
             {
                 // Runs 0 to 1 along the segment for the V texture coordinate.
-                float curvPos = (float)(i - startIndex) / (pointCount - 1);
+                float curvPos = (float)(i - startIndex) / Mathf.Max(pointCount - 1, 1);
                 for (int j = 0; j < contour.Length; j++)
                 {
                     // Offsets are taken from the first point so vertices stay small and float
@@ -69,7 +69,7 @@ namespace MusicRacer.LevelModules
         private void Awake()
         {
             // When gizmo transforms are set, their local x and y replace the serialized contour.
-            if (contourGizmo != null)
+            if (contourGizmo != null && contourGizmo.Length > 0)
             {
                 contour = new Vector2[contourGizmo.Length];
                 for (int i = 0; i < contourGizmo.Length; i++)

@@ -58,6 +58,7 @@ namespace MusicRacer.LevelModules
                 {
                     var segment = CreateSegment(points, normals, tangents, meshCreator, i_local, endIndex);
                     Destroy(segment.gameObject, destrTime - t_sec);
+                    Destroy(segment.mf.sharedMesh, destrTime - t_sec);
                 }, t_sec - delta_sec);
             }
         }

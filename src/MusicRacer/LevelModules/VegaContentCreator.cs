@@ -142,9 +142,9 @@ namespace MusicRacer.LevelModules
 				obj.CoordsGoComponent.PosInCoords = pos;
 				
 				Vector3 dir = PointsCreator.GetTangent(t, 1e-5);
-				// Faces along the tangent, then tips 90° about the object's current right axis.
+				// Faces along the tangent, then tips 90° about the right axis of that facing.
 				obj.CoordsGoComponent.RotationInCoords =
-					Quaternion.AngleAxis((90f), obj.transform.right) * Quaternion.LookRotation(dir, Vector3.up);
+					Quaternion.AngleAxis((90f), Quaternion.LookRotation(dir, Vector3.up) * Vector3.right) * Quaternion.LookRotation(dir, Vector3.up);
 				
 				foreach (ISpectrumObserver observer in obj.GetComponentsInChildren<ISpectrumObserver>())
 				{

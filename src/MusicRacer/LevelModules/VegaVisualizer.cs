@@ -98,7 +98,7 @@ namespace MusicRacer.LevelModules
                 this.spectrum_curr[i] = Mathf.Lerp(this.spectrum_curr[i], this.spectrum_targ[i], k);
                 // Bins are bucketed into the first pointsCount-1 points, so the last point stays
                 // at 0. The mult factor averages the bins that land on each point.
-                int index = (int)((float)i / spectrum_curr.Length * (points.Length - 2));
+                int index = (int)((float)i / spectrum_curr.Length * (points.Length - 1));
 
                 this.points[index].y += this.spectrum_curr[i] * mult;
             }

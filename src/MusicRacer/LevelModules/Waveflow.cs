@@ -50,7 +50,7 @@ namespace MusicRacer.LevelModules
             mr = GetComponent<MeshRenderer>();
             // Copies the material so shader values set here don't leak into other renderers that
             // share the asset.
-            mr.material = new Material(mr.material);
+            mr.material = new Material(mr.sharedMaterial);
 
             spectrumColorReaction.SpectrumFlowMonoBeh = spectrumFlow;
         }

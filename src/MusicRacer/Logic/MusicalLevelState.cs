@@ -43,10 +43,10 @@ namespace MusicRacer.Logic
                 LevelArgs = new Dictionary<string, object>();
                 LevelArgs["CharacterPrefab"] = character_prefab;
                 sound = FmodManager.CreateSound(trackInfo.path);
-                OnSceneLoadedHandler(SceneManager.GetSceneByName(sceneName), LoadSceneMode.Additive);
-
-                // Also subscribes, so a later load of the scene is caught.
+                // Subscribes first, so a later load of the scene is caught; the handler
+                // unsubscribes when the scene is already open.
                 SceneManager.sceneLoaded += OnSceneLoadedHandler;
+                OnSceneLoadedHandler(SceneManager.GetSceneByName(sceneName), LoadSceneMode.Additive);
             }
             else
             {
@@ -66,6 +66,7 @@ namespace MusicRacer.Logic
 
         public int Exit()
         {
+            SceneManager.sceneLoaded -= OnSceneLoadedHandler;
             SceneManager.UnloadSceneAsync(sceneName);
             // Sound is released here, so nothing may play it after Exit.
             sound.release();

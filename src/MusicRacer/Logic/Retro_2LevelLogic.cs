@@ -102,7 +102,9 @@ namespace MusicRacer.Logic
             // 1.43 wins, so the peak becomes 1.0.
             var targetStep = maxBeforeSmooth / maxAfterSmooth * 1.5f;
 
-            ArrayUtils.Mul(amplitudesSmooth, Mathf.Clamp(targetStep, 0, 1f / maxAfterSmooth));
+            // A silent track stays flat: its zero peak gives no gain.
+            if (maxAfterSmooth > 0)
+                ArrayUtils.Mul(amplitudesSmooth, Mathf.Clamp(targetStep, 0, 1f / maxAfterSmooth));
             SplineBuilder.GeneratePoints(amplitudesSmooth);
         }
     }

@@ -98,7 +98,9 @@ namespace MusicRacer.Logic
             // peaks 0.5 before and 0.5 after: 1.5 is under the cap of 2, so the peak becomes 0.75.
             var targetStep = maxBeforeSmooth / maxAfterSmooth * 1.5f;
 
-            ArrayUtils.Mul(amplitudesSmooth, Mathf.Clamp(targetStep, 0, 1f / maxAfterSmooth));
+            // A silent track stays flat: its zero peak gives no gain.
+            if (maxAfterSmooth > 0)
+                ArrayUtils.Mul(amplitudesSmooth, Mathf.Clamp(targetStep, 0, 1f / maxAfterSmooth));
             SplineBuilder.GeneratePoints(amplitudesSmooth);
         }
     }

@@ -64,10 +64,10 @@ namespace MusicRacer.UI.Modules.SplineCarModules {
     }
 
     /// <summary>
-    /// Runs on both suspend and resume, so returning to the app also shows the paused menu.
+    /// Suspending the app shows the paused menu, which is still up on return.
     /// </summary>
     private void OnApplicationPause( bool pause ) {
-      ShowPauseMenu();
+      if ( pause ) ShowPauseMenu();
     }
   }
 }

@@ -64,11 +64,16 @@ namespace MusicRacer.UI.Modules.SplineCarModules {
       yield return new WaitForSecondsRealtime( 1 );
       string startPath = Application.persistentDataPath + "/" + filename;
       string endPath = System.Environment.GetFolderPath( System.Environment.SpecialFolder.MyPictures ) + "/" + filename;
-      // Copy throws if the name already exists; names come from only 100000 random values.
-      File.Copy( startPath, endPath );
-      File.Delete( startPath );
-      shareButton.SetActive( true );
-      lastSavedScreenshotPath = endPath;
+      // A repeated name (one of only 100000 random values) overwrites the older picture; a
+      // capture that could not be copied still brings the menu back.
+      try {
+        File.Copy( startPath, endPath, true );
+        File.Delete( startPath );
+        shareButton.SetActive( true );
+        lastSavedScreenshotPath = endPath;
+      } catch ( IOException e ) {
+        Debug.LogError( e );
+      }
       transform.localScale = Vector3.one;
     }
 

@@ -45,7 +45,7 @@ namespace MusicRacer.UI.Modules.SplineCarModules
 
         private void OnDestroy()
         {
-            Screen.sleepTimeout = SleepTimeout.NeverSleep;
+            Screen.sleepTimeout = SleepTimeout.SystemSetting;
         }
     }
 

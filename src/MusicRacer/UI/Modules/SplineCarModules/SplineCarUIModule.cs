@@ -21,10 +21,9 @@ namespace MusicRacer.UI.Modules.SplineCarModules
 
         private Camera _cam;
         /// <summary>
-        /// When the camera is not cached yet, this looks it up and still returns null, so the first
-        /// read is always null.
+        /// When the camera is not cached yet, this looks it up first.
         /// </summary>
-        public Camera Cam { get { if (_cam == null) { FindCam(); return null; } return _cam; } }
+        public Camera Cam { get { if (_cam == null) { FindCam(); } return _cam; } }
         public CinemachineVirtualCamera VirtualCamera{ get { return _virtualCamera; } }
         public Vector2 ViewCenter { get { return _viewCenter; } }
         public float TimeOffset { get { return _timeOffset_sec; } }

@@ -470,13 +470,15 @@ public class CarElementsLoader : MonoBehaviour
         if (carElement == null) { return null; }
         // Already spawned parts are not duplicated.
         if (carLinks.initializedElementsTransform != null) { return carElement; }
-        CarElement carResourcesElement = Resources.Load<GameObject>(this.pathToElementsInResources + uniqueName).GetComponent<CarElement>();
+        CarElement carResourcesElement = Resources.Load<GameObject>(this.pathToElementsInResources + uniqueName)?.GetComponent<CarElement>();
         if (carResourcesElement == null)
         {
             Debug.LogError("carResourcesElement null! " + uniqueName);
-            // A prefab without CarElement falls back to the position's first part, yet the call
-            // still returns null.
-            AddElement(positionName, FindCarPositionByUniqueName(positionName).carElements[0].uniqueName);
+            // A missing prefab or one without CarElement falls back to the position's first part,
+            // unless it is that part, yet the call still returns null.
+            string firstName = FindCarPositionByUniqueName(positionName).carElements[0].uniqueName;
+            if (firstName != uniqueName)
+                AddElement(positionName, firstName);
             return null;
         }
         CarElement newElementInstance = UnityEngine.Object.Instantiate<CarElement>(carResourcesElement);
@@ -529,7 +531,7 @@ public class CarElementsLoader : MonoBehaviour
 
         // Coins are deducted and saved locally and to the cloud before the part is marked
         // purchased; with too few coins nothing is bought but selection is still tried.
-        if (activeElement.priceToBuy != 0 && (!activeElement.isPurchased) && PlayerStorage.CurrData.coins >= activeElement.priceToBuy)
+        if (activeElement != null && activeElement.priceToBuy != 0 && (!activeElement.isPurchased) && PlayerStorage.CurrData.coins >= activeElement.priceToBuy)
         {
             PlayerStorage.CurrData.coins -= activeElement.priceToBuy;
             PlayerStorage.SaveLocal();
@@ -578,9 +580,9 @@ public class CarElementsLoader : MonoBehaviour
         // Engine particles take the body colour; stops silently if it does not parse.
         if (!ColorUtility.TryParseHtmlString("#" + FindCarLinksByUniqueName("Car", "Color").element.GetColorByMaterialName("body"), out Color col)) { return; }
         // Scales so the brightest channel is 1 for emission. Example: (0.2, 0.4, 0.5) becomes
-        // (0.4, 0.8, 1). Pure black divides by zero.
+        // (0.4, 0.8, 1). Pure black stays black.
         float largestValue = Mathf.Max(col.r, col.g, col.b);
-        Color normCol = col * (1 / largestValue);
+        Color normCol = largestValue > 0 ? col * (1 / largestValue) : col;
         normCol.a = 1;
 
         EngineParticle[] engineParticles = this.gameObject.GetComponentsInChildren<EngineParticle>();
@@ -601,6 +603,8 @@ public class CarElementsLoader : MonoBehaviour
         if (carLinks.initializedElementsTransform != null)
         {
             UnityEngine.Object.Destroy(carLinks.initializedElementsTransform.gameObject);
+            // Cleared at once, as the destroy is only done at the frame's end.
+            carLinks.initializedElementsTransform = null;
         }
     }
 
@@ -612,6 +616,8 @@ public class CarElementsLoader : MonoBehaviour
         if (carLinks.initializedElementsTransform != null)
         {
             UnityEngine.Object.Destroy(carLinks.initializedElementsTransform.gameObject);
+            // Cleared at once, as the destroy is only done at the frame's end.
+            carLinks.initializedElementsTransform = null;
         }
     }
 

@@ -201,9 +201,6 @@ public class Element : MonoBehaviour
         return null;
     }
 
-    /// <summary>
-    /// The argument is not used; this always reads material number 0.
-    /// </summary>
     public string GetColorByMaterialName(int materialNum)
     {
         if (materialNames == null || materialNames.Count == 0)
@@ -212,11 +209,11 @@ public class Element : MonoBehaviour
         }
         if (!isDisplacement)
         {
-            return ColorUtility.ToHtmlStringRGB(meshRenderers[GetPositionByNum(0)[0]].materials[GetPositionByNum(0)[1]].color);
+            return ColorUtility.ToHtmlStringRGB(meshRenderers[GetPositionByNum(materialNum)[0]].materials[GetPositionByNum(materialNum)[1]].color);
         }
         else
         {
-            return ColorUtility.ToHtmlStringRGB(meshRenderers[GetPositionByNum(0)[0]].materials[GetPositionByNum(0)[1]].GetColor("_MainCol"));
+            return ColorUtility.ToHtmlStringRGB(meshRenderers[GetPositionByNum(materialNum)[0]].materials[GetPositionByNum(materialNum)[1]].GetColor("_MainCol"));
         }
 
 

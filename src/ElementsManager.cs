@@ -281,8 +281,8 @@ public class ElementsManager : MonoBehaviour
         float max_c = Mathf.Max(new float[] { color.r, color.g, color.b });
 
         // col is similar in hue in relation to original but has
-        // 1.0 as his maximum color component value.
-        Color col = color * (1f / max_c);
+        // 1.0 as his maximum color component value; black stays black.
+        Color col = max_c > 0 ? color * (1f / max_c) : color;
         col.a = 1;
         EngineParticle[] particles = gameObject.GetComponentsInChildren<EngineParticle>();
         for(int i = 0; i < particles.Length; i++)

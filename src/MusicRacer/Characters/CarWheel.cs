@@ -26,7 +26,9 @@ namespace MusicRacer.Characters
                 // produce.
                 Vector3d derivative = delta_distance / Mathf.Max(0.02f, Time.deltaTime);
 
-                float delta_angle = (float)derivative.Magnitude / Radius;
+                // Speed times the frame's time is this frame's distance; over the radius it is the
+                // turn in radians, given to AngleAxis in degrees.
+                float delta_angle = (float)derivative.Magnitude * Time.deltaTime / Radius * Mathf.Rad2Deg;
 
                 transform.localRotation *= Quaternion.AngleAxis(delta_angle, rotationAxis);
                 lastPos = Car.CoordsGoComponent.PosInCoords;

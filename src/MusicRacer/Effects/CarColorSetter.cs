@@ -59,10 +59,9 @@ namespace MusicRacer.Effects
             {
                 var maincol = Bodies[0].MeshRendererColorSetter.MeshRenderer.material.GetColor("_MainCol");
                 // Scales the brightest channel to 1. For example, (0.2, 0.4, 0.1) becomes (0.5, 1,
-                // 0.25). A pure black body makes max zero, so the division gives non-finite
-                // values.
+                // 0.25). A pure black body stays black.
                 var max = Mathf.Max(maincol.r, maincol.g, maincol.b);
-                var emissionCol = maincol * (1 / max);
+                var emissionCol = max > 0 ? maincol * (1 / max) : maincol;
                 emissionCol.a = 1;
                 EngineParticles = gameObject.GetComponentsInChildren<EngineParticle>();
                 for (int i = 0; i < EngineParticles.Length; i++)

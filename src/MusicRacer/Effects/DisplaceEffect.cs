@@ -56,6 +56,7 @@ namespace MusicRacer.Effects
 
         float spectrum_sum;
         float[] blowCoeffs;
+        readonly List<Mesh> meshCopies = new List<Mesh>();
 
         public void UpdateSpectrum(float spectrum_sum)
         {
@@ -122,6 +123,12 @@ namespace MusicRacer.Effects
             UpdateEffects();
         }
 
+        private void OnDestroy()
+        {
+            foreach (var mesh in meshCopies)
+                Destroy(mesh);
+        }
+
         void Update()
         {
             UpdateEffects();
@@ -186,6 +193,7 @@ namespace MusicRacer.Effects
                 var meshFilter = sharedMesh.Value[0];
                 // Reading .mesh makes a per-object copy, so the shared asset is left as it is.
                 var mesh = meshFilter.mesh;
+                meshCopies.Add(mesh);
 
                 // A random name tells the runtime copy apart from the asset.
                 mesh.name = UnityEngine.Random.value.ToString();

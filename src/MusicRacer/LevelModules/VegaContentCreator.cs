@@ -143,8 +143,9 @@ namespace MusicRacer.LevelModules
 				
 				Vector3 dir = PointsCreator.GetTangent(t, 1e-5);
 				// Faces along the tangent, then tips 90° about the right axis of that facing.
+				Quaternion facing = Quaternion.LookRotation(dir, Vector3.up);
 				obj.CoordsGoComponent.RotationInCoords =
-					Quaternion.AngleAxis((90f), Quaternion.LookRotation(dir, Vector3.up) * Vector3.right) * Quaternion.LookRotation(dir, Vector3.up);
+					Quaternion.AngleAxis((90f), facing * Vector3.right) * facing;
 				
 				foreach (ISpectrumObserver observer in obj.GetComponentsInChildren<ISpectrumObserver>())
 				{

@@ -15,7 +15,7 @@ namespace UIUtils
         private Action<MonoBehaviour, int> initializer;
         private int itemsCount;
 
-        public bool IsInitiliazed { get; private set; }
+        public bool IsInitialized { get; private set; }
         public int CurrItemIndex { get; private set; }
 
         public int ItemsCount
@@ -40,14 +40,14 @@ namespace UIUtils
                 row.transform.SetParent(transform, false);
                 rows.Add(row);
             }
-            IsInitiliazed = true;
+            IsInitialized = true;
             ItemsCount = count;
         }
 
         /// <summary>Shows the page that holds the item of the given index, clamped to the list.</summary>
         public void MoveTo(int index)
         {
-            if (!IsInitiliazed) return;
+            if (!IsInitialized) return;
             index = Mathf.Clamp(index, 0, Mathf.Max(0, itemsCount - 1));
             CurrItemIndex = index - index % rows.Count;
             for (int i = 0; i < rows.Count; i++)

@@ -111,10 +111,10 @@ namespace MusicRacer.Managers
                 {
                     using (var currActivityObj = playerClass.GetStatic<AndroidJavaObject>("currentActivity"))
                     {
-                        using (var playerClass1 =
+                        using (var utilsClass =
                             new AndroidJavaClass("com.unityplugins.androidplugins.androidutilslib.AndroidUtilsClass"))
                         {
-                            totalRAM_bytes = playerClass1.CallStatic<long>("GetTotalRAM", currActivityObj);
+                            totalRAM_bytes = utilsClass.CallStatic<long>("GetTotalRAM", currActivityObj);
                             // Ads are enabled only on devices with more than 1 GiB of RAM.
                             useAdByRAM = totalRAM_bytes > ramThreshold_bytes;
                         }

@@ -47,7 +47,7 @@ namespace MusicRacer.Managers
             // and the static accessors may be read before Start.
             _mainThreadQueue = new ActionQueue(99999, 99999);
             SoundUtils.TrackFinder.FindTracks();
-            MainManager._mainStateMachine = new StateMachine();
+            _mainStateMachine = new StateMachine();
 
             ScreenDPI = Screen.dpi;
             // Captured once, before any resolution scaling, and used as the unscaled base size.

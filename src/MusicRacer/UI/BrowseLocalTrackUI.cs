@@ -156,7 +156,7 @@ namespace MusicRacer.UI
 
             // Matching is a case-sensitive suffix test, so ".MP3" files are left out.
             for (int i = 0; i < filePaths.Length; i++)
-                if (extensions.Any(x => { if (filePaths[i].EndsWith(x)) return true; return false; }))
+                if (extensions.Any(x => filePaths[i].EndsWith(x)))
                     CreateItem(filePaths[i], false);
         }
 

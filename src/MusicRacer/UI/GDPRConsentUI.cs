@@ -25,7 +25,7 @@ namespace MusicRacer.UI
 
         void CheckConsent()
         {
-            window.gameObject.gameObject.SetActive(false);
+            window.gameObject.SetActive(false);
             // The window shows only when no choice has ever been stored.
             if (PlayerPrefs.GetInt("GDPR_Consent", -1) == -1)
             {

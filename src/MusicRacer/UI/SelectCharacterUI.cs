@@ -54,8 +54,7 @@ namespace MusicRacer.UI
 
         public void MoveToLastSelectedCharacter()
         {
-            int lastSelectedCharacterInd = 0;
-            lastSelectedCharacterInd = PlayerPrefs.GetInt("LastSelectedCharacter", 0);
+            int lastSelectedCharacterInd = PlayerPrefs.GetInt("LastSelectedCharacter", 0);
 
             // A stored index beyond the list is clamped by MoveTo.
             characterGallery.MoveTo(lastSelectedCharacterInd);

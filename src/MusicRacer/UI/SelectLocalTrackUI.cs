@@ -140,12 +140,12 @@ namespace MusicRacer.UI
         {
             // PageView persists across disables, so the listener and init run only on the first
             // enable.
-            if (!pageView.IsInitiliazed)
+            if (!pageView.IsInitialized)
             {
                 pageViewMachine = new StateMachines.StateMachine();
                 searchField.onValueChanged.AddListener(SearchUpdate);
                 currentList = TrackFinder.TracksData;
-                pageView.Init(trackListElem_prefab, currentList.Length, ElemConstrustor, ElemInitializer);
+                pageView.Init(trackListElem_prefab, currentList.Length, ElemConstructor, ElemInitializer);
             }
             emptyLabel.SetActive(TrackFinder.TracksData.Length == 0);
         }
@@ -160,7 +160,7 @@ namespace MusicRacer.UI
             pageView.MoveBack();
         }
 
-        private TrackListElem ElemConstrustor()
+        private TrackListElem ElemConstructor()
         {
             var newElem = Instantiate(trackListElem_prefab);
             return newElem;

@@ -16,7 +16,6 @@ namespace MusicRacer.Effects
         public void OnQualityChange()
         {
             // The chosen quality level is not read yet; bloom is always set to reduced resolution.
-            var q = QualityManager.CurrQuality;
             if(bloomEffect != null)
             {
                 bloomEffect.fullRes = false;

@@ -31,8 +31,6 @@ namespace MusicRacer.LevelModules
             // generate cube positions
             Random rnd = new(PointsCreator.GetSeed());
 
-            // Read nowhere below; the average costs one pass over the beat map.
-            float maxVal = BeatMap.Average();
             int lastIndex = 0;
             float lastTime = 0;
 
@@ -131,9 +129,9 @@ namespace MusicRacer.LevelModules
                                     Quaternion.LookRotation(PointsCreator.Bitangents[i_local], PointsCreator.Normals[i_local]);
 
                                 var children = go.GetComponentsInChildren<ISpectrumObserver>();
-                                foreach (var t0 in children)
+                                foreach (var observer in children)
                                 {
-                                    t0.SpectrumFlowMonoBeh = _spectrumFlow;
+                                    observer.SpectrumFlowMonoBeh = _spectrumFlow;
                                 }
 
                                 ActionTimelineObj.Add(

@@ -106,8 +106,8 @@ namespace MusicRacer.LevelModules
                         go.CoordsGoComponent.Coords = Coords;
                         go.CoordsGoComponent.PosInCoords = new MathUtilsUnity.Vector3d(0, 0, cellZ);
 
-                        var n = go.GetComponentsInChildren<ISpectrumObserver>();
-                        foreach (var t0 in n) t0.SpectrumFlowMonoBeh = _spectrumFlow;
+                        var observers = go.GetComponentsInChildren<ISpectrumObserver>();
+                        foreach (var observer in observers) observer.SpectrumFlowMonoBeh = _spectrumFlow;
                     }, timelineTime - 15);
                 }
             }

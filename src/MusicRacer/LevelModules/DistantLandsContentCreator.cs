@@ -78,8 +78,6 @@ namespace MusicRacer.LevelModules
                 }
             }
 
-            string graphicsLevel = QualityManager.CurrQuality;
-
             CreateGround();
             CreateEndWall();
         }
@@ -115,10 +113,10 @@ namespace MusicRacer.LevelModules
                     normal);
 
 
-                var n = go.GetComponentsInChildren<ISpectrumObserver>();
-                foreach (var t0 in n)
+                var observers = go.GetComponentsInChildren<ISpectrumObserver>();
+                foreach (var observer in observers)
                 {
-                    t0.SpectrumFlowMonoBeh = _spectrumFlow;
+                    observer.SpectrumFlowMonoBeh = _spectrumFlow;
                 }
             },
             t_sec - 6);
@@ -131,11 +129,11 @@ namespace MusicRacer.LevelModules
             // Tile spacing taken from the prefab's rendered depth, so tiles sit edge to edge.
             double step = ground_prefab.GetComponentInChildren<MeshRenderer>().bounds.size.z;
             // Tiles stop just short of the track end's z.
-            double treshold = PointsCreator.GetPoint(0.999).z;
+            double threshold = PointsCreator.GetPoint(0.999).z;
 
             var zPositions = new List<double>();
 
-            for (double i = 0; i < treshold; i += step)
+            for (double i = 0; i < threshold; i += step)
             {
                 zPositions.Add(i);
             }
@@ -174,10 +172,10 @@ namespace MusicRacer.LevelModules
                     go.CoordsGoComponent.PosInCoords =
                         new MathUtilsUnity.Vector3d(0, 0, zPositions[i_local]);
 
-                    var n = go.GetComponentsInChildren<ISpectrumObserver>();
-                    foreach (var t0 in n)
+                    var observers = go.GetComponentsInChildren<ISpectrumObserver>();
+                    foreach (var observer in observers)
                     {
-                        t0.SpectrumFlowMonoBeh = _spectrumFlow;
+                        observer.SpectrumFlowMonoBeh = _spectrumFlow;
                     }
 
                     ActionTimelineObj.Add(() =>

@@ -107,10 +107,10 @@ namespace MusicRacer.LevelModules
                     Quaternion.LookRotation(bitangent, Vector3.up);
 
 
-                var n = go.GetComponentsInChildren<ISpectrumObserver>();
-                foreach (var t0 in n)
+                var observers = go.GetComponentsInChildren<ISpectrumObserver>();
+                foreach (var observer in observers)
                 {
-                    t0.SpectrumFlowMonoBeh = _spectrumFlow;
+                    observer.SpectrumFlowMonoBeh = _spectrumFlow;
                 }
 
 

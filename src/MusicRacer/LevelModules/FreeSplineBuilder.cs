@@ -67,11 +67,11 @@ namespace MusicRacer.LevelModules
             noise.SetInterp(FastNoiseF.Interp.Quintic);
 
             // An all-zero input makes every ratio below NaN.
-            float MaxAmplitudes = Mathf.Max(amplitudes);//максимальная амплитуда
+            float maxAmplitude = Mathf.Max(amplitudes);//максимальная амплитуда
 
             for (int i = 0; i < speeds.Length; i++)
             {
-                float pseudoAmpl = amplitudes[i * downscale] / MaxAmplitudes;//амплитуда в точке
+                float pseudoAmpl = amplitudes[i * downscale] / maxAmplitude;//амплитуда в точке
                 // Each speed is kept within minSpeed..1 of the loudest sample, then scaled; with
                 // speedCoeff 12 a quiet sample still moves 1.2 units.
                 speeds[i] = Mathf.Clamp(pseudoAmpl, minSpeed, 1f);//обрезает, так как in может превосходить max при попадании значения < min

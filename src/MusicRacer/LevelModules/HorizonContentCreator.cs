@@ -83,37 +83,37 @@ namespace MusicRacer.LevelModules
         {
             ActionTimelineObj.Add(() =>
             {
-                LevelContentObj go = ark0_prefab;
+                LevelContentObj prefab = ark0_prefab;
                 // About a third of arches use the second prefab; the choice uses Unity's global
                 // random, so it varies between runs.
-                if (UnityEngine.Random.Range(0, 100) < 33) go = ark1_prefab;
-                LevelContentObj go1 = Instantiate(go);
-                ContentManager.AddObj(go1);
+                if (UnityEngine.Random.Range(0, 100) < 33) prefab = ark1_prefab;
+                LevelContentObj go = Instantiate(prefab);
+                ContentManager.AddObj(go);
 
                 // this weird condition is needed because of specific between previous and current time values
                 if (t_sec < TrackLengthInSec - deadZone * 16)
                     ActionTimelineObj.Add(
                         () =>
                         {
-                            Destroy(go1.gameObject);
+                            Destroy(go.gameObject);
                         },
                         t_sec + 12f);
 
-                go1.CoordsGoComponent.Coords = Coords;
-                go1.CoordsGoComponent.PosInCoords =
+                go.CoordsGoComponent.Coords = Coords;
+                go.CoordsGoComponent.PosInCoords =
                     PointsCreator.GetPoint(t) + (PointsCreator.GetTangent(t) * offset);
                 Vector3 bitangent = PointsCreator.GetBitangent(t);
                 Vector3 normal = PointsCreator.GetNormal(t);
 
-                go1.CoordsGoComponent.RotationInCoords = Quaternion.LookRotation(
+                go.CoordsGoComponent.RotationInCoords = Quaternion.LookRotation(
                     bitangent,
                     normal);
 
 
-                var n = go1.GetComponentsInChildren<ISpectrumObserver>();
-                foreach (var t0 in n)
+                var observers = go.GetComponentsInChildren<ISpectrumObserver>();
+                foreach (var observer in observers)
                 {
-                    t0.SpectrumFlowMonoBeh = _spectrumFlow;
+                    observer.SpectrumFlowMonoBeh = _spectrumFlow;
                 }
 
 

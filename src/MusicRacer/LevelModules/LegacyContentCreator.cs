@@ -102,17 +102,17 @@ namespace MusicRacer.LevelModules
                 Vector3d bitangent = PointsCreator.GetBitangent(t);
                 // Rolls the ring by a random 0 to 100 degrees around the track direction,
                 // converted to radians for AngleAxis.
-                Vector3 normal = ((QuaternionD.AngleAxis(UnityEngine.Random.value * 100f * (Math.PI / 180), bitangent)) * PointsCreator.GetNormal(t));
+                Vector3 normal = ((QuaternionD.AngleAxis(UnityEngine.Random.value * 100f * Mathd.Deg2Rad, bitangent)) * PointsCreator.GetNormal(t));
 
                 go.CoordsGoComponent.PosInCoords = PointsCreator.GetPoint(t);
                 go.CoordsGoComponent.RotationInCoords =
                     Quaternion.LookRotation(bitangent, normal);
 
 
-                var n = go.GetComponentsInChildren<ISpectrumObserver>();
-                foreach (var t0 in n)
+                var observers = go.GetComponentsInChildren<ISpectrumObserver>();
+                foreach (var observer in observers)
                 {
-                    t0.SpectrumFlowMonoBeh = _spectrumFlow;
+                    observer.SpectrumFlowMonoBeh = _spectrumFlow;
                 }
 
 

@@ -125,10 +125,10 @@ namespace MusicRacer.LevelModules
                     point + (Quaternion.Euler(0, 0, UnityEngine.Random.value * 360) * Vector3d.right) * UnityEngine.Random.Range(go.radius, hedraMaxRadius);
 
 
-                var n = go.GetComponentsInChildren<ISpectrumObserver>();
-                foreach (var t0 in n)
+                var observers = go.GetComponentsInChildren<ISpectrumObserver>();
+                foreach (var observer in observers)
                 {
-                    t0.SpectrumFlowMonoBeh = _spectrumFlow;
+                    observer.SpectrumFlowMonoBeh = _spectrumFlow;
                 }
 
 
@@ -166,10 +166,10 @@ namespace MusicRacer.LevelModules
                     normal);
 
 
-                var n = go.GetComponentsInChildren<ISpectrumObserver>();
-                foreach (var t0 in n)
+                var observers = go.GetComponentsInChildren<ISpectrumObserver>();
+                foreach (var observer in observers)
                 {
-                    t0.SpectrumFlowMonoBeh = _spectrumFlow;
+                    observer.SpectrumFlowMonoBeh = _spectrumFlow;
                 }
 
 

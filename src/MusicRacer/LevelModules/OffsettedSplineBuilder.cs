@@ -119,7 +119,7 @@ namespace MusicRacer.LevelModules
             {
                 // The frame is rolled about the forward direction in proportion to x, so the track
                 // banks as it swings sideways.
-                var q = QuaternionD.AngleAxis(Points[i].x * skewCoeff * (Math.PI / 180), Bitangents[i]);
+                var q = QuaternionD.AngleAxis(Points[i].x * skewCoeff * Mathd.Deg2Rad, Bitangents[i]);
                 Normals[i] = q * Vector3d.Cross(Bitangents[i], Vector3d.right).Normalized;
             }
             Tangents = new Vector3d[Points.Length];
@@ -155,7 +155,7 @@ namespace MusicRacer.LevelModules
             Normals_hires = new List<Vector3d>(Points_hires.Count);
             for (int i = 0; i < Points_hires.Count - 1; i++)
             {
-                var q = QuaternionD.AngleAxis(Points_hires[i].x * skewCoeff * (Math.PI / 180), Bitangents_hires[i]);
+                var q = QuaternionD.AngleAxis(Points_hires[i].x * skewCoeff * Mathd.Deg2Rad, Bitangents_hires[i]);
                 Normals_hires.Add(q * Vector3d.Cross(Bitangents_hires[i], Vector3d.right).Normalized);
             }
             Normals_hires.Add(Normals_hires[Normals_hires.Count - 1]);
@@ -179,7 +179,7 @@ namespace MusicRacer.LevelModules
         {
             var p = GetPoint(t);
             var bitan = GetBitangent(t, delta);
-            var q = QuaternionD.AngleAxis(p.x * skewCoeff * (Math.PI / 180), bitan);
+            var q = QuaternionD.AngleAxis(p.x * skewCoeff * Mathd.Deg2Rad, bitan);
             return q * Vector3d.Cross(bitan, Vector3d.right).Normalized;
         }
 

@@ -28,7 +28,6 @@ namespace MusicRacer.LevelModules
 
             var random = new System.Random(PointsCreator.GetSeed()); // константный для данного уровня рандом
 
-            var averageBeat = ArrayUtils.Average(BeatMap);
 
             int currLineIndex = 0;
 

@@ -38,7 +38,7 @@ namespace MusicRacer.LevelModules
 		{
 			System.Random rand = new System.Random(PointsCreator.GetSeed());
 			// Despite its name, this is the maximum, so decorations use 30% of the strongest beat.
-			float         f_avg = Mathf.Max(BeatMap);
+			float         f_max = Mathf.Max(BeatMap);
 
 			int   i_prev     = 0;
 			float t_sec_prev = 0f;
@@ -82,7 +82,7 @@ namespace MusicRacer.LevelModules
 					t_sec_prev = t_sec;
 				}
 
-				if (BeatMap[i] > f_avg * 0.3f)
+				if (BeatMap[i] > f_max * 0.3f)
 				{
 					CreateDecorations(t, t_sec);
 				}

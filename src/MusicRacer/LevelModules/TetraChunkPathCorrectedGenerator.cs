@@ -45,19 +45,18 @@ namespace MusicRacer.LevelModules
             double deadLine = points[points.Length - pointsCreator.outroLen].z - deadLineOffset;
             if (z < (int) deadLine)
             {
-                int i2 = Mathf.Clamp((int) z, 0, points_index_z.Length - 1);
-                int i3 = Mathf.Clamp(points_index_z[i2], 0, points.Length - 1);
+                int pathIndex = Mathf.Clamp(points_index_z[i], 0, points.Length - 1);
 
                 // Raises the terrain by half the path's height above minHeight at that row.
-                res += (points[i3].y - pointsCreator.minHeight) * 0.5f;
+                res += (points[pathIndex].y - pointsCreator.minHeight) * 0.5f;
                 // Checks 11 neighbouring path points; any within xThreshold caps the height at
                 // yThreshold below that point.
-                for (int i1 = -5; i1 <= 5; i1 ++)
+                for (int offset = -5; offset <= 5; offset ++)
                 {
-                    int i4 = Mathf.Clamp(points_index_z[i2] + i1, 0, points.Length - 1);
-                    if (Mathd.Abs(points[i4].x - x) < xThreshold)
+                    int neighbour = Mathf.Clamp(points_index_z[i] + offset, 0, points.Length - 1);
+                    if (Mathd.Abs(points[neighbour].x - x) < xThreshold)
                     {
-                        res = Mathd.Min(res, points[i4].y - yThreshold);
+                        res = Mathd.Min(res, points[neighbour].y - yThreshold);
                     }
                 }
             }

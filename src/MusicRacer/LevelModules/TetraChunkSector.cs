@@ -124,11 +124,11 @@ namespace MusicRacer.LevelModules
             tetraChunk.Mf.mesh = md.ToMesh();
             tetraChunk.Mf.mesh.MarkDynamic();
 
-            Bounds b2 = tetraChunk.Mf.mesh.bounds;
+            Bounds bounds = tetraChunk.Mf.mesh.bounds;
             // Heights come from the generator and can go far beyond the template's box, so the
             // bounds are stretched vertically to keep the chunk from being culled.
-            b2.extents += Vector3.up * 1000000f;
-            tetraChunk.Mf.mesh.bounds = b2;
+            bounds.extents += Vector3.up * 1000000f;
+            tetraChunk.Mf.mesh.bounds = bounds;
 
             // A per-chunk material copy lets fade values and spectrum colours differ per chunk
             // without altering the prefab's material.
@@ -151,9 +151,9 @@ namespace MusicRacer.LevelModules
             m.vertices = vertices;
             m.normals = normals;
 
-            Bounds b2 = tetraChunk.Mf.mesh.bounds;
-            b2.extents += Vector3.up * 1000000f;
-            tetraChunk.Mf.mesh.bounds = b2;
+            Bounds bounds = tetraChunk.Mf.mesh.bounds;
+            bounds.extents += Vector3.up * 1000000f;
+            tetraChunk.Mf.mesh.bounds = bounds;
 
             tetraChunk.PosInCoords = new Vector3d(Key.x, offset.y, Key.y);
 

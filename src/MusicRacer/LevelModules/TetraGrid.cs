@@ -198,15 +198,15 @@ namespace MusicRacer.LevelModules
 
             // The alternation flag carries over between rows. With an even sectorDensX, the same
             // pattern repeats on every row.
-            bool b = true;
+            bool firstSample = true;
 
             for (int iz = 0; iz < sectorDensZ; iz++)
             {
                 for (int ix = 0; ix < sectorDensX; ix++)
                 {
-                    MeshData_f m = new MeshData_f(sample1y);
+                    MeshData_f m;
 
-                    if (b)
+                    if (firstSample)
                     {
                         m = new MeshData_f(sample0y);
                         MeshHelper_f.Translate(m, new Vector3(ix * distn.x, 0f, iz * distn.y));
@@ -218,7 +218,7 @@ namespace MusicRacer.LevelModules
                     }
 
                     meshes.Add(m);
-                    b = !b;
+                    firstSample = !firstSample;
                 }
             }
 
@@ -226,11 +226,11 @@ namespace MusicRacer.LevelModules
 
             // Moves the mesh so its minimum is at 0, then divides by max. This maps the footprint
             // exactly onto sectorSize.
-            Bounds b2 = MeshHelper_f.GetBounds(sumMesh.vertices);
-            MeshHelper_f.Translate(sumMesh, new Vector3(-b2.min.x, 0f, -b2.min.z));
+            Bounds bounds = MeshHelper_f.GetBounds(sumMesh.vertices);
+            MeshHelper_f.Translate(sumMesh, new Vector3(-bounds.min.x, 0f, -bounds.min.z));
 
-            b2 = MeshHelper_f.GetBounds(sumMesh.vertices);
-            MeshHelper_f.Scale(sumMesh, new Vector3(sectorSize.x / b2.max.x, 1f, sectorSize.y / b2.max.z));
+            bounds = MeshHelper_f.GetBounds(sumMesh.vertices);
+            MeshHelper_f.Scale(sumMesh, new Vector3(sectorSize.x / bounds.max.x, 1f, sectorSize.y / bounds.max.z));
             MeshHelper_f.Scale(sumMesh, new Vector3(sectorLocalSize.x, 1f, sectorLocalSize.y));
 
             SetColorsToCentroid(sumMesh, triangleIndexes);

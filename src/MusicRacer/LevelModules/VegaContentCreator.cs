@@ -28,7 +28,7 @@ namespace MusicRacer.LevelModules
 
 			System.Random rand = new System.Random(PointsCreator.GetSeed());
 			// This is the maximum beat, so arcs use 60% and obelisks 40% of the strongest beat.
-			float         f_avg = Mathf.Max(BeatMap);
+			float         f_max = Mathf.Max(BeatMap);
 
 			int   i_prev     = 0;
 			float t_sec_prev = 0f;
@@ -72,12 +72,12 @@ namespace MusicRacer.LevelModules
 					t_sec_prev = t_sec;
 				}
 
-				if (BeatMap[i] > f_avg * 0.6f)
+				if (BeatMap[i] > f_max * 0.6f)
 				{
 					CreateArc(t, t_sec);
 				}
 
-				if (BeatMap[i] > f_avg * 0.4f)
+				if (BeatMap[i] > f_max * 0.4f)
 				{
 					CreateObelisk(t, t_sec, 0f);
 				}

@@ -139,7 +139,7 @@ namespace MusicRacer.LevelModules
                 arcs[i] = m;
             }
 
-            Mesh mesh = MeshHelper_f.Combine(arcs, out int[] uvs).ToMesh();
+            Mesh mesh = MeshHelper_f.Combine(arcs, out int[] ends).ToMesh();
 
             // Huge bounds stop the arcs from being culled, since the shader may move vertices
             // outside the mesh's real extent.

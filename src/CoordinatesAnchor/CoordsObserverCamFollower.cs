@@ -48,7 +48,7 @@ namespace CoordinatesAnchor
 
         private void MoveToTarget()
         {
-            CoordsTrObj.Tr.position = (Vector3)Target.transform.position;
+            CoordsTrObj.Tr.position = Target.transform.position;
         }
     }
 }

@@ -59,10 +59,10 @@ namespace MathUtilsUnity
 
                 var 
                     zReal = -1.0f;
-                // zReal and zRealOld hold the cosine and sine of the current stage's twiddle step.
+                // zReal and zImag hold the cosine and sine of the current stage's twiddle step.
                 // The first stage step is -1, an angle of pi.
                 var
-                    zRealOld = 0.0f;
+                    zImag = 0.0f;
                 int angleNumeric = 1;
 
                 for (int l = 0; l < nLog; l++)
@@ -98,14 +98,14 @@ namespace MathUtilsUnity
                         
                         // Rotates the twiddle by the stage step. last_powReal keeps the real part
                         // from before it was overwritten.
-                        curPowerReal = curPowerReal * zReal - curPowerImaginary * zRealOld;
-                        curPowerImaginary = last_powReal * zRealOld + curPowerImaginary * zReal;
+                        curPowerReal = curPowerReal * zReal - curPowerImaginary * zImag;
+                        curPowerImaginary = last_powReal * zImag + curPowerImaginary * zReal;
                     }
                     
                     // Half-angle formulas give the next stage step: cos(t/2)=sqrt((1+cos t)/2),
                     // with the sine made negative.
-                    zRealOld = -(float)Mathf.Sqrt((1.0f - zReal) / 2.0f);
-                    zReal = (float)Mathf.Sqrt((1f + zReal) / 2.0f);
+                    zImag = -Mathf.Sqrt((1.0f - zReal) / 2.0f);
+                    zReal = Mathf.Sqrt((1f + zReal) / 2.0f);
                 }
 
                 // Dividing by N once at the end scales every bin; for example, with N=1024 each

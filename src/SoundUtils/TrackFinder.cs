@@ -73,16 +73,15 @@ namespace SoundUtils
                 {
                     using (AndroidJavaClass playerClass = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                     using (AndroidJavaObject currActivityObj = playerClass.GetStatic<AndroidJavaObject>("currentActivity"))
-                    using (AndroidJavaClass playerClass1 =
+                    using (AndroidJavaClass audioFinder =
                         new AndroidJavaClass("com.unityplugins.androidplugins.audiohelper.AudioFinder"))
                     {
                         // The plugin returns a flat array with four strings per track, in the
                         // order AudioTrackInfo's constructor takes them.
-                        string[] finds = playerClass1.CallStatic<string[]>("parseAllAudio", currActivityObj);
+                        string[] finds = audioFinder.CallStatic<string[]>("parseAllAudio", currActivityObj);
 
                         List<AudioTrackInfo> tracks = new List<AudioTrackInfo>();
 
-                        int total = 0;
                         // If the length is not a multiple of 4, the last partial group causes an
                         // index error, and the catch then leaves the list empty.
                         for (int i = 0; i < finds.Length; i += 4)
@@ -92,7 +91,6 @@ namespace SoundUtils
                             
                             tracks.Add(track);
 
-                            total++;
                         }
 
                         _tracksData = tracks.ToArray();

@@ -30,9 +30,6 @@ namespace MusicRacer.Logic
             var points = SplineBuilder.Points_hires.ToArray();
             var normals = SplineBuilder.Normals_hires.ToArray();
             var tangents = SplineBuilder.Tangents_hires.ToArray();
-            var points_orig = SplineBuilder.Points;
-            var normals_orig = SplineBuilder.Normals;
-            var tangents_orig = SplineBuilder.Tangents;
 
             segCenter.Coords = Coords;
             segL0.Coords = Coords;

@@ -35,9 +35,6 @@ namespace MusicRacer.Logic
             MathUtilsUnity.Vector3d[] normals_hires = SplineBuilder.Normals_hires.ToArray();
             MathUtilsUnity.Vector3d[] tangents_hires = SplineBuilder.Tangents_hires.ToArray();
 
-            MathUtilsUnity.Vector3d[] points = SplineBuilder.Points;
-            MathUtilsUnity.Vector3d[] normals = SplineBuilder.Normals;
-            MathUtilsUnity.Vector3d[] tangents = SplineBuilder.Tangents;
 
             // Generate all segments before game start
             segCenter.Coords = Coords;

@@ -189,14 +189,13 @@ namespace MusicRacer.Logic
         {
             try
             {
-                using (AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
+                using (AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer"))
                 {
-                    using (AndroidJavaObject currentActivity = jc.GetStatic<AndroidJavaObject>("currentActivity"))
+                    using (AndroidJavaObject currentActivity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity"))
                     {
-                        AndroidJavaClass jcUtils = new AndroidJavaClass("com.unityplugins.androidplugins.androidutilslib.VibratorUtils");
-                        androidUtils = jcUtils;
+                        androidUtils = new AndroidJavaClass("com.unityplugins.androidplugins.androidutilslib.VibratorUtils");
 
-                        jcUtils.CallStatic("Init", currentActivity);
+                        androidUtils.CallStatic("Init", currentActivity);
                     }
                 }
             }

@@ -233,16 +233,16 @@ namespace MusicRacer.Logic
             // windows overlap by half.
             SoundUtils.TrackAnalyzer.AnalyzeTrack(AudioPlayerObj.SoundObj, 2048, SoundUtils.TrackAnalyzer.FFTWindowing.Magic, AudioPlayerObj.Length_pcm / 2048 * 2, 32, out channels, out amplitudes);
 
-            // Two bands: lower bins 0..i1 and upper bins i2..end; the bins between them are left
-            // out of the beat map.
-            int i1 = (int)(0.036363635f * (channels[0].Length - 1));
-            int i2 = (int)(0.14545454f * (channels[0].Length - 1));
-            int i3 = channels[0].Length - 1;
+            // Two bands: lower bins 0..lowEnd and upper bins highStart..highEnd; the bins between
+            // them are left out of the beat map.
+            int lowEnd = (int)(0.036363635f * (channels[0].Length - 1));
+            int highStart = (int)(0.14545454f * (channels[0].Length - 1));
+            int highEnd = channels[0].Length - 1;
 
-            TrackAnalyzer.GetBeatmap(channels, 0, i1, out beatmap);
+            TrackAnalyzer.GetBeatmap(channels, 0, lowEnd, out beatmap);
 
             float[] beatmap2;
-            TrackAnalyzer.GetBeatmap(channels, i2, i3, out beatmap2);
+            TrackAnalyzer.GetBeatmap(channels, highStart, highEnd, out beatmap2);
 
             // The upper-band beat map is added into beatmap, so beatmap holds the combined result.
             ArrayUtils.Sum(beatmap, beatmap2);

@@ -80,8 +80,7 @@ namespace MusicRacer.Logic
             // The menu object goes to the manager's scene so unloading the level does not destroy
             // it.
             SceneManager.MoveGameObjectToScene(mState.gameObject, MainManager.Instance.gameObject.scene);
-            IState state = mState;
-            Owner.State = state;
+            Owner.State = mState;
         }
 
         public void RestartLevel()
@@ -111,8 +110,8 @@ namespace MusicRacer.Logic
                 GameObject[] goArr = scene.GetRootGameObjects();
 
                 // Throws if a root object lacks SceneEntryPoint or MusicalLevelLogic.
-                sceneEntryPoint = Array.Find(goArr, x => { return x.GetComponent<SceneEntryPoint>() != null; }).GetComponent<SceneEntryPoint>();
-                levelLogic = Array.Find(goArr, x => { return x.GetComponent<MusicalLevelLogic>() != null; }).GetComponent<MusicalLevelLogic>();
+                sceneEntryPoint = Array.Find(goArr, x => x.GetComponent<SceneEntryPoint>() != null).GetComponent<SceneEntryPoint>();
+                levelLogic = Array.Find(goArr, x => x.GetComponent<MusicalLevelLogic>() != null).GetComponent<MusicalLevelLogic>();
                 // State must be set before Init, which reads it.
                 levelLogic.State = this;
                 levelLogic.Init();

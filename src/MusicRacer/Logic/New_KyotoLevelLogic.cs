@@ -31,13 +31,9 @@ namespace MusicRacer.Logic
             GeneratePoints();
 
             var trackLength = AudioPlayerObj.Length_sec;
-            var lr = SplineBuilder.Points_hires.ToArray();
-            var nr = SplineBuilder.Normals_hires.ToArray();
-            var tr = SplineBuilder.Tangents_hires.ToArray();
-            // These getters are read only for their side effects, and their results are discarded.
-            _ = SplineBuilder.Points;
-            _ = SplineBuilder.Normals;
-            _ = SplineBuilder.Tangents;
+            var points = SplineBuilder.Points_hires.ToArray();
+            var normals = SplineBuilder.Normals_hires.ToArray();
+            var tangents = SplineBuilder.Tangents_hires.ToArray();
 
             // Coords is assigned before PreGenerateSegments so every lane is built in the same
             // coordinate space.
@@ -47,13 +43,13 @@ namespace MusicRacer.Logic
             segL0.Coords = this.Coords;
             segL1.Coords = this.Coords;
 
-            // All five lanes receive the same lr, nr and tr arrays, so their segments follow one
-            // path. Each lane takes the TrackMeshCreator from its own children.
-            segCenter.PreGenerateSegments(lr, nr, tr, segCenter.GetComponentInChildren<TrackMeshCreator>(), trackLength);
-            segLeft.PreGenerateSegments(lr, nr, tr, segLeft.GetComponentInChildren<TrackMeshCreator>(), trackLength);
-            segRight.PreGenerateSegments(lr, nr, tr, segRight.GetComponentInChildren<TrackMeshCreator>(), trackLength);
-            segL0.PreGenerateSegments(lr, nr, tr, segL0.GetComponentInChildren<TrackMeshCreator>(), trackLength);
-            segL1.PreGenerateSegments(lr, nr, tr, segL1.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            // All five lanes receive the same points, normals and tangents, so their segments follow
+            // one path. Each lane takes the TrackMeshCreator from its own children.
+            segCenter.PreGenerateSegments(points, normals, tangents, segCenter.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segLeft.PreGenerateSegments(points, normals, tangents, segLeft.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segRight.PreGenerateSegments(points, normals, tangents, segRight.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segL0.PreGenerateSegments(points, normals, tangents, segL0.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segL1.PreGenerateSegments(points, normals, tangents, segL1.GetComponentInChildren<TrackMeshCreator>(), trackLength);
             // The track info and all generator inputs are set before PreGenerateContent, which
             // consumes them.
             ContentManager.audioTrackInfo = State.trackInfo;

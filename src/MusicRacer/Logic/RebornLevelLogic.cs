@@ -31,13 +31,9 @@ namespace MusicRacer.Logic
             GeneratePoints();
 
             var trackLength = AudioPlayerObj.Length_sec;
-            var lr = SplineBuilder.Points_hires.ToArray();
-            var nr = SplineBuilder.Normals_hires.ToArray();
-            var tr = SplineBuilder.Tangents_hires.ToArray();
-            // These getters are read only for their side effects, and their results are discarded.
-            _ = SplineBuilder.Points;
-            _ = SplineBuilder.Normals;
-            _ = SplineBuilder.Tangents;
+            var points = SplineBuilder.Points_hires.ToArray();
+            var normals = SplineBuilder.Normals_hires.ToArray();
+            var tangents = SplineBuilder.Tangents_hires.ToArray();
 
             // Coords is assigned before PreGenerateSegments so every lane shares one coordinate
             // space.
@@ -47,13 +43,13 @@ namespace MusicRacer.Logic
             segL2.Coords = this.Coords;
             segL3.Coords = this.Coords;
 
-            // All lanes get the same lr, nr and tr arrays. Each takes the mesh creator found in
-            // its own children.
-            segCenter.PreGenerateSegments(lr, nr, tr, segCenter.GetComponentInChildren<TrackMeshCreator>(), trackLength);
-            segL0.PreGenerateSegments(lr, nr, tr, segL0.GetComponentInChildren<TrackMeshCreator>(), trackLength);
-            segL1.PreGenerateSegments(lr, nr, tr, segL1.GetComponentInChildren<TrackMeshCreator>(), trackLength);
-            segL2.PreGenerateSegments(lr, nr, tr, segL2.GetComponentInChildren<TrackMeshCreator>(), trackLength);
-            segL3.PreGenerateSegments(lr, nr, tr, segL3.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            // All lanes get the same points, normals and tangents. Each takes the mesh creator found
+            // in its own children.
+            segCenter.PreGenerateSegments(points, normals, tangents, segCenter.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segL0.PreGenerateSegments(points, normals, tangents, segL0.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segL1.PreGenerateSegments(points, normals, tangents, segL1.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segL2.PreGenerateSegments(points, normals, tangents, segL2.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segL3.PreGenerateSegments(points, normals, tangents, segL3.GetComponentInChildren<TrackMeshCreator>(), trackLength);
             // The generator inputs must be set before PreGenerateContent reads them.
             ContentManager.audioTrackInfo = State.trackInfo;
             ContentGenerator.ContentManager = this.ContentManager;

@@ -46,17 +46,17 @@ namespace MusicRacer.Logic
             trackSegmentCreatorLine0.Coords = Coords;
             trackSegmentCreatorLine1.Coords = Coords;
 
-            var lr = SplineBuilder.Points_hires.ToArray();
-            var nr = SplineBuilder.Normals_hires.ToArray();
-            var tr = SplineBuilder.Tangents_hires.ToArray();
+            var points = SplineBuilder.Points_hires.ToArray();
+            var normals = SplineBuilder.Normals_hires.ToArray();
+            var tangents = SplineBuilder.Tangents_hires.ToArray();
 
             // Each segment creator is paired with the mesh creator of the same name, and all of
-            // them share lr, nr and tr.
-            trackSegmentCreatorLeft.PreGenerateSegments(lr, nr, tr, trackMeshCreatorLeft, trackLength);
-            trackSegmentCreatorCenter.PreGenerateSegments(lr, nr, tr, trackMeshCreatorCenter, trackLength);
-            trackSegmentCreatorRight.PreGenerateSegments(lr, nr, tr, trackMeshCreatorRight, trackLength);
-            trackSegmentCreatorLine0.PreGenerateSegments(lr, nr, tr, trackMeshCreatorLine0, trackLength);
-            trackSegmentCreatorLine1.PreGenerateSegments(lr, nr, tr, trackMeshCreatorLine1, trackLength);
+            // them share points, normals and tangents.
+            trackSegmentCreatorLeft.PreGenerateSegments(points, normals, tangents, trackMeshCreatorLeft, trackLength);
+            trackSegmentCreatorCenter.PreGenerateSegments(points, normals, tangents, trackMeshCreatorCenter, trackLength);
+            trackSegmentCreatorRight.PreGenerateSegments(points, normals, tangents, trackMeshCreatorRight, trackLength);
+            trackSegmentCreatorLine0.PreGenerateSegments(points, normals, tangents, trackMeshCreatorLine0, trackLength);
+            trackSegmentCreatorLine1.PreGenerateSegments(points, normals, tangents, trackMeshCreatorLine1, trackLength);
             // The generator inputs must be set before PreGenerateContent reads them.
             ContentManager.audioTrackInfo = State.trackInfo;
             ContentGenerator.ContentManager = ContentManager;

@@ -41,17 +41,17 @@ namespace MusicRacer.Logic
             segD0.Coords = this.Coords;
             segD1.Coords = this.Coords;
 
-            var lr = SplineBuilder.Points_hires.ToArray();
-            var nr = SplineBuilder.Normals_hires.ToArray();
-            var tr = SplineBuilder.Tangents_hires.ToArray();
+            var points = SplineBuilder.Points_hires.ToArray();
+            var normals = SplineBuilder.Normals_hires.ToArray();
+            var tangents = SplineBuilder.Tangents_hires.ToArray();
 
-            // All lanes get the same lr, nr and tr arrays. Each takes the mesh creator found in
-            // its own children.
-            segCenter.PreGenerateSegments(lr, nr, tr, segCenter.GetComponentInChildren<TrackMeshCreator>(), trackLength);
-            segL0.PreGenerateSegments(lr, nr, tr, segL0.GetComponentInChildren<TrackMeshCreator>(), trackLength);
-            segL1.PreGenerateSegments(lr, nr, tr, segL1.GetComponentInChildren<TrackMeshCreator>(), trackLength);
-            segD0.PreGenerateSegments(lr, nr, tr, segD0.GetComponentInChildren<TrackMeshCreator>(), trackLength);
-            segD1.PreGenerateSegments(lr, nr, tr, segD1.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            // All lanes get the same points, normals and tangents. Each takes the mesh creator found
+            // in its own children.
+            segCenter.PreGenerateSegments(points, normals, tangents, segCenter.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segL0.PreGenerateSegments(points, normals, tangents, segL0.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segL1.PreGenerateSegments(points, normals, tangents, segL1.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segD0.PreGenerateSegments(points, normals, tangents, segD0.GetComponentInChildren<TrackMeshCreator>(), trackLength);
+            segD1.PreGenerateSegments(points, normals, tangents, segD1.GetComponentInChildren<TrackMeshCreator>(), trackLength);
 
             // The generator inputs must be set before PreGenerateContent reads them.
             ContentManager.audioTrackInfo = State.trackInfo;

@@ -55,20 +55,21 @@ namespace MusicRacer.Logic
             trackSegmentCreatorB1.Coords = Coords;
             trackSegmentCreatorBackground.Coords = Coords;
 
-            var lr = SplineBuilder.Points_hires.ToArray();
-            var nr = SplineBuilder.Normals_hires.ToArray();
-            var tr = SplineBuilder.Tangents_hires.ToArray();
+            var points = SplineBuilder.Points_hires.ToArray();
+            var normals = SplineBuilder.Normals_hires.ToArray();
+            var tangents = SplineBuilder.Tangents_hires.ToArray();
 
             // Each segment creator is paired with the mesh creator of the same name, and all eight
-            // share lr, nr and tr. A mismatched pair would build a lane with the wrong mesh.
-            trackSegmentCreatorCenter.PreGenerateSegments(lr, nr, tr, trackMeshCreatorCenter, trackLength);
-            trackSegmentCreatorLine0.PreGenerateSegments(lr, nr, tr, trackMeshCreatorLine0, trackLength);
-            trackSegmentCreatorLine1.PreGenerateSegments(lr, nr, tr, trackMeshCreatorLine1, trackLength);
-            trackSegmentCreatorLine2.PreGenerateSegments(lr, nr, tr, trackMeshCreatorLine2, trackLength);
-            trackSegmentCreatorLine3.PreGenerateSegments(lr, nr, tr, trackMeshCreatorLine3, trackLength);
-            trackSegmentCreatorB0.PreGenerateSegments(lr, nr, tr, trackMeshCreatorB0, trackLength);
-            trackSegmentCreatorB1.PreGenerateSegments(lr, nr, tr, trackMeshCreatorB1, trackLength);
-            trackSegmentCreatorBackground.PreGenerateSegments(lr, nr, tr, trackMeshCreatorBackground, trackLength);
+            // share points, normals and tangents. A mismatched pair would build a lane with the
+            // wrong mesh.
+            trackSegmentCreatorCenter.PreGenerateSegments(points, normals, tangents, trackMeshCreatorCenter, trackLength);
+            trackSegmentCreatorLine0.PreGenerateSegments(points, normals, tangents, trackMeshCreatorLine0, trackLength);
+            trackSegmentCreatorLine1.PreGenerateSegments(points, normals, tangents, trackMeshCreatorLine1, trackLength);
+            trackSegmentCreatorLine2.PreGenerateSegments(points, normals, tangents, trackMeshCreatorLine2, trackLength);
+            trackSegmentCreatorLine3.PreGenerateSegments(points, normals, tangents, trackMeshCreatorLine3, trackLength);
+            trackSegmentCreatorB0.PreGenerateSegments(points, normals, tangents, trackMeshCreatorB0, trackLength);
+            trackSegmentCreatorB1.PreGenerateSegments(points, normals, tangents, trackMeshCreatorB1, trackLength);
+            trackSegmentCreatorBackground.PreGenerateSegments(points, normals, tangents, trackMeshCreatorBackground, trackLength);
             // The generator inputs must be set before PreGenerateContent reads them.
             ContentManager.audioTrackInfo = State.trackInfo;
             ContentGenerator.ContentManager = ContentManager;

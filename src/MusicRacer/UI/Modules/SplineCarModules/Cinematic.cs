@@ -47,8 +47,7 @@ namespace MusicRacer.UI.Modules.SplineCarModules {
         MoveModule();
       }
       if ( Module.SplineCarObj.LevelLogic.Judge.IsOutro() ) {
-        IState state = new Outro( Module );
-        Owner.State = state;
+        Owner.State = new Outro( Module );
       }
     }
 
@@ -56,7 +55,6 @@ namespace MusicRacer.UI.Modules.SplineCarModules {
       Transform tr = Module.transform;
       Characters.SplineCar car = Module.SplineCarObj;
       tr.position = car.modelContainer.position;
-      Vector3 coordsPos = car.CoordsGoComponent.PosInCoords;
       double t_sec = Module.SplineCarObj.audioPlayer.Time_sec_smooth;
       float len_sec = Module.SplineCarObj.audioPlayer.Length_sec;
       LevelModules.ISplineBuilder sb = Module.SplineCarObj.SplineBuilder;
@@ -70,9 +68,7 @@ namespace MusicRacer.UI.Modules.SplineCarModules {
     /// heading.
     /// </summary>
     private void RotateModule( double t_sec, LevelModules.ISplineBuilder splineBuilder, float len_sec, Characters.SplineCar car ) {
-      Quaternion g = car.transform.rotation;
-      Quaternion l = Quaternion.Euler( EulerAngles );
-      Module.transform.rotation = l;
+      Module.transform.rotation = Quaternion.Euler( EulerAngles );
     }
   }
 }

@@ -48,7 +48,7 @@ namespace MusicRacer.UI.Modules.SplineCarModules {
         (parent.position - vcam.position).normalized
       );
       Quaternion startLocalRot = Quaternion.LookRotation( direction, parent.up );
-      Quaternion targetLocalRot = Quaternion.Euler( Module.TargeLocalRot );
+      Quaternion targetLocalRot = Quaternion.Euler( Module.TargLocalRot );
       Module.transform.rotation = parent.rotation;
       Module.transform.position = parent.position;
       vcam.localRotation = Quaternion.Lerp( startLocalRot, targetLocalRot, lerpT );

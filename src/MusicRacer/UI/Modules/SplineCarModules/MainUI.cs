@@ -36,8 +36,8 @@ namespace MusicRacer.UI.Modules.SplineCarModules
 
             if (module.SplineCarObj.LevelLogic.GameMode == "LevelMode_Free")
             {
-                scoresGo.gameObject.SetActive(false);
-                comboGo.gameObject.SetActive(false);
+                scoresGo.SetActive(false);
+                comboGo.SetActive(false);
             }
         }
 

@@ -48,8 +48,7 @@ namespace MusicRacer.UI.Modules.SplineCarModules {
         SetNoise();
       }
       if ( Module.SplineCarObj.LevelLogic.Judge.IsOutro() ) {
-        IState state = new Outro( Module );
-        Owner.State = state;
+        Owner.State = new Outro( Module );
       }
     }
 
@@ -57,7 +56,6 @@ namespace MusicRacer.UI.Modules.SplineCarModules {
       Transform tr = Module.transform;
       Characters.SplineCar car = Module.SplineCarObj;
       tr.position = car.modelContainer.position;
-      Vector3 coordsPos = car.CoordsGoComponent.PosInCoords;
       double t_sec = Module.SplineCarObj.audioPlayer.Time_sec_smooth;
       float len_sec = Module.SplineCarObj.audioPlayer.Length_sec;
       LevelModules.ISplineBuilder sb = Module.SplineCarObj.SplineBuilder;
@@ -90,7 +88,7 @@ namespace MusicRacer.UI.Modules.SplineCarModules {
           - car.transform.position).normalized,
           Module.transform.forward, 0.8f
         ), (Vector3)normal
-      ) * Quaternion.Euler( Module.TargeLocalRot );
+      ) * Quaternion.Euler( Module.TargLocalRot );
       Module.VirtualCamera.transform.rotation = rot;
     }
 
@@ -107,7 +105,7 @@ namespace MusicRacer.UI.Modules.SplineCarModules {
       );
       // Frequency never drops below 0.01, even in silence.
       var noiseFreq = Mathf.Clamp(
-        spectrumEnergy * Module.NoisesFreq,
+        spectrumEnergy * Module.NoiseFreq,
         0.01f, Module.MaxNoiseFreq
       );
       noise.m_AmplitudeGain = noiseAmpl;

@@ -33,7 +33,7 @@ namespace MusicRacer.UI.Modules.SplineCarModules
         [SerializeField]
         private float _rotSmooth;
         public float NoiseAmpl { get { return _noiseAmpl; } }
-        public float NoisesFreq { get { return _noiseFreq; } }
+        public float NoiseFreq { get { return _noiseFreq; } }
         public OrbitalCameraUI OrbitalCameraUI;
         public float MaxNoiseFreq;
         public float MaxNoiseAmpl;
@@ -43,10 +43,7 @@ namespace MusicRacer.UI.Modules.SplineCarModules
         public float ShakeHigh { get { return _shakeHigh; } }
         public float ShakeVeryHigh { get { return _shakeVeryHigh; } }
         public Vector3 TargLocalPos { get { return _targLocalPos; } }
-        /// <summary>
-        /// The name is TargeLocalRot, not TargLocalRot.
-        /// </summary>
-        public Vector3 TargeLocalRot { get { return _targLocalRot; } }
+        public Vector3 TargLocalRot { get { return _targLocalRot; } }
         public AnimationCurve IntroCurve { get { return _introCurve; } }
         public MainUI MainUIObj { get { return mainUI; } }
         public PauseUI PauseUIObj { get { return pauseUI; } }

@@ -212,28 +212,28 @@ public class CarElementsLoader : MonoBehaviour
     {
         CarElementsPositionClass position = this.FindCarPositionByUniqueName(positionName);
         // IndexOf(null) is -1, so from an empty slot the next index is 0.
-        int num = position.carElements.IndexOf(FindActiveCarElementByPosition(positionName)) + 1;
+        int index = position.carElements.IndexOf(FindActiveCarElementByPosition(positionName)) + 1;
         // Past the last part wraps to the empty slot (-1) on nullable positions, else back to the
         // first part.
-        if (num >= position.carElements.Count)
+        if (index >= position.carElements.Count)
         {
             if (position.canBeNull)
             {
-                num = -1;
+                index = -1;
             }
             else
             {
-                num = 0;
+                index = 0;
             }
         }
         // The old part is destroyed before adding the new one; AddElement returns early when the
         // target is already spawned.
         this.RemoveActiveElementByPosition(positionName);
-        if (num != -1)
+        if (index != -1)
         {
-            this.AddElement(positionName, position.carElements[num].uniqueName);
+            this.AddElement(positionName, position.carElements[index].uniqueName);
 
-            this.OnElementChanged(position.carElements[num]);
+            this.OnElementChanged(position.carElements[index]);
             return;
         }
 
@@ -243,34 +243,34 @@ public class CarElementsLoader : MonoBehaviour
     public void PreviousElement(string positionName)
     {
         CarElementsPositionClass carPosition = this.FindCarPositionByUniqueName(positionName);
-        int num;
+        int index;
         // An empty slot is treated as index -1, so stepping back gives -2 and wraps to the last
         // part below.
         if (this.FindActiveCarElementByPosition(positionName) == null)
         {
-            num = -1;
+            index = -1;
         }
         else
         {
-            num = carPosition.carElements.IndexOf(this.FindActiveCarElementByPosition(positionName));
+            index = carPosition.carElements.IndexOf(this.FindActiveCarElementByPosition(positionName));
         }
-        num--;
+        index--;
         // On non-nullable positions stepping back from index 0 wraps to the last part instead of
         // the empty slot. Example: 3 parts, index 0 becomes 2.
-        if (num == -1 && !carPosition.canBeNull)
+        if (index == -1 && !carPosition.canBeNull)
         {
-            num = carPosition.carElements.Count - 1;
+            index = carPosition.carElements.Count - 1;
         }
-        if (num == -2)
+        if (index == -2)
         {
-            num = carPosition.carElements.Count - 1;
+            index = carPosition.carElements.Count - 1;
         }
 
         this.RemoveActiveElementByPosition(positionName);
-        if (num != -1)
+        if (index != -1)
         {
-            this.AddElement(positionName, carPosition.carElements[num].uniqueName);
-            this.OnElementChanged(carPosition.carElements[num]);
+            this.AddElement(positionName, carPosition.carElements[index].uniqueName);
+            this.OnElementChanged(carPosition.carElements[index]);
             return;
         }
         this.OnElementChanged(null);

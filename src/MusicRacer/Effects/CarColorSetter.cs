@@ -67,7 +67,6 @@ namespace MusicRacer.Effects
                 for (int i = 0; i < EngineParticles.Length; i++)
                 {
                     EngineParticles[i].SetColor("_MainCol", maincol);
-                    EngineParticles[i].SetColor("_MainCol", maincol);
                     EngineParticles[i].SetColor("_EmissionCol", emissionCol * 0.8f);
                 }
                 var mesh_rends = GetComponentsInChildren<MeshRenderer>();

@@ -204,7 +204,7 @@ namespace MusicRacer.Effects
                 }
                 else
                 {
-                    ProccessMesh(mesh);
+                    ProcessMesh(mesh);
                 }
 
                 for (int i = 1; i < sharedMesh.Value.Count; i++)
@@ -217,7 +217,7 @@ namespace MusicRacer.Effects
             }
         }
 
-        void ProccessMesh(Mesh mesh)
+        void ProcessMesh(Mesh mesh)
         {
             // Each triangle writes its centroid into vertex colour and one random unit vector into
             // tangents; vertices shared by triangles keep whichever write lands last.

@@ -53,12 +53,12 @@ namespace YouTubeData
             {
                 // Drops the first nine characters of the link. The rest is used as the id and to
                 // build the thumbnail address.
-                var _url = videoHtmlNodes[i].Attributes["href"].Value.Substring(9);
+                var id = videoHtmlNodes[i].Attributes["href"].Value.Substring(9);
 
                 var titleHtmlNode = videoHtmlNodes[i].SelectSingleNode("../div/a/h4/span");
                 var lengthHtmlNode = videoHtmlNodes[i].SelectSingleNode("div/div/ytm-thumbnail-overlay-time-status-renderer/span");
 
-                result.Items.Add(new YouTubeSearchItem(_url, titleHtmlNode?.InnerHtml ?? "", PlayerPrefs.GetString("VideoSiteThumbnailUrl", "https://i.ytimg.com/vi/") + _url + "/sddefault.jpg", lengthHtmlNode?.InnerHtml ?? ""));
+                result.Items.Add(new YouTubeSearchItem(id, titleHtmlNode?.InnerHtml ?? "", PlayerPrefs.GetString("VideoSiteThumbnailUrl", "https://i.ytimg.com/vi/") + id + "/sddefault.jpg", lengthHtmlNode?.InnerHtml ?? ""));
             }
 
             OnDataParsed?.Invoke(result);

@@ -12,11 +12,9 @@ namespace YouTubeData
         public string ImageURL;
         public string Length;
 
-        public YouTubeSearchItem(string url, string title, string imageURL, string length)
+        public YouTubeSearchItem(string id, string title, string imageURL, string length)
         {
-            // Holds the url argument as given. The search passes the id cut from the link, not a
-            // full address.
-            ID = url;
+            ID = id;
             Title = title;
             ImageURL = imageURL;
             Length = length;

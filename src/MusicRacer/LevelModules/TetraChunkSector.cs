@@ -26,12 +26,12 @@ namespace MusicRacer.LevelModules
         {
         }
 
-        public TetraChunkSector(ObjectPool<TetraChunkGo> pool, MeshData_f template, TetraGrid prisms)
+        public TetraChunkSector(ObjectPool<TetraChunkGo> pool, MeshData_f template, TetraGrid grid)
         {
             this.pool = pool;
             this.template = template;
-            TetraGrid_module = prisms;
-            offset = prisms.offset;
+            TetraGrid_module = grid;
+            offset = grid.offset;
         }
 
         /// <summary>

@@ -102,14 +102,14 @@ namespace MusicRacer.LevelModules
 				}
 
 				obj.CoordsGoComponent.Coords = Coords;
-				Vector3d tl      = PointsCreator.GetBitangent(t, 1e-5);
+				Vector3d bitangent = PointsCreator.GetBitangent(t, 1e-5);
 				Vector3d normalD = PointsCreator.GetNormal(t, 1e-5);
 				Vector3 norm    = normalD;
 
 				obj.CoordsGoComponent.PosInCoords =
 					PointsCreator.GetPoint(t);
 
-				obj.CoordsGoComponent.RotationInCoords = Quaternion.LookRotation(tl, norm);
+				obj.CoordsGoComponent.RotationInCoords = Quaternion.LookRotation(bitangent, norm);
 				foreach (ISpectrumObserver observer in obj.GetComponentsInChildren<ISpectrumObserver>())
 				{
 					observer.SpectrumFlowMonoBeh = _spectrumFlow;

@@ -87,13 +87,13 @@ namespace MusicRacer.LevelModules
             float k = this.smooth * Time.deltaTime;
             float mult = (float)points.Length / (float)spectrum_curr.Length;
 
-            float step =  1.0f / (spectrum_curr.Length - 1);
+            float invN_Minus1 = 1.0f / (spectrum_curr.Length - 1);
 
             for (int i = 0; i < spectrum_curr.Length; i++)
             {
                 // Averages the raw value with its Hamming-weighted value, so the edges of the
                 // spectrum are damped to about half.
-                spectrum_targ[i] = (spectrum_targ[i] + spectrum_targ[i] * TrackAnalyzer.GetWindow_Hamming(i, step)) * 0.5f * coeff;
+                spectrum_targ[i] = (spectrum_targ[i] + spectrum_targ[i] * TrackAnalyzer.GetWindow_Hamming(i, invN_Minus1)) * 0.5f * coeff;
 
                 this.spectrum_curr[i] = Mathf.Lerp(this.spectrum_curr[i], this.spectrum_targ[i], k);
                 // Bins are bucketed into the first pointsCount-1 points, so the last point stays

@@ -77,12 +77,12 @@ namespace MusicRacer.Characters
             // rotation.
             targLocalVel_x = Mathf.Lerp(targLocalVel_x, currLocalVel.x, localRotationSpeed*Time.deltaTime);
 
-            float k_time = targLocalVel_x;
+            float tilt = targLocalVel_x;
 
             // Instead, this tilts by slide position as a fraction of slideLen.
             if (useLocalPosToRotation)
-                k_time = modelContainer.localPosition.x / slideLen;
-            modelContainer.localEulerAngles = rotationVector * k_time * rotationCoeff;
+                tilt = modelContainer.localPosition.x / slideLen;
+            modelContainer.localEulerAngles = rotationVector * tilt * rotationCoeff;
 
 
             if (SpectrumFlowComponent != null)

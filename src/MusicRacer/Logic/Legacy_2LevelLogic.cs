@@ -35,7 +35,6 @@ namespace MusicRacer.Logic
             MathUtilsUnity.Vector3d[] normals_hires = SplineBuilder.Normals_hires.ToArray();
             MathUtilsUnity.Vector3d[] tangents_hires = SplineBuilder.Tangents_hires.ToArray();
 
-
             // Generate all segments before game start
             segCenter.Coords = Coords;
             segL0.Coords = Coords;

@@ -20,7 +20,6 @@ namespace MusicRacer.LevelModules
             // level; mountains use UnityEngine.Random and differ per run.
             var random = new System.Random(PointsCreator.GetSeed()); // константный для данного уровня рандом
 
-            
             int currLineIndex = 0;
 
             float lastT = 0f, lastT_sec = 0f;

@@ -28,7 +28,6 @@ namespace MusicRacer.LevelModules
 
             var random = new System.Random(PointsCreator.GetSeed()); // константный для данного уровня рандом
 
-
             int currLineIndex = 0;
 
             float lastT = 0f;
